@@ -1,0 +1,39 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Trinity.Services.RenderingManager.Sound
+{
+    public class NativeMethods
+    {
+        public const int MIN_VOLUME = 0;
+        public const int MAX_VOLUME = 65535;
+
+        public const int MMSYSERR_NOERROR = 0;
+        public const int MMSYSERR_BADDEVICEID = ((int)2);
+        public const int MMSYSERR_INVALHANDLE = ((int)5);
+        public const int MMSYSERR_NODRIVER = ((int)6);
+        public const int MMSYSERR_NOMEM = ((int)7);
+        public const int MMSYSERR_NOTSUPPORTED = ((int)8);
+        public const int MMSYSERR_INVALPARAM = ((int)11);
+
+        [DllImport("winmm.dll")]
+        public static extern int waveOutGetVolume(IntPtr hwo, out uint dwVolume);
+
+        [DllImport("winmm.dll")]
+        public static extern int waveOutSetVolume(IntPtr hwo, uint dwVolume);
+
+
+        [DllImport("winmm.dll")]
+        public static extern int auxGetVolume(int uDeviceID, out uint dwVolume);
+
+        [DllImport("winmm.dll")]
+        public static extern int auxSetVolume(int uDeviceID, uint dwVolume);
+
+        [DllImport("winmm.dll")]
+        public static extern int midiOutGetVolume(IntPtr hmo, out uint dwVolume);
+
+        [DllImport("winmm.dll")]
+        public static extern int midiOutSetVolume(IntPtr hmo, uint dwVolume);
+
+    }
+}
