@@ -111,6 +111,57 @@ namespace Trinity.Services.RenderingManager
         }
 
         /// <summary>
+        /// Releases the stream (closed through its device), the rendering adapter, the sink manager and the logger
+        /// </summary>
+        /// <param name="device"> device that opened the stream </param>
+        public void Cleanup(IVideoDevice device)
+        {
+            lock (m_lockForThisObj)
+            {
+                try
+                {
+                    if (mVideoStream != null && device != null)
+                    {
+                        mVideoStream.OnStreamEventHandler -= OnStreamEventHandler;
+                        device.CloseStream(ref mVideoStream);
+                        mVideoStream = null;
+                    }
+                    if (m_RendererAdapter != null)
+                    {
+                        m_RendererAdapter.TearDown();
+                        m_RendererAdapter = null;
+                    }
+                    if (m_objSinkManager != null)
+                    {
+                        m_objSinkManager.OnPacketReceived -= m_objSinkManager_OnPacketReceived;
+                        m_objSinkManager = null;
+                    }
+                    m_objVideoSinkInterface = null;
+                }
+                catch (Exception ex)
+                {
+                    Log("Cleanup", TRINITY_LOG_TYPE.Exception, ex.Message);
+                }
+                if (mLogger != null)
+                {
+                    mLogger.Cleanup();
+                    mLogger = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Subscribes a video sink for the raw video packets of the sink manager
+        /// </summary>
+        /// <param name="objVideoSinkInterface"> sink for the video packets </param>
+        /// <returns> TRESULT.S_OK for success</returns>
+        public TRESULT SubscribeForVideo(ITrinityVideoSink objVideoSinkInterface)
+        {
+            m_objVideoSinkInterface = objVideoSinkInterface;
+            return TRESULT.S_OK;
+        }
+
+        /// <summary>
         /// Stream Unique identifier
         /// </summary>
         public bool StreamUniqueIDSpecified
@@ -301,6 +352,7 @@ namespace Trinity.Services.RenderingManager
                 else
                 {
                     m_objSinkManager = new SinkManagerClass();
+                    m_objSinkManager.OnPacketReceived += m_objSinkManager_OnPacketReceived;
                     Object pStreamSinkRet = null;
                     Object pRenderingInitializer = null;
                     m_objSinkManager.GetRenderingObjects(ref pStreamSinkRet, ref pRenderingInitializer);

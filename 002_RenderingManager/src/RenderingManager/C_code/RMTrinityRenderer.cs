@@ -295,6 +295,13 @@ namespace Trinity.Services.RenderingManager
             return (mObjRenderer == null ? TRESULT.TRESULT_NOT_INITIALIZED : mObjRenderer.SkipFromCurrentPosition(skipTime));
         }
 
+        // Get Current Position
+        public TRESULT GetCurrentPosition(out DateTime lastFrameTimestamp)
+        {
+            lastFrameTimestamp = DateTime.MinValue;
+            return (mObjRenderer == null ? TRESULT.TRESULT_NOT_INITIALIZED : mObjRenderer.GetCurrentPosition(out lastFrameTimestamp));
+        }
+
         // Set Loop Playback parameters
         public TRESULT SetLoopPlaybackParams(DateTime startTime, DateTime endTime)
         {
@@ -446,6 +453,10 @@ namespace Trinity.Services.RenderingManager
         // Subscribe Video 
         public TRESULT SubscribeForVideo(ITrinityVideoSink objVideoSinkInterface)
         {
+            if ((mObjRenderer != null) && (mObjRenderer is IRMRenderer4))
+            {
+                return ((IRMRenderer4)mObjRenderer).SubscribeForVideo(objVideoSinkInterface);
+            }
             return TRESULT.TRESULT_FAILED_OPERATION;
         }
 

@@ -72,6 +72,13 @@ namespace Trinity.Services.RenderingManager
 
             }
         }
+        protected CustomClipRenderer(uint RendererID, uint ClipMgrID, ICustomClipRenderer clipRendererAdapter)
+        {
+            m_RendererID = RendererID;
+            m_ClipMgrID = ClipMgrID;
+            m_CustomClipRendererAdapter = clipRendererAdapter;
+        }
+
         ~CustomClipRenderer()
         {
             Cleanup();

@@ -1,26 +1,26 @@
 using System;
-using Sybenex.Runtime.Types;
-using Sybenex.Runtime.Rendering;
-using Sybenex.ServiceAgent.Types.XML;
-using Sybenex.Utilities;
-using Sybenex.Common.Types.ErrorTypes;
-using Sybenex.Runtime.Rendering.Device;
+using Trinity.Runtime.Types;
+using Trinity.Runtime.Rendering;
+using Trinity.ServiceAgent.Types.XML;
+using Trinity.Utilities;
+using Trinity.Common.Types.ErrorTypes;
+using Trinity.Runtime.Rendering.Device;
 
-namespace Sybenex.Services.RenderingManager
+namespace Trinity.Services.RenderingManager
 {
   class ClipWriter : IRMClipWriter
   {       
         private object m_lockForThisObj = new object();
-        SybenexRenderingAdapterLib.ISybenexClipWriter m_ClipWriter = null;
+        TrinityRenderingAdapterLib.ITrinityClipWriter m_ClipWriter = null;
         IVideoStream m_VideoStream = null;
         private RenderingEventMsg m_eventMsg = null;
         private clipExportInitParams m_clipInitParam = null;
-        private SybenexErrorInfo m_xmlObjLastErrorInfo = new SybenexErrorInfo();
+        private TrinityErrorInfo m_xmlObjLastErrorInfo = new TrinityErrorInfo();
         private uint m_ClipWriterID = 0;
         private uint m_DeviceID = 0;
         private string m_DeviceType = "";
         private string m_DeviceAddress = "";                
-        private ISybenexLogger m_Logger = null;
+        private ITrinityLogger m_Logger = null;
         private System.Threading.Thread m_thHandleClipCompletion;
         private System.Threading.Thread m_thHandleClipTimeOut;
         private System.Threading.Thread m_thHandleClipWriterCleanup;
@@ -50,7 +50,7 @@ namespace Sybenex.Services.RenderingManager
         {
             m_ClipWriterID = clipWriterId;
             m_DeviceID = DeviceID;
-            m_Logger = new SybenexLogger();            
+            m_Logger = new TrinityLogger();            
             m_Logger.Initialize(this.ToString());
             m_thHandleClipCompletion = new System.Threading.Thread(HandleClipCompletion);
             
@@ -60,7 +60,7 @@ namespace Sybenex.Services.RenderingManager
         {
             Cleanup();
         }
-        internal void Log(string strFunName, SYBENEX_LOG_TYPE sLogType, string strLogMsg)
+        internal void Log(string strFunName, TRINITY_LOG_TYPE sLogType, string strLogMsg)
         {
             if (null != m_Logger)
             {
@@ -137,7 +137,7 @@ namespace Sybenex.Services.RenderingManager
                     catch (Exception e)
                     {
                         m_VideoStream = null;
-                        Log("Cleanup", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, e.Message);
+                        Log("Cleanup", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, e.Message);
                     }
 
 
@@ -176,7 +176,7 @@ namespace Sybenex.Services.RenderingManager
                     catch (Exception e)
                     {
                         m_ClipWriter = null;
-                        Log("Cleanup", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, e.Message);
+                        Log("Cleanup", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, e.Message);
                     }
 
                     if (null != m_Logger)
@@ -222,57 +222,57 @@ namespace Sybenex.Services.RenderingManager
 
       public TRESULT Initialize(ref IVideoStream VideoStream, string strClipExportInitParams, string DeviceType, string DeviceAddress)
         {
-            Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, "Inside Initialize");
+            Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, "Inside Initialize");
             try
             {
                 lock (m_lockForThisObj)
                 {
                     m_DeviceType = DeviceType;
                     m_DeviceAddress = DeviceAddress;
-                    m_clipInitParam = (clipExportInitParams)SybenexXmlSerializeHelper.DeserializeXmlString(strClipExportInitParams, typeof(clipExportInitParams));
+                    m_clipInitParam = (clipExportInitParams)TrinityXmlSerializeHelper.DeserializeXmlString(strClipExportInitParams, typeof(clipExportInitParams));
                     if (null == VideoStream)
                     {
-                        Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, "Failed to Initialize: ISybenexVideoStream object is NULL");
+                        Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, "Failed to Initialize: ITrinityVideoStream object is NULL");
                         return TRESULT.TRESULT_E_INVALID_POINTER;
                     }
                     m_VideoStream = VideoStream;
                     ((ILocalVideoStreamBase)m_VideoStream).SetRendererID(m_ClipWriterID);
                     ((ILocalVideoStreamBase)m_VideoStream).OnStreamEventHandler += new OnStreamEvents(OnStreamEventHandler);
-                    m_ClipWriter = new SybenexRenderingAdapterLib.SybenexClipWriterClass();
+                    m_ClipWriter = new TrinityRenderingAdapterLib.TrinityClipWriterClass();
                     if (null == m_ClipWriter)
                     {
-                        Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, "Failed to load Clip Writer");
+                        Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, "Failed to load Clip Writer");
                         return TRESULT.TRESULT_EX_DEVICE_INTERNAL_ERROR;
                     }
                     if (!m_ClipWriter.Initialize(m_clipInitParam.clipFileFullPath, m_clipInitParam.clipFormat, 0, Convert.ToInt32(m_clipInitParam.writeTimestamp)))
                     {
-                        Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, "Failed to initialize Clip Writer");
+                        Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, "Failed to initialize Clip Writer");
                         return TRESULT.TRESULT_EX_DEVICE_INTERNAL_ERROR;
                     }
-                    SybenexRenderingAdapterLib.IStreamSink streamSink = null;
+                    TrinityRenderingAdapterLib.IStreamSink streamSink = null;
                     m_ClipWriter.GetStreamSink(ref streamSink);
                     if (null == streamSink)
                     {
-                        Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, "Failed to Get Stream Sink Interface object");
+                        Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, "Failed to Get Stream Sink Interface object");
                         return TRESULT.TRESULT_EX_DEVICE_INTERNAL_ERROR;
                     }
                     TRESULT tr = m_VideoStream.SetStreamSink(ref streamSink);
                     if (tr != TRESULT.TRESULT_OK)
                     {
-                        Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, "Failed to Set Stream Sink ");
+                        Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, "Failed to Set Stream Sink ");
                         return tr;
                     }
-                    SybenexRenderingAdapterLib.IRendererInitializer clipWriterRendererInitializer = null;
+                    TrinityRenderingAdapterLib.IRendererInitializer clipWriterRendererInitializer = null;
                     m_ClipWriter.GetRenderingInitializer(ref clipWriterRendererInitializer);
                     if (null == clipWriterRendererInitializer)
                     {
-                        Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, "Failed to Get Renderer Initializer Interface object");
+                        Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, "Failed to Get Renderer Initializer Interface object");
                         return TRESULT.TRESULT_EX_DEVICE_INTERNAL_ERROR;
                     }
                     tr = m_VideoStream.SetRendererInitializer(ref clipWriterRendererInitializer);
                     if (tr != TRESULT.TRESULT_OK)
                     {
-                        Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_ERROR, "Failed to Set Renderer Initializer");
+                        Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_ERROR, "Failed to Set Renderer Initializer");
                         return tr;
                     }
                     return tr;
@@ -281,7 +281,7 @@ namespace Sybenex.Services.RenderingManager
             }
             catch (Exception e)
             {
-                Log("Initialize", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, e.Message);
+                Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, e.Message);
                 throw e;
             }
 
@@ -300,7 +300,7 @@ namespace Sybenex.Services.RenderingManager
                 {
                     if (null != m_xmlObjLastErrorInfo)
                     {
-                        bRetVal = SybenexXmlSerializeHelper.SerializeToXmlString(m_xmlObjLastErrorInfo, ref LastErrorInfo);
+                        bRetVal = TrinityXmlSerializeHelper.SerializeToXmlString(m_xmlObjLastErrorInfo, ref LastErrorInfo);
                     }
                     else
                     {
@@ -311,7 +311,7 @@ namespace Sybenex.Services.RenderingManager
             }
             catch (Exception e)
             {
-                Log("GetLastErrorInfo", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, e.Message);
+                Log("GetLastErrorInfo", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, e.Message);
                 return false;
             }
         }
@@ -344,7 +344,7 @@ namespace Sybenex.Services.RenderingManager
           catch (Exception e)
           {
               ExceptionFormatter.Format(ref m_xmlObjLastErrorInfo, this.ToString(), "StartClipGeneration", (int)TRESULT.TRESULT_EX_INTERNAL_ERROR, e.Message);
-              Log("StartClipGeneration", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, e.Message);
+              Log("StartClipGeneration", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, e.Message);
               return TRESULT.TRESULT_EX_INTERNAL_ERROR;
           }
       }
@@ -359,7 +359,7 @@ namespace Sybenex.Services.RenderingManager
               {
                   if (m_bClipCompletionDone)
                   {
-                      Log("CancelClipGeneration", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, "Clip Completion already Done :");
+                      Log("CancelClipGeneration", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, "Clip Completion already Done :");
                       return TRESULT.TRESULT_E_NOT_INITIALIZED;
                   }
 
@@ -388,7 +388,7 @@ namespace Sybenex.Services.RenderingManager
           catch (Exception e)
           {
               ExceptionFormatter.Format(ref m_xmlObjLastErrorInfo, this.ToString(), "CancelClipGeneration", (int)TRESULT.TRESULT_EX_INTERNAL_ERROR, e.Message);
-              Log("CancelClipGeneration", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, e.Message);
+              Log("CancelClipGeneration", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, e.Message);
               return TRESULT.TRESULT_EX_INTERNAL_ERROR;
           }
 
@@ -419,7 +419,7 @@ namespace Sybenex.Services.RenderingManager
                           if (progressPercentage > 100 || progressPercentage < 0)
                           {
 
-                              Log("GetProgress", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, " progressPercentage Not In Range: Duration = " + m_Duration.ToString() + " Current Position = " + currentPosition.ToString());
+                              Log("GetProgress", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, " progressPercentage Not In Range: Duration = " + m_Duration.ToString() + " Current Position = " + currentPosition.ToString());
                               progressPercentage = 0;
                               
                           }
@@ -428,7 +428,7 @@ namespace Sybenex.Services.RenderingManager
                       {
                           currentPosition = new DateTime();
                           progressPercentage = 0;
-                          Log("GetProgress", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, " currentPosition = null OR tr != TRESULT.OK");
+                          Log("GetProgress", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, " currentPosition = null OR tr != TRESULT.OK");
                       }
                       
                       //time out checks
@@ -449,7 +449,7 @@ namespace Sybenex.Services.RenderingManager
 
                               if (m_progressPercentage > 99.0 && m_progressPercentage <= 100.0)
                               {
-                                  Log("GetProgress", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, "Clip Export Timed Out. EndOfStream Missing. Grecefull exit by sending clip export completed");
+                                  Log("GetProgress", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, "Clip Export Timed Out. EndOfStream Missing. Grecefull exit by sending clip export completed");
                                   m_eventMsg.eventParam1 = RenderingEventID.RenderingEventID_CLIP_COMPLETED.ToString();
                                   m_eventMsg.eventId = RenderingEventID.RenderingEventID_CLIP_COMPLETED_FILE_CHECK;
                                   m_eventMsg.message = "Clip Export Completed";
@@ -460,14 +460,14 @@ namespace Sybenex.Services.RenderingManager
                               }
                               else
                               {
-                                  Log("GetProgress", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, "Clip Export Timed Out. EndOfStream Missing.Sending clip export Error");
+                                  Log("GetProgress", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, "Clip Export Timed Out. EndOfStream Missing.Sending clip export Error");
                                   m_eventMsg.eventParam1 = m_eventMsg.eventId.ToString();
                                   m_eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
                                   m_eventMsg.message = "Clip creation timed out. Failed to Retrieve Recording. Please restart the clip export job.";
                                   m_eventMsg.type = RenderingEventTypes.RenderingEventTypes_ERROR;
                                   if (null != OnRMClipWriterEvent)
                                   {
-                                      SybenexXmlSerializeHelper.SerializeToXmlString(m_eventMsg, ref m_strEventMsg);
+                                      TrinityXmlSerializeHelper.SerializeToXmlString(m_eventMsg, ref m_strEventMsg);
                                       OnRMClipWriterEvent(m_strEventMsg);
                                   }
                               }
@@ -479,14 +479,14 @@ namespace Sybenex.Services.RenderingManager
                       }
                       catch (Exception e)
                       {
-                          Log("GetProgress::Exception in clip timeout checking", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, e.Message);
+                          Log("GetProgress::Exception in clip timeout checking", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, e.Message);
                       }
                   }
                   else
                   {
                       currentPosition = new DateTime();
                       progressPercentage = 0;
-                      Log("GetProgress", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, " m_VideoStream = null or m_ClipWriter = null,or m_clipInitParam = null or m_bClipCompletionDone");
+                      Log("GetProgress", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, " m_VideoStream = null or m_ClipWriter = null,or m_clipInitParam = null or m_bClipCompletionDone");
                       tr = TRESULT.TRESULT_E_NOT_INITIALIZED;
                   }
                   return tr;
@@ -497,7 +497,7 @@ namespace Sybenex.Services.RenderingManager
               currentPosition = new DateTime();
               progressPercentage = 0;
               ExceptionFormatter.Format(ref m_xmlObjLastErrorInfo, this.ToString(), "GetProgress", (int)TRESULT.TRESULT_EX_INTERNAL_ERROR, e.Message);
-              Log("GetProgress", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, e.Message);
+              Log("GetProgress", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, e.Message);
               return TRESULT.TRESULT_EX_INTERNAL_ERROR;
           }
 
@@ -532,14 +532,14 @@ namespace Sybenex.Services.RenderingManager
               {
                   if (m_bClipCompletionDone)
                   {
-                      Log("OnStreamEventHandler", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, "following event recived after clip completion :" + strEventMsg);
+                      Log("OnStreamEventHandler", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, "following event recived after clip completion :" + strEventMsg);
                       return;
                   }
 
                   
                   if (null != OnRMClipWriterEvent)
                   {
-                      m_eventMsg = (RenderingEventMsg)SybenexXmlSerializeHelper.DeserializeXmlString(strEventMsg, typeof(RenderingEventMsg));
+                      m_eventMsg = (RenderingEventMsg)TrinityXmlSerializeHelper.DeserializeXmlString(strEventMsg, typeof(RenderingEventMsg));
                       if (null != m_eventMsg)
                       {
                           if ((null != m_VideoStream) && (null != m_ClipWriter))
@@ -562,7 +562,7 @@ namespace Sybenex.Services.RenderingManager
                                       m_thHandleClipTimeOut = null;
                                   }
                                   m_eventMsg.message = "Clip writing started";
-                                  SybenexXmlSerializeHelper.SerializeToXmlString(m_eventMsg, ref m_strEventMsg);
+                                  TrinityXmlSerializeHelper.SerializeToXmlString(m_eventMsg, ref m_strEventMsg);
                                   OnRMClipWriterEvent(m_strEventMsg);
                               }
                               else
@@ -589,7 +589,7 @@ namespace Sybenex.Services.RenderingManager
                                       m_eventMsg.type = RenderingEventTypes.RenderingEventTypes_ERROR;
                                       if (null != OnRMClipWriterEvent)
                                       {
-                                          SybenexXmlSerializeHelper.SerializeToXmlString(m_eventMsg, ref m_strEventMsg);
+                                          TrinityXmlSerializeHelper.SerializeToXmlString(m_eventMsg, ref m_strEventMsg);
                                           OnRMClipWriterEvent(m_strEventMsg);
                                       }  
                                   }
@@ -598,7 +598,7 @@ namespace Sybenex.Services.RenderingManager
                           }
                           else
                           {
-                              Log("OnStreamEventHandler", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, "Clip Writer or Stream object is NULL");
+                              Log("OnStreamEventHandler", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, "Clip Writer or Stream object is NULL");
                           }
                       }
                   }
@@ -607,7 +607,7 @@ namespace Sybenex.Services.RenderingManager
           }
           catch (Exception e)
           {
-              Log("OnStreamEventHandler", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, "Exception On Clip Event:: " + e.Message);
+              Log("OnStreamEventHandler", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, "Exception On Clip Event:: " + e.Message);
           }
       }
 
@@ -635,14 +635,14 @@ namespace Sybenex.Services.RenderingManager
                                   {
                                       validationSuccess = false;
                                       m_eventMsg.message = "Failed to export a clip of proper duration. ";
-                                      Log("HandleClipCompletion", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_INFO, "exportedClip size < 5Kb. clip will be deleted");
+                                      Log("HandleClipCompletion", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_INFO, "exportedClip size < 5Kb. clip will be deleted");
                                   }
                               }
                               catch (Exception e)
                               {
                                   validationSuccess = false;
                                   m_eventMsg.message = "Failed to create a playable clip ";
-                                  Log("HandleClipCompletion", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, "Clip Validation Failed:: " + e.Message);                                 
+                                  Log("HandleClipCompletion", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, "Clip Validation Failed:: " + e.Message);                                 
                               }
                           }
                           else
@@ -665,14 +665,14 @@ namespace Sybenex.Services.RenderingManager
                   }
                   catch (Exception e)
                   {
-                      Log("HandleClipCompletion", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, "Exception while trying to chek validity of clip :: " + e.Message);
+                      Log("HandleClipCompletion", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, "Exception while trying to chek validity of clip :: " + e.Message);
                   }
                   
                   System.Threading.Thread.Sleep(5000);
 
                   if (null != OnRMClipWriterEvent)
                   {
-                      SybenexXmlSerializeHelper.SerializeToXmlString(m_eventMsg, ref m_strEventMsg);
+                      TrinityXmlSerializeHelper.SerializeToXmlString(m_eventMsg, ref m_strEventMsg);
                       OnRMClipWriterEvent(m_strEventMsg);
                   }
               }
@@ -682,14 +682,14 @@ namespace Sybenex.Services.RenderingManager
               if (null != OnRMClipWriterEvent)
               {
                   RenderingEventMsg errorEventMsg = null;
-                  errorEventMsg = (RenderingEventMsg)SybenexXmlSerializeHelper.DeserializeXmlString(m_strEventMsg, typeof(RenderingEventMsg));
+                  errorEventMsg = (RenderingEventMsg)TrinityXmlSerializeHelper.DeserializeXmlString(m_strEventMsg, typeof(RenderingEventMsg));
                   errorEventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
-                  SybenexXmlSerializeHelper.SerializeToXmlString(errorEventMsg, ref m_strEventMsg);
+                  TrinityXmlSerializeHelper.SerializeToXmlString(errorEventMsg, ref m_strEventMsg);
                   OnRMClipWriterEvent(m_strEventMsg);
               }
 
               ExceptionFormatter.Format(ref m_xmlObjLastErrorInfo, this.ToString(), "HandleClipCompletion", (int)TRESULT.TRESULT_EX_INTERNAL_ERROR, e.Message);
-              Log("HandleClipCompletion", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, e.Message);
+              Log("HandleClipCompletion", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, e.Message);
           }
       }
 
@@ -711,14 +711,14 @@ namespace Sybenex.Services.RenderingManager
                       eventMsg.eventParam1 = RenderingEventID.RenderingEventID_RENDER_ERROR.ToString();
                       eventMsg.message = "Clip writing timed out. Failed to Retrieve Recording.";
                       eventMsg.sourceID = m_ClipWriterID;
-                      SybenexXmlSerializeHelper.SerializeToXmlString(eventMsg, ref m_strEventMsg);
+                      TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref m_strEventMsg);
                       OnRMClipWriterEvent(m_strEventMsg);
                   }
               }
           }
           catch (Exception e)
           {
-              Log("HandleClipTimeOut", SYBENEX_LOG_TYPE.SYBENEX_LOG_TYPE_EVENT, e.Message);
+              Log("HandleClipTimeOut", TRINITY_LOG_TYPE.TRINITY_LOG_TYPE_EVENT, e.Message);
           }
       }   
   }
