@@ -1,7 +1,7 @@
 // Stand-in for the COM interop library TrinityRenderingAdapterLib (the DirectShow rendering adapter
 // and the clip writer): interfaces and structs as the library calls them. The creatable classes
 // are in TrinityRenderingAdapterClass.cs and TrinityClipWriterClass.cs.
-using Trinity.Common.Types;
+using Trinity.Runtime.Rendering.Types;
 using Trinity.ServiceAgent.Types.XML;
 
 namespace TrinityRenderingAdapterLib
@@ -22,14 +22,6 @@ namespace TrinityRenderingAdapterLib
     {
     }
 
-    public struct _NormalizedRect
-    {
-        public float fLeft;
-        public float fTop;
-        public float fWidth;
-        public float fHeight;
-    }
-
     public struct _QuadModePTZValues
     {
         public float pan1, pan2, pan3, pan4;
@@ -45,21 +37,6 @@ namespace TrinityRenderingAdapterLib
         public string RPL;
         public int bHasQuadValues;
         public _QuadModePTZValues QuadValues;
-    }
-
-    public struct _DigitalPTZConfiguration
-    {
-        public enumPTZOperation ptzOperation;
-        public _NormalizedRect normalizedRect;
-        public int nSpeed;
-    }
-
-    public struct _ColorCorrection
-    {
-        public int bBlur, bSharpness, bDeinterlacingFlag, bEnable, bReset;
-        public float nBrightness, nContrast, nSaturation, nHue;
-        public int nDeinterOption;
-        public _NormalizedRect RoiRect;
     }
 
     public struct _AdapterCapabilities
@@ -81,23 +58,6 @@ namespace TrinityRenderingAdapterLib
         public int biYPelsPerMeter;
         public uint biClrUsed;
         public uint biClrImportant;
-    }
-
-    public struct _TextProperty
-    {
-        public int Color;
-        public short DisplayFlag;
-        public string Fontname;
-        public int FontSize;
-        public int PosX;
-        public int PosY;
-        public string Text;
-        public int FontStyle;
-        public uint Identity;
-        public short bFill;
-        public int eGdiObject;
-        public int eGeomType;
-        public _NormalizedRect rRect;
     }
 
     public interface VMRFrame

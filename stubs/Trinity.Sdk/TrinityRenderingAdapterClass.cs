@@ -1,6 +1,8 @@
 // Stand-in for the COM class TrinityRenderingAdapterLib.TrinityRenderingAdapterClass, the
 // DirectShow rendering adapter that draws a stream into a window. Nothing is drawn: it hands out
 // itself as stream sink and renderer initializer so the library's code can run.
+using Trinity.Runtime.Rendering.Types;
+
 namespace TrinityRenderingAdapterLib
 {
     public class TrinityRenderingAdapterClass : ITrinityRenderingAdapter, IStreamSink, IRendererInitializer
