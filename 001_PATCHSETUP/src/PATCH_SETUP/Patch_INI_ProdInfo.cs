@@ -148,7 +148,7 @@ namespace Patch_Setup
                         {
                             if (iRetVal == 1)
                             {
-                                iRetVal = Patch_INI_Info.Read_INI("RegistryEntries", "RegistryKeyPath", strINIPath, ref Constants.REGKEY_CALVARA);
+                                iRetVal = Patch_INI_Info.Read_INI("RegistryEntries", "RegistryKeyPath", strINIPath, ref Constants.REGKEY_MAXPRO);
                             }
                             if (iRetVal == 1)
                             {
@@ -227,7 +227,7 @@ namespace Patch_Setup
                 Patch_LogFile.Write("\t\tTake Bacup of About Box Xml Files - " + strINIBackupAboutBoxXmlFiles);
                 Patch_LogFile.Write("\t\tPatches Required           - " + strINIPatchesRequired);
                 Patch_LogFile.Write("\t\tShowWarningMsgForWindowsUpdates  - " + strINIShowWarningMsgForWinUpdates);
-                Patch_LogFile.Write("\n\tRegistry location for reading registry values is - " + Constants.REGKEY_CALVARA);
+                Patch_LogFile.Write("\n\tRegistry location for reading registry values is - " + Constants.REGKEY_MAXPRO);
                 Patch_LogFile.Write("\t\tInstall Dir Entry\t\t\t- " + Constants.REGKEY_INSTALLDIR);
                 Patch_LogFile.Write("\t\tProduct Version Entry\t\t- " + Constants.REGKEY_PRODUCTVERSION);
                 Patch_LogFile.Write("\t\tRelease Number\t            - " + strINIReleaseNumber);

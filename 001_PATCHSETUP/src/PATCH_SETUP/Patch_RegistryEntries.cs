@@ -14,7 +14,7 @@ namespace Patch_Setup
 		
 		public static int Read()
 		{
-			int iRetVal = Constants.SUCCESS;
+			int iRetVal = Constants.STATE_SUCCESS;
 
 			try
 			{
@@ -39,7 +39,7 @@ namespace Patch_Setup
 					RegistryKey RegKey_MaxPro = Registry.LocalMachine.OpenSubKey(Constants.REGKEY_MAXPRO);
 					if (RegKey_MaxPro == null)
 					{
-						iRetVal = Constants.FAILURE;
+						iRetVal = Constants.STATE_FAILURE;
 						MessageBox.Show("Failed to get the registry key - " + Constants.REGKEY_MAXPRO,
 							Patch_Setup.MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
@@ -61,7 +61,7 @@ namespace Patch_Setup
 						RegKey_Client_MaxPro = Registry.LocalMachine.OpenSubKey(Constants.REGKEY_MAXPRO + "\\Client");
 
 						// InstallDir
-						if (iRetVal == Constants.SUCCESS)
+						if (iRetVal == Constants.STATE_SUCCESS)
 						{
 							if ("InstallDirValueName".ToUpper() != "NONE")
 							{
@@ -105,7 +105,7 @@ namespace Patch_Setup
 									strReg_ClientInstDir == "@@REGISTRYFail@@" &&
 									strReg_FrameworkInstDir == "@@REGISTRYFail@@")
 								{
-									iRetVal = Constants.FAILURE;
+									iRetVal = Constants.STATE_FAILURE;
 									MessageBox.Show("Failed to get the base application's information." + 
 										"Please install the base application before installing the patch.",
 										Patch_Setup.MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -134,7 +134,7 @@ namespace Patch_Setup
 						}
 
 						// Product Version
-						if (iRetVal == Constants.SUCCESS)
+						if (iRetVal == Constants.STATE_SUCCESS)
 						{
 							if ("Version".ToUpper() != "NONE")
 							{
@@ -156,7 +156,7 @@ namespace Patch_Setup
 								// If Key is not found, show error message
 								if (strReg_ProdVersion == "@@REGISTRYFail@@")
 								{
-									iRetVal = Constants.FAILURE;
+									iRetVal = Constants.STATE_FAILURE;
 									MessageBox.Show("Failed to read the registry entry - " + Constants.REGKEY_PRODUCTVERSION,
 										Patch_Setup.MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								}
@@ -176,7 +176,7 @@ namespace Patch_Setup
 						}
 
 						// Determine whether it is server, client or shell
-						if (iRetVal == Constants.SUCCESS)
+						if (iRetVal == Constants.STATE_SUCCESS)
 						{
 							if (RegKey_Server_MaxPro != null && RegKey_Shell_MaxPro != null)
 								strReg_ProdKey = "ALL";
@@ -189,7 +189,7 @@ namespace Patch_Setup
 						}
 
 						// DataBase Server & Camera Server Installation
-						if (iRetVal == Constants.SUCCESS)
+						if (iRetVal == Constants.STATE_SUCCESS)
 						{
 							// Check for DVM only
 							if (RegKey_Server_MaxPro != null && Patch_INI_ProdInfo.strINIProductType == "DVM")
@@ -199,7 +199,7 @@ namespace Patch_Setup
 
 								if (strReg_DBServer == "@@REGISTRYFail@@")
 								{
-									iRetVal = Constants.FAILURE;
+									iRetVal = Constants.STATE_FAILURE;
 									MessageBox.Show("Failed to read the registry entry - Install_DatabaseServer",
 										Patch_Setup.MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								}
@@ -209,7 +209,7 @@ namespace Patch_Setup
 
 								if (strReg_CameraServer == "@@REGISTRYFail@@")
 								{
-									iRetVal = Constants.FAILURE;
+									iRetVal = Constants.STATE_FAILURE;
 									MessageBox.Show("Failed to read the registry entry - Install_CameraServer",
 										Patch_Setup.MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								}
@@ -271,7 +271,7 @@ namespace Patch_Setup
 
 		public static int Log_Registry_Entries()
 		{
-			int iRetVal = Constants.SUCCESS;
+			int iRetVal = Constants.STATE_SUCCESS;
 
 			try
 			{

@@ -9,7 +9,7 @@ namespace Patch_Setup
 		// This function creates the Install & UnInstall Registry
 		public static int CreateRestart_InstallRegistry() 
 		{
-			int iRetVal = Constants.SUCCESS;
+			int iRetVal = Constants.STATE_SUCCESS;
 			RegistryKey RegKey_CreateRestart = null;
 
 			Patch_LogFile.Write("");
@@ -59,7 +59,7 @@ namespace Patch_Setup
 		// Creates the Uninstall Registry Keys
 		public static int CreateRestart_UnInstallRegistry() 
 		{
-			int iRetVal = Constants.SUCCESS;
+			int iRetVal = Constants.STATE_SUCCESS;
 			RegistryKey RegKey_CreateRestart = null;
 
 			Patch_LogFile.Write("");
@@ -105,7 +105,7 @@ namespace Patch_Setup
 		// This method Reads the values from Registry
 		public static int GetRegistryValue(string RegKey, string RegEntry, ref string Value) 
 		{
-			int iRetVal = Constants.SUCCESS;
+			int iRetVal = Constants.STATE_SUCCESS;
 			RegistryKey RegKey_Restart = null;
 
 			try 
@@ -131,7 +131,7 @@ namespace Patch_Setup
 
 		public static int GetRegistryValue(string RegKey, string RegEntry, ref int Value) 
 		{
-			int iRetVal = Constants.SUCCESS;
+			int iRetVal = Constants.STATE_SUCCESS;
 			RegistryKey RegKey_Restart = null;
 
 			try 
@@ -158,7 +158,7 @@ namespace Patch_Setup
 		// This method Sets the value in the Registry
 		public static int SetRegistryValue(string RegKey, string RegEntry, string Value) 
 		{
-			int iRetVal = Constants.SUCCESS;
+			int iRetVal = Constants.STATE_SUCCESS;
 			RegistryKey RegKey_Restart = null;
 
 			try 
@@ -191,7 +191,7 @@ namespace Patch_Setup
 
 		public static int SetRegistryValue(string RegKey, string RegEntry, int Value) 
 		{
-			int iRetVal = Constants.SUCCESS;
+			int iRetVal = Constants.STATE_SUCCESS;
 			RegistryKey RegKey_Restart = null;
 
 			try 

@@ -14,7 +14,7 @@ namespace Patch_Setup
         public int Get_GacInfo(string[] OldFilesList, string[] NewFilesList, string InstallType)
         {
 
-            int retVal = Constants.TRUE;
+            int retVal = Constants.STATE_SUCCESS;
             int nCounter = 0;
             int nFileCount = 0;
             int nBarValue = 0;
@@ -33,7 +33,7 @@ namespace Patch_Setup
 
             try
             {
-                if (retVal == Constants.TRUE)
+                if (retVal == Constants.STATE_SUCCESS)
                 // check file exists
                 {
                     Patch_LogFile.Write("\t\tOpening Actions.xml File - " + Constants.ACTIONS_FILE_PATH);
@@ -52,7 +52,7 @@ namespace Patch_Setup
                             ProgressBar.ProgressBar_Tab(ref nFileCount, nodeGacfiles.Count);
                             ProgressBar.Initialize_ProgressBar(nodeGacfiles.Count);
 
-                            for (nCounter = 0; nCounter < nodeGacfiles.Count && retVal == Constants.TRUE; nCounter++)
+                            for (nCounter = 0; nCounter < nodeGacfiles.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
                                 if ((nCounter % nFileCount) == 0)
                                     ProgressBar.Increament_ProgressBar(nFileCount, nodeGacfiles[nCounter].Value, "Registering to GAC");
@@ -112,7 +112,7 @@ namespace Patch_Setup
                                                 retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value.ToString());
                                                 retVal = GAC_Install.AddAssemblyToGAC(strFullPath);   //AddAssemblyToGAC
                                             }
-                                            if (retVal == Constants.TRUE)
+                                            if (retVal == Constants.STATE_SUCCESS)
                                                 Patch_LogFile.Write("\t\tGAC - Registration finished for " + strFullPath);
                                             else
                                                 break;
@@ -123,7 +123,7 @@ namespace Patch_Setup
                                             {
                                                 retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value.ToString());
                                                 retVal = GAC_Install.AddAssemblyToGAC(strFullPath);   //AddAssemblyToGAC
-                                                if (retVal == Constants.TRUE)
+                                                if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tGAC - Registration finished for restored file" + strFullPath);
                                                 else
                                                     break;
@@ -131,7 +131,7 @@ namespace Patch_Setup
                                             else
                                             {
                                                 retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value.ToString());
-                                                if (retVal == Constants.TRUE)
+                                                if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tGAC - UnRegistration finished for " + strFullPath);
                                                 else
                                                     break;
@@ -141,7 +141,7 @@ namespace Patch_Setup
                                     }
                                     else
                                     {
-                                        retVal = Constants.FALSE;
+                                        retVal = Constants.STATE_FAILURE;
                                         System.Windows.Forms.MessageBox.Show(strFullPath + " file not exists", Patch_Setup.MSG_CAPTION, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                                         break;
                                     }
@@ -175,7 +175,7 @@ namespace Patch_Setup
 
         public int Get_RegasmInfo(string[] OldFilesList, string[] NewFilesList, string InstallType)
         {
-            int retVal = Constants.TRUE;
+            int retVal = Constants.STATE_SUCCESS;
             int nCounter = 0;
             int nFileCount = 0;
             int nBarValue = 0;
@@ -198,7 +198,7 @@ namespace Patch_Setup
 
             try
             {
-                if (retVal == Constants.TRUE)
+                if (retVal == Constants.STATE_SUCCESS)
                 // check file exists
                 {
                     Patch_LogFile.Write("\t\tOpening Actions.xml File - " + Constants.ACTIONS_FILE_PATH);
@@ -218,7 +218,7 @@ namespace Patch_Setup
                             ProgressBar.ProgressBar_Tab(ref nFileCount, nodeRegfiles.Count);
                             ProgressBar.Initialize_ProgressBar(nodeRegfiles.Count);
 
-                            for (nCounter = 0; nCounter < nodeRegfiles.Count && retVal == Constants.TRUE; nCounter++)
+                            for (nCounter = 0; nCounter < nodeRegfiles.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
 
                                 if ((nCounter % nFileCount) == 0)
@@ -277,7 +277,7 @@ namespace Patch_Setup
                                         if (InstallType == "install")
                                         {
                                             retVal = objPatchMisc.Shell_Execute(strFullRegPath + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value.ToString() + "\\regasm.exe", strRegasmPara + " /s " + "\"" + strFullPath + "\"", "");
-                                            if (retVal == Constants.TRUE)
+                                            if (retVal == Constants.STATE_SUCCESS)
                                                 Patch_LogFile.Write("\t\tREGASM - Registration finished for " + strFullPath);
                                             else
                                                 break;
@@ -287,7 +287,7 @@ namespace Patch_Setup
                                             if (!bIfNewFile)
                                             {
                                                 retVal = objPatchMisc.Shell_Execute(strFullRegPath + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value.ToString() + "\\regasm.exe", strRegasmPara + " /s " + "\"" + strFullPath + "\"", "");
-                                                if (retVal == Constants.TRUE)
+                                                if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tREGASM - Registration finished for restored file" + strFullPath);
                                                 else
                                                     break;
@@ -295,7 +295,7 @@ namespace Patch_Setup
                                             else
                                             {
                                                 retVal = objPatchMisc.Shell_Execute(strFullRegPath + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value.ToString() + "\\regasm.exe", "/u /s " + "\"" + strFullPath + "\"", "");
-                                                if (retVal == Constants.TRUE)
+                                                if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tREGASM - UnRegistration finished for " + strFullPath);
                                                 else
                                                     break;
@@ -304,7 +304,7 @@ namespace Patch_Setup
                                     }
                                     else
                                     {
-                                        retVal = Constants.FALSE;
+                                        retVal = Constants.STATE_FAILURE;
                                         System.Windows.Forms.MessageBox.Show(strFullPath + " file not exists", Patch_Setup.MSG_CAPTION, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                                         break;
                                     }
@@ -337,7 +337,7 @@ namespace Patch_Setup
         }
         public int Get_Regsvr32Info(string[] OldFilesList, string[] NewFilesList, string InstallType)
         {
-            int retVal = Constants.TRUE;
+            int retVal = Constants.STATE_SUCCESS;
             int nCounter = 0;
             int nFileCount = 0;
             int nBarValue = 0;
@@ -355,7 +355,7 @@ namespace Patch_Setup
 
             try
             {
-                if (retVal == Constants.TRUE)
+                if (retVal == Constants.STATE_SUCCESS)
                 // check file exists
                 {
                     Patch_LogFile.Write("\t\tOpening Actions.xml File - " + Constants.ACTIONS_FILE_PATH);
@@ -373,7 +373,7 @@ namespace Patch_Setup
                             ProgressBar.ProgressBar_Tab(ref nFileCount, nodeRegsvr.Count);
                             ProgressBar.Initialize_ProgressBar(nodeRegsvr.Count);
 
-                            for (nCounter = 0; nCounter < nodeRegsvr.Count && retVal == Constants.TRUE; nCounter++)
+                            for (nCounter = 0; nCounter < nodeRegsvr.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
                                 if ((nCounter % nFileCount) == 0)
                                     ProgressBar.Increament_ProgressBar(nFileCount, nodeRegsvr[nCounter].Value, "REGSVR32 registration");
@@ -423,7 +423,7 @@ namespace Patch_Setup
                                         if (InstallType == "install")
                                         {
                                             retVal = objPatchMisc.Shell_Execute("regsvr32.exe", "/s " + "\"" + strFullPath + "\"", "");
-                                            if (retVal == Constants.TRUE)
+                                            if (retVal == Constants.STATE_SUCCESS)
                                                 Patch_LogFile.Write("\t\tREGSVR32 - Registration finished for " + strFullPath);
                                             else
                                                 break;
@@ -433,7 +433,7 @@ namespace Patch_Setup
                                             if (!bIfNewFile)
                                             {
                                                 retVal = objPatchMisc.Shell_Execute("regsvr32.exe", "/s " + "\"" + strFullPath + "\"", "");
-                                                if (retVal == Constants.TRUE)
+                                                if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tREGSVR32 - Registration finished for " + strFullPath);
                                                 else
                                                     break;
@@ -442,7 +442,7 @@ namespace Patch_Setup
                                             {
 
                                                 retVal = objPatchMisc.Shell_Execute("regsvr32.exe", " /u /s " + "\"" + strFullPath + "\"", "");
-                                                if (retVal == Constants.TRUE)
+                                                if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tREGSVR32 - Unregistration finished for " + strFullPath);
                                                 else
                                                     break;
@@ -451,7 +451,7 @@ namespace Patch_Setup
                                     }
                                     else
                                     {
-                                        retVal = Constants.FALSE;
+                                        retVal = Constants.STATE_FAILURE;
                                         System.Windows.Forms.MessageBox.Show(strFullPath + " file not exists", Patch_Setup.MSG_CAPTION, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                                         break;
                                     }
@@ -486,7 +486,7 @@ namespace Patch_Setup
         public int Get_INI_ProductInfo()
         {
 
-            int retVal = Constants.TRUE;
+            int retVal = Constants.STATE_SUCCESS;
 
 
             Patch_LogFile.Write("");
@@ -494,7 +494,7 @@ namespace Patch_Setup
             try
             {
 
-                if (retVal == Constants.TRUE)
+                if (retVal == Constants.STATE_SUCCESS)
                 {
                     Patch_LogFile.Write(Patch_RegistryEntries.strReg_ProdKey);
                     Patch_LogFile.Write(Patch_INI_ProdInfo.strINIProductsApplicable);

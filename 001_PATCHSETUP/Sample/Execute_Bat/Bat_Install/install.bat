@@ -1,0 +1,2 @@
+#!/bin/sh
+echo "install.bat $*" >> "$SystemDrive/tool_calls.log"
