@@ -57,7 +57,7 @@ namespace Patch_Setup
                 {
                     while ((path = objReaderOldFile.ReadLine()) != null)
                     {
-                        strOldFiles[indx] = path;
+                        strOldFiles[indx] = path.Replace('/', '\\');
                         indx++;
                     }
                     objReaderOldFile.Close();
@@ -67,7 +67,7 @@ namespace Patch_Setup
                 {
                     while ((path = objReaderNewFile.ReadLine()) != null)
                     {
-                        strNewFiles[indx] = path;
+                        strNewFiles[indx] = path.Replace('/', '\\');
                         indx++;
                     }
                     objReaderNewFile.Close();

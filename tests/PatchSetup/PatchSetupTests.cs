@@ -1,5 +1,8 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 using Setup = Patch_Setup;
 
@@ -7,7 +10,13 @@ using Setup = Patch_Setup;
 [Collection("Patch_Setup")]
 public class PatchSetupTests
 {
+    // where Patch_INI_Info looks: beside the running exe, here the test host
     static readonly string PatchContents = Path.Combine(Application.StartupPath, "Patch_Contents");
+
+    static PatchSetupTests()
+    {
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "patch_setup_registry_" + Guid.NewGuid().ToString("N")));
+    }
 
     public PatchSetupTests()
     {
@@ -15,13 +24,13 @@ public class PatchSetupTests
         Setup.Patch_Setup.strSetup_InstTypeArg = Setup.Constants.INST_SILENT_ARG;
     }
 
-    static string Ini(string productInfo)
+    public static string Ini(string productInfo)
     {
         return "[ProductInfo]\n" + productInfo +
             "\n[RegistryEntries]\nRegistryKeyPath=SOFTWARE\\Example\\Product\nInstallDirValueName=InstallDir\nInstalledVersion=Version\n";
     }
 
-    const string ProductInfo = "ProductName=Test_Patch\nProductsApplicable=ALL\nRelease=R9\nVersion=2.0.0.0\nRevision=3\nUpdateNo=4\n" +
+    public const string ProductInfo = "ProductName=Test_Patch\nProductsApplicable=ALL\nRelease=R9\nVersion=2.0.0.0\nRevision=3\nUpdateNo=4\n" +
         "UnInstallExeName=Patch_Setup\nGUICaption=Test Caption\nTimeRequires=1\nAddRemoveDisplayName=Test Patch\nAbsoluteInstallPath=NONE\n" +
         "MediaValidationFileType=TEXT\nRebootRequired=NO\nRebootRequiredDuringUninstall=NO\nDatabaseBackupPromptRequired=NO\n" +
         "AddReleaseTableEntry=NO\nProductType=VMS\nUninstallPreviousPatches=NO\nTakeBackupOfAboutBoxXmlFiles=NO\nPatchesRequired=NONE\n" +
@@ -43,6 +52,7 @@ public class PatchSetupTests
 
         File.WriteAllText(ini, Ini(ProductInfo.Replace("UpdateNo=4\n", "")));
         Assert.Equal(0, Setup.Patch_INI_ProdInfo.Get_INI_ProdInfo());
+        Directory.Delete(PatchContents, true);
     }
 
     [Fact]
@@ -57,5 +67,123 @@ public class PatchSetupTests
 
         Setup.Patch_Misc.Replace_Dir_PlaceHolders("[CLIENT]\\bin\\a.dll", ref result);
         Assert.Equal("", result);
+    }
+
+    // Closes the dialogs that the code itself shows while the test waits in them
+    static Timer Close_Dialogs()
+    {
+        Timer timer = new Timer { Interval = 300 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                form.Close();
+        };
+        timer.Start();
+        return timer;
+    }
+
+    [Fact]
+    public void Install_job_replaces_backs_up_copies_registers_and_records_the_patch()
+    {
+        PatchSetupJob job = new PatchSetupJob();
+        string setup = job.Patch("setup", "Test_Patch", "4", "echo install.bat >> \"$SystemDrive/tool_calls.log\"");
+
+        job.Setup(setup, "/is");
+
+        Assert.Equal("patched by Test_Patch", job.Read("product/bin/product.dll"));
+        Assert.Equal("product.dll 1.0.0.0\n", File.ReadAllText(Path.Combine(job.Backup("4"), "[SERVER]/bin/product.dll")));
+        Assert.Equal("new of Test_Patch", job.Read("product/bin/patch.dll"));
+        Assert.True(Directory.Exists(Path.Combine(job.Product, "lib")));
+        Assert.Contains("<File1 FilePath=\"[SERVER]/bin/product.dll\"", File.ReadAllText(Path.Combine(job.Backup("4"), "XML_Old.xml")));
+        Assert.Contains("<New_File_Count>2</New_File_Count>", File.ReadAllText(Path.Combine(job.Backup("4"), "XML_New.xml")));
+        Assert.True(File.Exists(Path.Combine(job.Backup("4"), "Patch_Setup.exe")));
+        Assert.True(File.Exists(Path.Combine(job.Backup("4"), "Patch_Contents/Patch_Install.ini")));
+        Assert.Contains("PatchName=\"Test_Patch\"", File.ReadAllText(Path.Combine(job.Npdf, "PatchInfo.xml")));
+        Assert.Contains("<string>Test_Patch</string>", job.Read("registry/LocalMachine/software/example/product/values.xml"));
+        Assert.Contains("gacutil.exe /if " + job.Product + "\\bin\\patch.dll", job.ToolCalls());
+        Assert.Contains("install.bat", job.ToolCalls());
+    }
+
+    [Fact]
+    public void CheckWhetherFileHastobeReplaced_by_overwrite_version_or_date()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "patch_setup_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        string actions = Path.Combine(dir, "Actions.xml"), existing = Path.Combine(dir, "existing.dll"), text = Path.Combine(dir, "new.txt");
+        File.WriteAllText(actions, PatchSetupJob.Actions);
+        Setup.Constants.ACTIONS_FILE_PATH = actions;
+        File.WriteAllText(existing, "old");
+        File.WriteAllText(text, "new");
+        bool replace = false;
+
+        // Overwrite="1" in Actions.xml, whatever the versions and dates
+        File.Copy(text, Path.Combine(dir, "product.dll"));
+        File.SetLastWriteTime(Path.Combine(dir, "product.dll"), DateTime.Now.AddDays(-1));
+        Assert.Equal(1, Setup.Patch_Install.CheckWhetherFileHastobeReplaced(existing, Path.Combine(dir, "product.dll"), ref replace));
+        Assert.True(replace);
+
+        // a higher file version (xunit.assert.dll 2.x against an unversioned file)
+        Setup.Patch_Install.CheckWhetherFileHastobeReplaced(existing, Path.Combine(PatchSetupJob.Bin, "xunit.assert.dll"), ref replace);
+        Assert.True(replace);
+
+        // the same version, newer date
+        File.SetLastWriteTime(text, DateTime.Now.AddDays(1));
+        Setup.Patch_Install.CheckWhetherFileHastobeReplaced(existing, text, ref replace);
+        Assert.True(replace);
+
+        // none: the same version, older date
+        File.SetLastWriteTime(text, DateTime.Now.AddDays(-2));
+        Setup.Patch_Install.CheckWhetherFileHastobeReplaced(existing, text, ref replace);
+        Assert.False(replace);
+    }
+
+    [Fact]
+    public void Create_Old_New_FNC_FileLists_sorts_the_patch_files()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "patch_setup_" + Guid.NewGuid().ToString("N"));
+        string contents = Path.Combine(dir, "setup/Patch_Contents"), product = Path.Combine(dir, "product");
+        Directory.CreateDirectory(Path.Combine(contents, "[SERVER]/bin"));
+        Directory.CreateDirectory(Path.Combine(contents, "[CLIENT]"));
+        Directory.CreateDirectory(Path.Combine(product, "bin"));
+        File.WriteAllText(Path.Combine(contents, "Actions.xml"), PatchSetupJob.Actions);
+        File.WriteAllText(Path.Combine(contents, "[SERVER]/bin/product.dll"), "patched");
+        File.WriteAllText(Path.Combine(contents, "[SERVER]/bin/patch.dll"), "new");
+        File.WriteAllText(Path.Combine(contents, "[SERVER]/bin/old.txt"), "older than installed");
+        File.SetLastWriteTime(Path.Combine(contents, "[SERVER]/bin/old.txt"), DateTime.Now.AddDays(-1));
+        File.WriteAllText(Path.Combine(contents, "[CLIENT]/shell.dll"), "client not installed");
+        File.WriteAllText(Path.Combine(product, "bin/product.dll"), "installed");
+        File.WriteAllText(Path.Combine(product, "bin/old.txt"), "installed");
+        Setup.Constants.PATH_UPTO_EXE = Path.Combine(dir, "setup") + "/";
+        Setup.Constants.ACTIONS_FILE_PATH = Path.Combine(contents, "Actions.xml");
+        Setup.Constants.PATCH_LOG_PATH = Path.Combine(dir, "logs");
+        Setup.Constants.PATCH_OLDFILE_TXT = "Old.txt";
+        Setup.Constants.PATCH_NEWFILE_TXT = "New.txt";
+        Setup.Constants.PATCH_FNCFILE_TXT = "FNC.txt";
+        Setup.Patch_INI_ProdInfo.strINIProductsApplicable = "ALL";
+        Setup.Patch_RegistryEntries.strDestinationPath = "/";
+        Setup.Patch_RegistryEntries.strReg_ServerInstDir = product;
+        Setup.Patch_RegistryEntries.strReg_ClientInstDir = null;
+        Setup.Patch_Setup.objTemplate = new Setup.Patch_Template();
+
+        Assert.Equal(1, new Setup.Patch_Install().Create_Old_New_FNC_FileLists());
+
+        Assert.Equal(new[] { "[SERVER]/bin/product.dll" }, File.ReadAllLines(Path.Combine(dir, "logs/Old.txt")));
+        Assert.Equal(new[] { "[SERVER]/bin/patch.dll" }, File.ReadAllLines(Path.Combine(dir, "logs/New.txt")));
+        Assert.Equal(new[] { "[SERVER]/bin/old.txt" }, File.ReadAllLines(Path.Combine(dir, "logs/FNC.txt")));
+    }
+
+    [Fact]
+    public void CheckWhetherReqPatchesInstalled_refuses_while_a_required_patch_is_missing()
+    {
+        Setup.Constants.REGKEY_MAXPRO = "SOFTWARE\\Example\\Required";
+        Setup.Patch_INI_ProdInfo.strINIPatchesRequired = "Patch_A;Patch_B";
+        RegistryKey key = Registry.LocalMachine.CreateSubKey(Setup.Constants.REGKEY_MAXPRO);
+
+        key.SetValue("PatchesInstalled", new[] { "Patch_A" }, RegistryValueKind.MultiString);
+        using (Close_Dialogs())
+            Assert.Equal(0, Setup.Patch_Install.CheckWhetherReqPatchesInstalled());
+
+        key.SetValue("PatchesInstalled", new[] { "Patch_A", "Patch_B" }, RegistryValueKind.MultiString);
+        Assert.Equal(1, Setup.Patch_Install.CheckWhetherReqPatchesInstalled());
     }
 }

@@ -63,7 +63,7 @@ namespace Patch_Setup
 						// InstallDir
 						if (iRetVal == Constants.STATE_SUCCESS)
 						{
-							if ("InstallDirValueName".ToUpper() != "NONE")
+							if (Constants.REGKEY_INSTALLDIR.ToUpper() != "NONE")
 							{
 								if (RegKey_Server_MaxPro != null)
 								{
@@ -111,7 +111,7 @@ namespace Patch_Setup
 										Patch_Setup.MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								}
 
-								strReg_InstDrive = strReg_InstDrive.Substring(0, strReg_InstDrive.Length - 1);
+								strReg_InstDrive = strReg_InstDrive.TrimEnd('\\');
 								strDestinationPath = strReg_InstDrive;
 							}
 							// Otherwise default to the System Drive
@@ -136,7 +136,7 @@ namespace Patch_Setup
 						// Product Version
 						if (iRetVal == Constants.STATE_SUCCESS)
 						{
-							if ("Version".ToUpper() != "NONE")
+							if (Constants.REGKEY_PRODUCTVERSION.ToUpper() != "NONE")
 							{
 								// read server version
 								if (RegKey_Server_MaxPro != null)
@@ -254,7 +254,7 @@ namespace Patch_Setup
 							}
 
 							strReg_InstDrive = Path.GetPathRoot(sInstallPath);
-							strReg_InstDrive = strReg_InstDrive.Substring(0, strReg_InstDrive.Length - 1);
+							strReg_InstDrive = strReg_InstDrive.TrimEnd('\\');
 							strDestinationPath = strReg_InstDrive;
 							strReg_ProdKey = "ALL";
 						} // end of - if (Patch_INI_ProdInfo.strINIProductType == "IDM")
