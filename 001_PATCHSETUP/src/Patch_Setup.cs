@@ -50,6 +50,16 @@ namespace Patch_Setup
                         Application.Run(objTemplate);
                     }
                 }
+                else if (strSetup_InstTypeArg == Constants.UNINSTALL_ARG)
+                {
+                    if (result == 1)
+                        result = new Patch_Uninstall().CheckWhetherlatestPatchisUninstalling();
+                    if (result == 1)
+                    {
+                        objTemplate.lblMessage.Text = Constants.MSG_WELCOME_UNINSTALL1 + Patch_INI_ProdInfo.strINIProductName + Constants.MSG_WELCOME_UNINSTALL2;
+                        Application.Run(objTemplate);
+                    }
+                }
                 else
                 {
                     Run_Job();
@@ -64,6 +74,8 @@ namespace Patch_Setup
 
             if (strSetup_InstTypeArg == Constants.INSTALL_ARG || strSetup_InstTypeArg == Constants.INST_SILENT_ARG)
                 result = Install();
+            else if (strSetup_InstTypeArg == Constants.UNINSTALL_ARG || strSetup_InstTypeArg == Constants.UNINST_SILENT_ARG)
+                result = UnInstall();
 
             return result;
         }
@@ -142,6 +154,53 @@ namespace Patch_Setup
             {
                 objTemplate.lblMessage.Text = Patch_INI_ProdInfo.strINIProductName + Constants.MSG_ABORT_INSTALL;
             }
+            Patch_LogFile.Write("");
+            Patch_LogFile.Write(objTemplate.lblMessage.Text);
+            return result;
+        }
+
+        // The uninstall job, run from the copy of the setup in BACKUP_PATH: the steps of Patch_Uninstall in their order
+        public static int UnInstall()
+        {
+            int result = Constants.STATE_SUCCESS;
+            Patch_Uninstall objUninstall = new Patch_Uninstall();
+
+            objTemplate.lblMessage.Text = Constants.MSG_PROGRESS_UNINSTALL1 + Patch_INI_ProdInfo.strINIProductName + Constants.MSG_PROGRESS_UNINSTALL2;
+            ProgressBar.Initialize_ProgressBar(100);
+
+            if (strSetup_InstTypeArg == Constants.UNINST_SILENT_ARG)
+                result = objUninstall.CheckWhetherlatestPatchisUninstalling();
+            if (result == 1)
+                result = Restart.CreateRestart_UnInstallRegistry();
+            if (result == 1)
+                result = Stop_Services_And_Processes();
+            if (result == 1)
+                result = BatFiles_Execution.UnInstall_Bat_Execute();
+            if (result == 1)
+                result = objUninstall.Restore_Files();
+            if (result == 1)
+                result = new Patch_Install().Handling_Files_Registration("uninstall");
+            if (result == 1)
+                result = objUninstall.Delete_Files();
+            if (result == 1)
+                result = objUninstall.Restore_Backup_Of_AboutBox_Xml_Files();
+            if (result == 1)
+                result = objUninstall.RemovePatchEntryinXml();
+            if (result == 1)
+                result = objUninstall.RemovePatchEntryfromRegistry();
+            if (result == 1)
+                result = objUninstall.Remove_BackupFiles();
+            if (result == 1)
+                result = Patch_Uninstall.Remove_Left_Over_Files();
+            if (result == 1)
+                result = Patch_Services.Start_Services();
+            if (result == 1)
+                result = Restart.SetRegistryValue(Constants.REGKEY_RESTART_UNINST, Constants.REGKEY_UNINSTALLED, Constants.PATCH_UNINSTALLED);
+
+            if (result == 1)
+                objTemplate.lblMessage.Text = Patch_INI_ProdInfo.strINIProductName + Constants.MSG_FINISH_UNINSTALL;
+            else
+                objTemplate.lblMessage.Text = Patch_INI_ProdInfo.strINIProductName + Constants.MSG_ABORT_UNINSTALL;
             Patch_LogFile.Write("");
             Patch_LogFile.Write(objTemplate.lblMessage.Text);
             return result;

@@ -186,4 +186,55 @@ public class PatchSetupTests
         key.SetValue("PatchesInstalled", new[] { "Patch_A", "Patch_B" }, RegistryValueKind.MultiString);
         Assert.Equal(1, Setup.Patch_Install.CheckWhetherReqPatchesInstalled());
     }
+
+    static void Assert_Product_As_Before(PatchSetupJob job)
+    {
+        Assert.Equal("product.dll 1.0.0.0\n", job.Read("product/bin/product.dll"));
+        Assert.False(File.Exists(Path.Combine(job.Product, "bin/patch.dll")));
+        Assert.False(Directory.Exists(Path.Combine(job.Product, "lib")));
+    }
+
+    [Fact]
+    public void Uninstall_job_puts_the_product_back_after_a_silent_install()
+    {
+        PatchSetupJob job = new PatchSetupJob();
+        job.Setup(job.Patch("setup", "Test_Patch", "4", "exit 0"), "/is");
+
+        job.Setup(job.Backup("4"), "/us");
+
+        Assert_Product_As_Before(job);
+        Assert.DoesNotContain("Test_Patch", File.ReadAllText(Path.Combine(job.Npdf, "PatchInfo.xml")));
+        Assert.DoesNotContain("<string>Test_Patch</string>", job.Read("registry/LocalMachine/software/example/product/values.xml"));
+        Assert.False(File.Exists(Path.Combine(job.Backup("4"), "XML_Old.xml")));
+    }
+
+    [Fact]
+    public void Failed_install_is_rolled_back()
+    {
+        PatchSetupJob job = new PatchSetupJob();
+
+        job.Setup(job.Patch("setup", "Test_Patch", "4", "exit 1"), "/is");
+
+        Assert_Product_As_Before(job);
+        Assert.False(File.Exists(Path.Combine(job.Npdf, "PatchInfo.xml")));
+    }
+
+    [Fact]
+    public void CheckWhetherlatestPatchisUninstalling_refuses_an_older_patch()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "patch_setup_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "PatchInfo.xml"), "<Patch_Info><Patches>" +
+            "<Patch PatchName=\"Patch_1\" InstalledOn=\"" + DateTime.Now.AddHours(-1) + "\" />" +
+            "<Patch PatchName=\"Patch_2\" InstalledOn=\"" + DateTime.Now + "\" /></Patches></Patch_Info>");
+        Setup.Constants.NPDF_LOG_PATH = dir;
+        Setup.Constants.MODULA_VERSION = Setup.Constants.VERSION_PATCH;
+
+        Setup.Patch_INI_ProdInfo.strINIProductName = "Patch_1";
+        using (Close_Dialogs())
+            Assert.Equal(0, new Setup.Patch_Uninstall().CheckWhetherlatestPatchisUninstalling());
+
+        Setup.Patch_INI_ProdInfo.strINIProductName = "Patch_2";
+        Assert.Equal(1, new Setup.Patch_Uninstall().CheckWhetherlatestPatchisUninstalling());
+    }
 }

@@ -129,9 +129,12 @@ namespace Patch_Setup
                 if (fi.Exists)
                 {
                     //Giving Full Permission
-                    FileSecurity fsecurity = File.GetAccessControl(localFilePath);
-                    fsecurity.AddAccessRule(new FileSystemAccessRule(Environment.UserName, FileSystemRights.FullControl, AccessControlType.Allow));
-                    File.SetAccessControl(localFilePath, fsecurity);
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        FileSecurity fsecurity = File.GetAccessControl(localFilePath);
+                        fsecurity.AddAccessRule(new FileSystemAccessRule(Environment.UserName, FileSystemRights.FullControl, AccessControlType.Allow));
+                        File.SetAccessControl(localFilePath, fsecurity);
+                    }
 
                     //Chaning File Attribute to Normal
                     FileAttributes attributes = System.IO.File.GetAttributes(localFilePath);
@@ -290,9 +293,12 @@ namespace Patch_Setup
                 if (fi.Exists)
                 {
                     //Giving Full Permission
-                    FileSecurity fsecurity = File.GetAccessControl(filePath);
-                    fsecurity.AddAccessRule(new FileSystemAccessRule(Environment.UserName, FileSystemRights.FullControl, AccessControlType.Allow));
-                    File.SetAccessControl(filePath, fsecurity);
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        FileSecurity fsecurity = File.GetAccessControl(filePath);
+                        fsecurity.AddAccessRule(new FileSystemAccessRule(Environment.UserName, FileSystemRights.FullControl, AccessControlType.Allow));
+                        File.SetAccessControl(filePath, fsecurity);
+                    }
 
                     //Chaning File Attribute to Normal
                     FileAttributes attributes = System.IO.File.GetAttributes(filePath);
@@ -413,9 +419,12 @@ namespace Patch_Setup
                         System.IO.File.SetAttributes(objFileInfo.FullName, attributes);
                     }
 
-                    FileSecurity fsecurity = objFileInfo.GetAccessControl();
-                    fsecurity.AddAccessRule(new FileSystemAccessRule(Environment.UserName, FileSystemRights.FullControl, AccessControlType.Allow));
-                    objFileInfo.SetAccessControl(fsecurity);
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        FileSecurity fsecurity = objFileInfo.GetAccessControl();
+                        fsecurity.AddAccessRule(new FileSystemAccessRule(Environment.UserName, FileSystemRights.FullControl, AccessControlType.Allow));
+                        objFileInfo.SetAccessControl(fsecurity);
+                    }
 
                     if (objFileInfo.Name.IndexOf(Constants.PATCHSETUP) == -1 &&
                             objFileInfo.Name.IndexOf("_Status.txt") == -1)
