@@ -904,6 +904,7 @@ namespace Trinity.Services.RenderingManager
                             Log("GetRenderer", TRINITY_LOG_TYPE.TRINITY_LOG_ERROR, "Failed to Initialize DeviceCustomRenderer");
                             customDeviceRenderer.Cleanup();
                             customDeviceRenderer = null;
+                            return TRESULT.TRINITY_RESULT_INITIALIZE_FAILED;
                         }
                         m_DeviceCustomRendererList.Add(rendererID, customDeviceRenderer);
                         renderer = customDeviceRenderer;
@@ -1064,6 +1065,7 @@ namespace Trinity.Services.RenderingManager
                             Log("GetClipWriter", TRINITY_LOG_TYPE.TRINITY_LOG_ERROR, "Failed to Initialize ClipWriter");
                             cliWriter.Cleanup(m_VideoDevice);
                             cliWriter = null;
+                            return result;
                         }
                         clipWriter = cliWriter;
                         m_ClipWriterList.Add(m_ClipWriterID, cliWriter);
@@ -1499,6 +1501,7 @@ namespace Trinity.Services.RenderingManager
                             Log("AddCameraToSyncplayback", TRINITY_LOG_TYPE.TRINITY_LOG_ERROR, "Failed to Initialize DeviceCustomRenderer");
                             customDeviceRenderer.Cleanup();
                             customDeviceRenderer = null;
+                            return TRESULT.TRINITY_RESULT_INITIALIZE_FAILED;
                         }
                         m_DeviceCustomRendererList.Add(rendererID, customDeviceRenderer);
                         renderer = customDeviceRenderer;

@@ -1684,10 +1684,6 @@ namespace Trinity.Services.RenderingManager
                         return TRESULT.TR_INVALID_ARG;
                     }
                     m_RendererAdapter.ShowText(Convert.ToInt32(bEnable));
-                    bool boolRet = false;
-                    if (!boolRet)
-                        tResult = TRESULT.TR_INVALID_ARG;
-
                     return tResult;
                 }
                 catch (Exception ex)

@@ -147,8 +147,8 @@ namespace Trinity.Services.RenderingManager
                         for (int iLoop = m_DeviceList.Count; iLoop > 0; iLoop--)
                         {
                             rLIter.MoveNext();
-                            RMStreamDevice streamDevice = (RMStreamDevice)(rLIter.Current);
-                            streamDevice.Cleanup(true);
+                            object streamDevice = rLIter.Current;
+                            if (streamDevice is RMStreamDevice) ((RMStreamDevice)streamDevice).Cleanup(true); else ((RMTrinityStreamDevice)streamDevice).Cleanup(true);
                             streamDevice = null;
                         }
                     }
@@ -532,12 +532,12 @@ namespace Trinity.Services.RenderingManager
                 {
                     if (streamDevice != null)
                     {
-                        RMStreamDevice rLStreamDevice = (RMStreamDevice)streamDevice;
+                        IRMStreamDevice rLStreamDevice = streamDevice;
 
                         //remove the reference from the Device List
                         if ((m_DeviceList != null) && (m_DeviceList.Remove(rLStreamDevice)))
                         {
-                            rLStreamDevice.Cleanup(true);
+                            if (rLStreamDevice is RMStreamDevice) ((RMStreamDevice)rLStreamDevice).Cleanup(true); else ((RMTrinityStreamDevice)rLStreamDevice).Cleanup(true);
                         }
                         rLStreamDevice = null;
                         streamDevice = null;
