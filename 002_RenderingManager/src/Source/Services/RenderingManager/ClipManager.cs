@@ -90,7 +90,7 @@ namespace Trinity.Services.RenderingManager
 
                             if (clipRenderer != null)
                             {
-                                ClipRenderer objClipRenderer = (ClipRenderer)clipRenderer;
+                                CustomClipRenderer objClipRenderer = (CustomClipRenderer)clipRenderer;
 
                                 objClipRenderer.Cleanup();
                                 objClipRenderer = null;
@@ -200,7 +200,7 @@ namespace Trinity.Services.RenderingManager
                 {
                     m_ClipRendererList.Remove(clipRenderer);
 
-                    ClipRenderer objClipRenderer = (ClipRenderer)clipRenderer;
+                    CustomClipRenderer objClipRenderer = (CustomClipRenderer)clipRenderer;
 
                     objClipRenderer.Cleanup();
                     objClipRenderer = null;

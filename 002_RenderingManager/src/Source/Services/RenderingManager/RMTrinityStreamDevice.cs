@@ -1273,7 +1273,7 @@ namespace Trinity.Services.RenderingManager
                     }
 
                     Log(strFunName, TRINITY_LOG_TYPE.INFO, "Exit GetClipWriter");
-                    return TRESULT.TRESULT_SUCCESSFUL;
+                    return tResult;
                 }
                 catch (Exception ex)
                 {

@@ -654,8 +654,8 @@ namespace Trinity.Services.RenderingManager
 
                           if (!validationSuccess)
                           {
-                              m_eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
                               m_eventMsg.eventParam1 = m_eventMsg.eventId.ToString();
+                              m_eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
                               if (System.IO.File.Exists(m_clipInitParam.clipFileFullPath))
                               {
                                   System.IO.File.Delete(m_clipInitParam.clipFileFullPath);
