@@ -2,7 +2,7 @@
 // speed and state follow the calls made on it. While it streams, a timer hands a frame to the sink
 // given by SetStreamSink (RenderVideoSample) at the frame rate of its bitRate (frames per minute,
 // default 600); Step hands one synchronously. A DOWNLOAD stream raises RENDERING_WRITING_START, hands
-// one frame per second of the asked range as fast as its timer runs, then raises CLIP_COMPLETED.
+// one frame per second of the asked range at that frame rate, then raises CLIP_COMPLETED.
 using System;
 using System.Globalization;
 using System.Threading;
@@ -105,7 +105,7 @@ namespace DeviceStandIn
         {
             if (m_Timer != null)
                 m_Timer.Dispose();
-            int period = m_Download ? 10 : 1000 / FramesPerSecond;
+            int period = 1000 / FramesPerSecond;
             m_Timer = Streaming ? new Timer(Tick, null, period, period) : null;
         }
 
