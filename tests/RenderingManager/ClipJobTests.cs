@@ -88,15 +88,23 @@ namespace Tests.RenderingManagerTests
             File.Delete(file);
         }
 
+        // An export of the default writer after its writing-started event.
+        private BlockingCollection<RenderingEventMsg> StartedExport(string file, int seconds, out IRMClipWriter writer)
+        {
+            writer = null;
+            OpenDevice().GetClipWriter(ExportXml(file, "avi", seconds), ref writer);
+            BlockingCollection<RenderingEventMsg> events = Events(writer);
+            writer.StartClipGeneration();
+            Next(events);
+            return events;
+        }
+
         [Fact]
         public void CancelDeletesTheOutput()
         {
             string file = TempFile();
-            IRMClipWriter writer = null;
-            OpenDevice().GetClipWriter(ExportXml(file, "avi", 30), ref writer);
-            BlockingCollection<RenderingEventMsg> events = Events(writer);
-            writer.StartClipGeneration();
-            Next(events);
+            IRMClipWriter writer;
+            StartedExport(file, 30, out writer);
 
             Assert.Equal(TRESULT.TRESULT_OK, writer.CancelClipGeneration());
             Assert.False(File.Exists(file));
@@ -107,13 +115,8 @@ namespace Tests.RenderingManagerTests
         public void ExportUnderTheSizeCheckReportsTheError()
         {
             string file = TempFile();
-            IRMClipWriter writer = null;
-            OpenDevice().GetClipWriter(ExportXml(file, "avi", 2), ref writer);
-            BlockingCollection<RenderingEventMsg> events = Events(writer);
-            writer.StartClipGeneration();
-            Next(events);
-
-            RenderingEventMsg done = Next(events);
+            IRMClipWriter writer;
+            RenderingEventMsg done = Next(StartedExport(file, 2, out writer));
             Assert.Equal(RenderingEventID.RenderingEventID_RENDER_ERROR, done.eventId);
             Assert.Equal(RenderingEventID.RenderingEventID_CLIP_COMPLETED_FILE_CHECK.ToString(), done.eventParam1);
             Assert.False(File.Exists(file));
