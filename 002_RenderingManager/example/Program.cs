@@ -50,6 +50,8 @@ namespace RenderingManagerExample
             Print("ReleaseRenderer", device.ReleaseRenderer(ref renderer), null);
             Print("ReleaseStreamDevice", manager.ReleaseStreamDevice(ref device), device == null ? "released" : "kept");
             Console.WriteLine("Cleanup -> " + manager.Cleanup());
+
+            ExampleClips.Run(adapterPath);
             return 0;
         }
 
