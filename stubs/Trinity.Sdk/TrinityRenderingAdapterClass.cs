@@ -36,7 +36,8 @@ namespace TrinityRenderingAdapterLib
         public void EnableFpsControl(int bEnable) { }
         public void MuteAudio(int bMute) { }
         public void SetVolume(int iVolume) { }
-        public void RendererAnnotationSample(string annotationXml, _enumAnnotationType annotationType) { }
+        public string AnnotationSample { get; private set; }
+        public void RendererAnnotationSample(string annotationXml, _enumAnnotationType annotationType) { AnnotationSample = annotationXml; }
         public void RenderVideoSample(byte[] frame, int width, int height, long timeStamp) { }
     }
 }
