@@ -91,7 +91,8 @@ namespace TrinityRenderingAdapterLib
         public void EnableFpsControl(int bEnable) { }
         public void MuteAudio(int bMute) { Muted = bMute != 0; }
         public void SetVolume(int iVolume) { Volume = iVolume; }
-        public void RendererAnnotationSample(string annotationXml, _enumAnnotationType annotationType) { }
+        public string AnnotationSample { get; private set; }
+        public void RendererAnnotationSample(string annotationXml, _enumAnnotationType annotationType) { AnnotationSample = annotationXml; }
 
         public void RenderVideoSample(byte[] frame, int width, int height, long timeStamp)
         {
