@@ -5,7 +5,8 @@
 //   Key "Camera.<RemoteCallupNumber>" Value "Key=Value;Key=Value..." answers GET_CAMERA_PARAM
 // Each pair comes back as a STRING KeyValues. The table is shared by all adapters of the process
 // (the library loads further adapters for remote systems without Features). A master is a VideoDevice;
-// VideoDevice.MarkDown/MarkUp on its address take it down and up.
+// VideoDevice.MarkDown/MarkUp on its address take it down and up; while the adapter's own address is
+// down, GetInfo throws, as a call into an adapter whose system is unreachable does.
 using System;
 using System.Collections.Generic;
 using Trinity.Runtime.Rendering;
@@ -34,6 +35,8 @@ namespace DeviceStandIn
 
         public override TRESULT GetInfo(ref string xml)
         {
+            if (IsDown(Connection.address))
+                throw new InvalidOperationException("Trinity system " + Connection.address + " is unreachable");
             TrinityDeviceRendererParams request = (TrinityDeviceRendererParams)TrinityXmlSerializeHelper.DeserializeXmlString(xml, typeof(TrinityDeviceRendererParams));
             if (request == null || request.Features == null)
                 return TRESULT.TRESULT_INVALID_XML;

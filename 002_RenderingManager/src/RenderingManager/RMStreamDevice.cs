@@ -170,9 +170,9 @@ namespace Trinity.Services.RenderingManager
                     if (m_SyncProcessThread == null)
                     {
                         m_SyncProcessThread = new System.Threading.Thread(ProcessGeneralOperation);
-                        m_SyncProcessThread.Start();
                     }
                     m_GeneralOperationEvent.Reset();
+                    m_SyncProcessThread.Start();
                     bool bResult = m_GeneralOperationEvent.WaitOne(ONE_MIN, false);
                     if (bResult == false)
                     {

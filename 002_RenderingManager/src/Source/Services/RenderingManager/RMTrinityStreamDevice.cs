@@ -884,6 +884,8 @@ namespace Trinity.Services.RenderingManager
             }
             catch (Exception ex)
             {
+                Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, ex.Message);
+                return TRESULT.TRESULT_UNSUCCESSFUL;
             }
             return TRESULT.TRESULT_SUCCESSFUL;
         }
@@ -1510,6 +1512,12 @@ namespace Trinity.Services.RenderingManager
                         Log("CreateStreamDeviceInfo", TRINITY_LOG_TYPE.ERROR, "Querying Remote master features failed in FillConnectionInfoFromXML");
                         return TRESULT.TRESULT_INVALID_CONFIG_OBJECTS;
                     }
+                    streamInfo.mstrDeviceType = m_DeviceType;
+                    streamInfo.mstrClassName = strClassName;
+                    streamInfo.mstrDeviceLogType = m_DeviceLogType;
+                    streamInfo.mstrOpenDeviceParams = strStreamDeviceParams;
+                    streamInfo.mstrAssemblyPath = strAssemblyPath;
+                    streamInfo.mstrProgID = strAssemblyName;
 
                     m_rmDeviceID++;
                     streamDevice = new RMStreamDevice(m_rmDeviceID);
@@ -1523,6 +1531,7 @@ namespace Trinity.Services.RenderingManager
                         Log("CreateStreamDeviceInfo", TRINITY_LOG_TYPE.ERROR, "Inner streamDevice formation failed");
                         return tResult;
                     }
+                    streamInfo.bInitialized = true;
                     streamInfo.StreamDevice = streamDevice;
 
                     // Add the new streamInfo to the container of deviceInfo of the primaryKey
@@ -1748,6 +1757,7 @@ namespace Trinity.Services.RenderingManager
                         else
                         {
                             vidDevInfo = new VideoDeviceInfo();
+                            m_VideoDeviceMap.Add(conInfo.IPAddress, vidDevInfo);
                         }
                     }
                     else
@@ -2982,6 +2992,7 @@ namespace Trinity.Services.RenderingManager
                             catch (Exception ex)
                             {
                                 Log("ProcessOperationsQ", TRINITY_LOG_TYPE.EXCEPTION, "General Get failed :" + ex.Message);
+                                m_Result = TRESULT.TRESULT_UNSUCCESSFUL;
                             }
                             break;
 
@@ -2993,12 +3004,12 @@ namespace Trinity.Services.RenderingManager
                 {
                     Log("ProcessOperationsQ", TRINITY_LOG_TYPE.DEBUG, "Delay on following call::" + m_OpParams.operation.ToString() + " Total Seconds taken =" + elapsed.TotalSeconds);
                 }
-                m_GeneralOperationEvent.Set();
             }
             catch (Exception ex)
             {
                 bIsVideoDeviceSet = false;
             }
+            m_GeneralOperationEvent.Set();
         }
 
         public TRESULT ReleaseCameraRenderer(ref IRMRenderer renderer)

@@ -171,8 +171,8 @@ namespace Trinity.Services.RenderingManager
                     {
                         _ReConnectTimer = new SyncTimer();
                         _ReConnectTimer.Initialize(miReconnectInterval, true, new System.Timers.ElapsedEventHandler(this.ReconnectHandler));
-                        _ReConnectTimer.Start();
                     }
+                    _ReConnectTimer.Start();
                 }
                 Trace.WriteLine(MethodBase.GetCurrentMethod().Name + "GetRenderer Exit"); 
             }
@@ -219,8 +219,8 @@ namespace Trinity.Services.RenderingManager
                     {
                         _ReConnectTimer = new SyncTimer();
                         _ReConnectTimer.Initialize(miReconnectInterval, true, new System.Timers.ElapsedEventHandler(this.ReconnectHandler));
-                        _ReConnectTimer.Start();
                     }
+                    _ReConnectTimer.Start();
                 }
                 Trace.WriteLine(MethodBase.GetCurrentMethod().Name + "GetRenderer Exit"); 
             }
@@ -265,8 +265,8 @@ namespace Trinity.Services.RenderingManager
                     {
                         _ReConnectTimer = new SyncTimer();
                         _ReConnectTimer.Initialize(miReconnectInterval, true, new System.Timers.ElapsedEventHandler(this.ReconnectHandler));
-                        _ReConnectTimer.Start();
                     }
+                    _ReConnectTimer.Start();
                 }
                 Trace.WriteLine(MethodBase.GetCurrentMethod().Name + "GetRenderer Exit"); 
             }
