@@ -138,6 +138,32 @@ namespace Tests.RenderingManagerTests
         }
 
         [Fact]
+        public void MasterOpenedForAClipExportServesRenderers()
+        {
+            RenderingManager manager = new RenderingManager();
+            IRMStreamDevice device = OpenTrinityDevice(manager, "127.0.8.7", 18, "127.0.8.18", 5);
+            DeviceRendererInitParameters camera = (DeviceRendererInitParameters)TrinityXmlSerializeHelper.DeserializeXmlString(RendererParams(18, NVR, 5), typeof(DeviceRendererInitParameters));
+            IRMClipWriter clipWriter = null;
+            device.GetClipWriter(Xml(new clipExportInitParams()
+            {
+                videoSource = "5",
+                clipFileFullPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()),
+                startTime = DateTime.UtcNow.AddMinutes(-1),
+                endTime = DateTime.UtcNow,
+                Features = new[] { new KeyValue() { Key = "remotemasterid", Value = "18" }, new KeyValue() { Key = "remoteAddress", Value = "3" } },
+                remoteStreamInitParams = camera.openRetrievalStreamParameters.remoteStreamInitParams
+            }), ref clipWriter);
+            IRMRenderer renderer = null;
+
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(18, NVR, 5), ref renderer));
+            Assert.Equal(TRESULT.TRESULT_OK, renderer.StartRendering());
+            Assert.True(Until(() => Playing("127.0.8.18")));
+            if (clipWriter != null)
+                device.ReleaseClipWriter(ref clipWriter);
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
+        }
+
+        [Fact]
         public void CameraRendererForANewRemoteAddress()
         {
             RenderingManager manager = new RenderingManager();
