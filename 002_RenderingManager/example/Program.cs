@@ -52,6 +52,7 @@ namespace RenderingManagerExample
             Console.WriteLine("Cleanup -> " + manager.Cleanup());
 
             ExampleClips.Run(adapterPath);
+            ExampleTrinity.Run(adapterPath);
             ExampleVideo.Run(adapterPath);
             return 0;
         }
