@@ -35,6 +35,10 @@ namespace RenderingManagerExample
                 return 1;
             }
 
+            string capabilities = null;
+            result = device.GetCapabilities(ref capabilities);
+            Print("GetCapabilities", result, capabilities);
+
             IRMRenderer renderer = null;
             result = device.GetRenderer("<DeviceRendererInitParameters><openRetrievalStreamParameters><videoSource>1</videoSource><startTime>"
                 + Time(start) + "</startTime></openRetrievalStreamParameters><displayWindowHandle>1</displayWindowHandle></DeviceRendererInitParameters>", ref renderer);

@@ -89,7 +89,10 @@ namespace Tests.RenderingManagerTests
             IRMStreamDevice device = Open(manager, "job6-query");
             string timeline = null;
             ITrinityImage[] images = null;
+            string capabilities = null;
 
+            Assert.Equal(OK, device.GetCapabilities(ref capabilities));
+            Assert.Contains("<string>asf</string>", capabilities);
             Assert.Equal(OK, device.GetTimelineData(Range(Start, Start.AddHours(2).AddMinutes(30)), ref timeline));
             Assert.Equal(3, XmlDocumentOf(timeline).GetElementsByTagName("segment").Count);
             Assert.Equal(TRESULT.TRINITY_RESULT_INVALID_ARGS, device.GetTimelineData(Range(Start, Start.AddHours(-1)), ref timeline));
