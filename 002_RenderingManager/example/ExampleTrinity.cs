@@ -25,7 +25,7 @@ namespace RenderingManagerExample
                 }
             };
             IRMStreamDevice device = null;
-            Print("GetStreamDevice (Trinity adapter)", manager.GetStreamDevice(false, "VMS", Xml(system), adapterPath, "DeviceStandIn", "DeviceStandIn.TrinityAdapter", ref device),
+            Program.Print("GetStreamDevice (Trinity adapter)", manager.GetStreamDevice(false, "VMS", Xml(system), adapterPath, "DeviceStandIn", "DeviceStandIn.TrinityAdapter", ref device),
                 device == null ? "no device" : device.GetType().Name + " " + device.GetID() + " at " + device.Address);
             if (device == null)
                 return;
@@ -48,23 +48,23 @@ namespace RenderingManagerExample
                 openRetrievalStreamParameters = new openRetrievalStreamParameters() { videoSource = "5", retrievalType = RetrievalType.LIVE, Features = new KeyValue[0], remoteStreamInitParams = master }
             });
             IRMRenderer renderer = null;
-            Print("GetRenderer (camera 5 of remote master 1)", device.GetRenderer(camera, ref renderer),
+            Program.Print("GetRenderer (camera 5 of remote master 1)", device.GetRenderer(camera, ref renderer),
                 renderer == null ? "no renderer" : renderer.GetType().Name + " " + renderer.GetID() + ", " + renderer.GetCurrentRetrievalMode());
             if (renderer != null)
             {
                 DateTime position;
-                Print("StartRendering", renderer.StartRendering(), null);
+                Program.Print("StartRendering", renderer.StartRendering(), null);
                 Thread.Sleep(500);
-                Print("GetCurrentPosition", renderer.GetCurrentPosition(out position), position.ToString("HH:mm:ss.fff"));
+                Program.Print("GetCurrentPosition", renderer.GetCurrentPosition(out position), position.ToString("HH:mm:ss.fff"));
             }
 
             string remoteMaster = Xml(new TrinityDeviceRendererParams() { Features = new[] { new KeyValues() { Key = "remotemasterid", Value = "1" } } });
             string timeline = null;
-            Print("GetTimelineData (remote master 1)", ((IRMStreamDevice2)device).GetTimelineData(remoteMaster,
+            Program.Print("GetTimelineData (remote master 1)", ((IRMStreamDevice2)device).GetTimelineData(remoteMaster,
                 "<timelineDataCriteria><videoSource>3</videoSource><startTime>2024-05-01T10:00:00Z</startTime><endTime>2024-05-01T12:30:00Z</endTime></timelineDataCriteria>", ref timeline), timeline);
-            Print("SetDSTPlaybackMode (remote master 1)", ((IRMStreamDevice3)device).SetDSTPlaybackMode(remoteMaster, true, null), null);
-            Print("ReleaseRenderer", device.ReleaseRenderer(ref renderer), null);
-            Print("ReleaseStreamDevice", manager.ReleaseStreamDevice(ref device), device == null ? "released" : "kept");
+            Program.Print("SetDSTPlaybackMode (remote master 1)", ((IRMStreamDevice3)device).SetDSTPlaybackMode(remoteMaster, true, null), null);
+            Program.Print("ReleaseRenderer", device.ReleaseRenderer(ref renderer), null);
+            Program.Print("ReleaseStreamDevice", manager.ReleaseStreamDevice(ref device), device == null ? "released" : "kept");
             Console.WriteLine("Cleanup -> " + manager.Cleanup());
         }
 
@@ -73,11 +73,6 @@ namespace RenderingManagerExample
             string xml = null;
             TrinityXmlSerializeHelper.SerializeToXmlString(value, ref xml);
             return xml;
-        }
-
-        private static void Print(string call, TRESULT result, string detail)
-        {
-            Console.WriteLine("{0} -> {1} ({2}){3}", call, result, (int)result, detail == null ? "" : ": " + detail);
         }
     }
 }

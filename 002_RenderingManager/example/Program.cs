@@ -86,12 +86,12 @@ namespace RenderingManagerExample
             Print("TextOverlay", renderer.TextOverlay(true), null);
         }
 
-        private static string Time(DateTime time)
+        internal static string Time(DateTime time)
         {
             return XmlConvert.ToString(time, XmlDateTimeSerializationMode.RoundtripKind);
         }
 
-        private static void Print(string call, TRESULT result, string detail)
+        internal static void Print(string call, TRESULT result, string detail)
         {
             Console.WriteLine("{0} -> {1} ({2}){3}", call, result, (int)result, detail == null ? "" : ": " + detail);
         }
