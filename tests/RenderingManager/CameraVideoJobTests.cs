@@ -100,6 +100,37 @@ namespace Tests.RenderingManagerTests
         }
 
         [Fact]
+        public void AnnotationStreamingRetriesAnalyticsWhoseInitializationFailed()
+        {
+            TrinityRenderingAdapterClass renderingAdapter = new TrinityRenderingAdapterClass();
+            AnnotationInitParams analytics = new AnnotationInitParams()
+            {
+                IsAnalyticsEnabled = true,
+                ServerIpAddress = "",
+                Username = "operator",
+                Password = Encrypt("analytics-secret")
+            };
+            DeviceRendererInitParameters initParams = new DeviceRendererInitParameters() { AnnotationInitParams = analytics, CameraUniqueKey = 908 };
+            AnnotationRenderer annotations = new AnnotationRenderer();
+            try
+            {
+                // No analytics server given: its initialization fails.
+                Assert.True(annotations.Initialize(renderingAdapter, initParams));
+                annotations.StartAnnotationStreaming();
+
+                analytics.ServerIpAddress = "localhost";
+                Assert.True(annotations.Initialize(renderingAdapter, initParams));
+                annotations.StartAnnotationStreaming();
+                Assert.True(WaitFor(() => renderingAdapter.AnnotationSample != null));
+                Assert.Contains("CameraNumber=\"908\"", renderingAdapter.AnnotationSample);
+            }
+            finally
+            {
+                annotations.Cleanup();
+            }
+        }
+
+        [Fact]
         public void HighCpuLoadLowersAThrottledRenderersFrameRateOnceThrottlingIsEnabled()
         {
             RenderingManager manager = new RenderingManager();

@@ -63,6 +63,7 @@ namespace Trinity.Services.RenderingManager {
                 mAnnotationInitData.CameraNumber = mCameraNumber;
                 TRESULT tres = ((ITrinityAnalyticBase)mAnnotationMain).Initialize(mAnnotationInitData);
                 if (tres != TRESULT.S_OK) {
+                    mAnnotationMain = null;
                     return;
                 }
                 HandleEventRegister();
