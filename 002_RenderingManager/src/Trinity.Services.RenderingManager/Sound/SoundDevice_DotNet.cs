@@ -9,6 +9,7 @@ namespace Trinity.Services.RenderingManager.Sound
         UInt16 _leftVol;
         UInt16 _rightVol;
         IntPtr _hwo = IntPtr.Zero;
+        bool _muted;
 
         public SoundDevice(DeviceTypes type)
         {
@@ -33,18 +34,21 @@ namespace Trinity.Services.RenderingManager.Sound
 
         public void Mute()
         {
+            if (_muted) return;
             _leftVol = 0;
             _rightVol = 0;
 
             int ret = GetVolume(ref _leftVol, ref _rightVol);
 
             if (ret == 0) ret = SetVolume(0, 0);
+            _muted = (ret == 0);
 
 
         }
 
         public void UnMute()
         {
+            _muted = false;
             if ((_leftVol > 0) || (_rightVol > 0))
             {
                 int ret = SetVolume(_leftVol, _rightVol);
