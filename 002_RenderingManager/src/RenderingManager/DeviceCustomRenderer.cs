@@ -1825,8 +1825,10 @@ namespace Trinity.Services.RenderingManager
 
                         if (true == bFpsControlFlag)
                         {
+                            RenderingLoadManager.PerformanceMonitoringEvent -= new HandlerForCPUMonitoring(OnPerformanceMonitoringEvent);
                             RenderingLoadManager.PerformanceMonitoringEvent += new HandlerForCPUMonitoring(OnPerformanceMonitoringEvent);
-                            usMaxFps = Convert.ToUInt16(m_nCurrentFps * 60);
+                            if (m_nMaxFps > 0)
+                                usMaxFps = Convert.ToUInt16(m_nMaxFps * 60);
                         }
                         else
                         {
@@ -1947,7 +1949,7 @@ namespace Trinity.Services.RenderingManager
                     Log("MuteAudio", TRINITY_LOG_TYPE.ERROR, "Rendering Adapter object reference is NULL");
                     return TRESULT.TR_INVALID_INPUT;
                 }
-                xErrorCode = m_VideoStream.MuteAudio(bToggle);
+                xErrorCode = (m_VideoStream != null) ? m_VideoStream.MuteAudio(bToggle) : TRESULT.TR_ACTION_FAILED;
                 if(xErrorCode == TRESULT.TR_ACTION_FAILED)
                     xErrorCode = m_RendererAdapter.MuteAudio(bToggle);
 
