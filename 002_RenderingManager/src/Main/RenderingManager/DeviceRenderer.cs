@@ -179,6 +179,11 @@ namespace Trinity.Services.RenderingManager
                         m_VideoStream.Cleanup();
                         m_VideoStream = null;
                     }
+                    if (mAnnotationRenderer != null)
+                    {
+                        mAnnotationRenderer.Cleanup();
+                        mAnnotationRenderer = null;
+                    }
                     if (m_RendererAdapter != null)
                     {
                         m_RendererAdapter.TearDown();
@@ -247,7 +252,7 @@ namespace Trinity.Services.RenderingManager
                     m_DeviceType = DeviceType;
                     m_DeviceAddress = DeviceAddress;
                     m_InitParams = (DeviceRendererInitParameters)TrinityXmlSerializeHelper.DeserializeXmlString(rendererInitializeParameters, typeof(DeviceRendererInitParameters));
-                    if (m_InitParams.openRetrievalStreamParameters.bitRate == null)
+                    if (m_InitParams.openRetrievalStreamParameters != null && m_InitParams.openRetrievalStreamParameters.bitRate == null)
                     {
                         m_InitParams.openRetrievalStreamParameters.bitRate = new BitRate();
                         m_InitParams.openRetrievalStreamParameters.bitRate.frameRate = 1800;
@@ -768,6 +773,12 @@ namespace Trinity.Services.RenderingManager
                         Log("Pause", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_ERROR, "Stream object reference is NULL");
                         return TRESULT.TR_INVALID_ARG;
                     }
+                    tResult = m_VideoStream.PauseStreaming(bPause);
+                    if (tResult != TRESULT.TR_OK)
+                    {
+                        Log("Pause", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_ERROR, "Stream failed to Pause");
+                        return tResult;
+                    }
                     if (m_RendererAdapter != null)
                     {
                         if (bPause)
@@ -786,13 +797,6 @@ namespace Trinity.Services.RenderingManager
                         {
                             Log("Initialize", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_ERROR, "Failed to do Pause Annotation");
                         }
-                    }
-
-                    tResult = m_VideoStream.PauseStreaming(bPause);
-                    if (tResult != TRESULT.TR_OK)
-                    {
-                        Log("Pause", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_ERROR, "Stream failed to Pause");
-                        return tResult;
                     }
                     m_bPaused = bPause;
                     return tResult;
@@ -849,13 +853,13 @@ namespace Trinity.Services.RenderingManager
                         Log("Reverse", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_ERROR, "Stream object reference is NULL");
                         return TRESULT.TR_INVALID_ARG;
                     }
-                    m_RetrievalMode = RetrievalMode.RETRIEVAL_MODE_PLAYBACK;
                     tResult = m_VideoStream.Reverse(playbackSpeed);
                     if (tResult != TRESULT.TR_OK)
                     {
                         Log("Reverse", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_ERROR, "Stream failed to play Reverse");
                         return tResult;
                     }
+                    m_RetrievalMode = RetrievalMode.RETRIEVAL_MODE_PLAYBACK;
                     tResult = MuteAudio(true);
                     return tResult;
                 }
@@ -1128,6 +1132,7 @@ namespace Trinity.Services.RenderingManager
                     if (lFrameBitMap == 0)
                     {
                         Log("GetCurrentFrame", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_ERROR, "Failed to get frame bitmap from Rendering Adapter ");
+                        frame.Cleanup();
                         image = null;
                         return TRESULT.TR_INVALID_ARG;
                     }
@@ -1159,6 +1164,7 @@ namespace Trinity.Services.RenderingManager
                     else
                     {
                         Log("GetCurrentFrame", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_ERROR, "Trinity Image SetImageBitmap failed ");
+                        frame.Cleanup();
                         image = null;
                         return TRESULT.TR_INVALID_ARG;
                     }
@@ -1813,8 +1819,9 @@ namespace Trinity.Services.RenderingManager
                         m_bEnableFpsControl = bFpsControlFlag;
                         if (bFpsControlFlag)
                         {
+                            RenderingLoadManager.PerformanceMonitoringEvent -= new HandlerForCPUMonitoring(OnPerformanceMonitoringEvent);
                             RenderingLoadManager.PerformanceMonitoringEvent += new HandlerForCPUMonitoring(OnPerformanceMonitoringEvent);
-                            nFps = Convert.ToUInt16(m_nCurrentFps * 60);
+                            nFps = Convert.ToUInt16(m_nMaxFps * 60);
                         }
                         else
                         {
