@@ -360,7 +360,7 @@ namespace Trinity.Services.RenderingManager
 
                     streamSink = pStreamSinkRet as IStreamSink;
                     rendererInitializer = pRenderingInitializer as IRendererInitializer;
-                    InitializeVideoStream(streamSink, rendererInitializer);
+                    res = InitializeVideoStream(streamSink, rendererInitializer);
                 }
                 return res;
             }
@@ -1143,27 +1143,24 @@ namespace Trinity.Services.RenderingManager
         {
             try
             {
-                if(OnRMRendererEvent != null)
+                RenderingEventMsg eventMsg = TrinityXmlSerializeHelper.DeserializeXmlString(EventMsg, typeof(RenderingEventMsg)) as RenderingEventMsg;
+
+                mErrorOccured = false;
+                mRecoverableErrorOccurred = false;
+                if (eventMsg != null && eventMsg.type == RenderingEventTypes.eError)
                 {
-                    RenderingEventMsg eventMsg = TrinityXmlSerializeHelper.DeserializeXmlString(EventMsg, typeof(RenderingEventMsg)) as RenderingEventMsg;
+                    mErrorOccured = true;
+                    mRecoverableErrorOccurred = eventMsg.IsRecoverable;
+                }
 
-                    mErrorOccured = false;
-                    mRecoverableErrorOccurred = false;
-                    if (eventMsg != null && eventMsg.type == RenderingEventTypes.eError)
-                    {
-                        mErrorOccured = true;
-                        mRecoverableErrorOccurred = eventMsg.IsRecoverable;
-                    }
+                if (mStreamUniqueIDSpecified == true && OnRMRendererEvent != null)
+                {
+                    eventMsg.sourceID = (uint)mAddress;
+                    eventMsg.sourceParentID = (uint)mMasterID;
 
-                    if (mStreamUniqueIDSpecified == true)
-                    {
-                        eventMsg.sourceID = (uint)mAddress;
-                        eventMsg.sourceParentID = (uint)mMasterID;
-
-                        eventMsg.eventParam1 = mUniqueKey;
-                        TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref EventMsg);
-                        OnRMRendererEvent(EventMsg);
-                    }
+                    eventMsg.eventParam1 = mUniqueKey;
+                    TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref EventMsg);
+                    OnRMRendererEvent(EventMsg);
                 }
             }
             catch (Exception ex)
@@ -1205,7 +1202,7 @@ namespace Trinity.Services.RenderingManager
                         // toggle the bitrate //
                         if (bFpsControlFlag == true)
                         {
-                            nMaxFps = Convert.ToUInt16(m_nCurrentFps * 60);
+                            nMaxFps = Convert.ToUInt16(m_nMaxFps * 60);
                         }
                         m_bitRateMaxFps.frameRate = Convert.ToUInt32(nMaxFps);
                         string strBitRate = "";
