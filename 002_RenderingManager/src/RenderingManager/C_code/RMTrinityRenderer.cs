@@ -75,6 +75,8 @@ namespace Trinity.Services.RenderingManager
             }
             set
             {
+                if (mObjRenderer != null)
+                    mObjRenderer.OnRMRendererEvent -= mObjRenderer_OnRMRendererEvent;
                 mObjRenderer = value;
                 // Subscribe RM_Renderer events
                 if (mObjRenderer != null)
