@@ -22,7 +22,7 @@ namespace Trinity.Services.RenderingManager
         private int m_LastFpsChange;
         private float m_LastCpuLoad;
         private float m_CpuChangePerFps;
-        static PerformanceCounter PC = null;
+        PerformanceCounter PC = null;
 
         public RenderingLoadManager()
         {
@@ -154,8 +154,10 @@ namespace Trinity.Services.RenderingManager
             try
             {
                 m_SuggestedFps = m_SeedFps;
+                m_LastSuggestedFps = m_SeedFps;
                 Trace.Write("Trinity.Services.RenderingManager::RenderingLoadManager ####Autothrottling Started");
                 objManualResetEvent.Set();
+                PC.NextValue();
             }
             catch (Exception e)
             {
@@ -199,6 +201,8 @@ namespace Trinity.Services.RenderingManager
                     m_ThreadForMonitoring.Abort();
                     m_ThreadForMonitoring = null;
                 }
+                PC.Dispose();
+                objManualResetEvent.Close();
             }
             catch (Exception e)
             {
