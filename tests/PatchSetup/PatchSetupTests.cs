@@ -237,4 +237,23 @@ public class PatchSetupTests
         Setup.Patch_INI_ProdInfo.strINIProductName = "Patch_2";
         Assert.Equal(1, new Setup.Patch_Uninstall().CheckWhetherlatestPatchisUninstalling());
     }
+
+    [Fact]
+    public void Install_job_runs_each_batch_and_regasm_entry_with_its_own_attributes()
+    {
+        PatchSetupJob job = new PatchSetupJob();
+        string setup = job.Patch("setup", "Test_Patch", "4", "echo install.bat \"$@\" >> \"$SystemDrive/tool_calls.log\"");
+        // entries that leave out an optional attribute, and a check of a DWORD value: the OldFileCount 0 of the install's restart key
+        File.WriteAllText(Path.Combine(setup, "Patch_Contents/Actions.xml"), "<MMPatchInstallation><FileHandling>" +
+            "<File Name=\"product.dll\" RelativePath=\"[SERVER]\\bin\" Regasm=\"1\" DotNetVersion=\"v4.0.30319\" />" +
+            "<File Name=\"patch.dll\" RelativePath=\"[SERVER]\\bin\" Regasm=\"1\" DotNetVersion=\"v4.0.30319\" RegasmParameters=\"/codebase\" />" +
+            "</FileHandling><BatchInstallScripts><BatchFile Name=\"install.bat\" />" +
+            "<BatchFile Name=\"install.bat\" RegistryKeyToCheck=\"SOFTWARE\\Example\\Product\\Patch\\Install\\R9_4\" RegistryValueToCheck=\"OldFileCount\" RegistryValueToCompare=\"0\" Parameters=\"skipped\" />" +
+            "<BatchFile Name=\"install.bat\" Parameters=\"last\" /></BatchInstallScripts></MMPatchInstallation>");
+
+        job.Setup(setup, "/is");
+
+        Assert.Equal(new[] { "regasm.exe /s " + job.Product + "\\bin\\product.dll", "regasm.exe /codebase /s " + job.Product + "\\bin\\patch.dll",
+            "install.bat", "install.bat last" }, job.ToolCalls());
+    }
 }

@@ -84,10 +84,11 @@ namespace Patch_Setup
 				{
 					xmlDoc.Load(fileInfoXmlFile.FullName);
 					xmlNodeList = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@Name");
-					xmlNodeListRegKey = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@RegistryKeyToCheck");
-					xmlNodeListRegValue = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@RegistryValueToCheck");
-					xmlNodeListRegValueToComp = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@RegistryValueToCompare");
-					xmlNodeListParameters = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@Parameters");
+					// one node per BatchFile: its attribute, or the BatchFile itself (Value null) where the attribute is left out
+					xmlNodeListRegKey = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@RegistryKeyToCheck | /MMPatchInstallation/BatchInstallScripts/BatchFile[not(@RegistryKeyToCheck)]");
+					xmlNodeListRegValue = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@RegistryValueToCheck | /MMPatchInstallation/BatchInstallScripts/BatchFile[not(@RegistryValueToCheck)]");
+					xmlNodeListRegValueToComp = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@RegistryValueToCompare | /MMPatchInstallation/BatchInstallScripts/BatchFile[not(@RegistryValueToCompare)]");
+					xmlNodeListParameters = xmlDoc.SelectNodes("/MMPatchInstallation/BatchInstallScripts/BatchFile/@Parameters | /MMPatchInstallation/BatchInstallScripts/BatchFile[not(@Parameters)]");
 					string[] strSplit;
 					if (xmlNodeList != null && xmlNodeList.Count > 0)
 					{
@@ -117,7 +118,7 @@ namespace Patch_Setup
 										if (!string.IsNullOrEmpty(xmlNodeListRegValue[intLoopCnt].Value)
 											&& !string.IsNullOrEmpty(xmlNodeListRegValueToComp[intLoopCnt].Value))
 										{
-											if (xmlNodeListRegValueToComp[intLoopCnt].Value == ((string)key.GetValue(xmlNodeListRegValue[intLoopCnt].Value)))
+											if (xmlNodeListRegValueToComp[intLoopCnt].Value == Convert.ToString(key.GetValue(xmlNodeListRegValue[intLoopCnt].Value)))
 											{
 												boolLoopCnt = false;
 											}
@@ -136,7 +137,7 @@ namespace Patch_Setup
 									else
 										ProgressBar.Increament_ProgressBar(0, fileInfoBatFile.Name, "Executing Batch file");
 
-									intRet = patchMisc.Shell_Execute(fileInfoBatFile.FullName.ToString(), xmlNodeListParameters[intLoopCnt].Value.ToString(), "");
+									intRet = patchMisc.Shell_Execute(fileInfoBatFile.FullName.ToString(), xmlNodeListParameters[intLoopCnt].Value, "");
 									Patch_LogFile.Write("\t\t Executed Batch file - " + fileInfoBatFile.Name);
 									Application.DoEvents();
 								}
@@ -193,10 +194,11 @@ namespace Patch_Setup
 				{
 					xmlDoc.Load(fileInfoXmlFile.FullName);
 					xmlNodeList = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@Name");
-					xmlNodeListRegKey = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@RegistryKeyToCheck");
-					xmlNodeListRegValue = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@RegistryValueToCheck");
-					xmlNodeListRegValueToComp = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@RegistryValueToCompare");
-					xmlNodeListParameters = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@Parameters");
+					// one node per BatchFile: its attribute, or the BatchFile itself (Value null) where the attribute is left out
+					xmlNodeListRegKey = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@RegistryKeyToCheck | /MMPatchInstallation/BatchUnInstallScripts/BatchFile[not(@RegistryKeyToCheck)]");
+					xmlNodeListRegValue = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@RegistryValueToCheck | /MMPatchInstallation/BatchUnInstallScripts/BatchFile[not(@RegistryValueToCheck)]");
+					xmlNodeListRegValueToComp = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@RegistryValueToCompare | /MMPatchInstallation/BatchUnInstallScripts/BatchFile[not(@RegistryValueToCompare)]");
+					xmlNodeListParameters = xmlDoc.SelectNodes("/MMPatchInstallation/BatchUnInstallScripts/BatchFile/@Parameters | /MMPatchInstallation/BatchUnInstallScripts/BatchFile[not(@Parameters)]");
 					string[] strSplit;
 					if (xmlNodeList != null && xmlNodeList.Count > 0)
 					{
@@ -225,7 +227,7 @@ namespace Patch_Setup
 										if(!string.IsNullOrEmpty(xmlNodeListRegValue[intLoopCnt].Value) 
 											&& !string.IsNullOrEmpty(xmlNodeListRegValueToComp[intLoopCnt].Value))
 										{
-											if (xmlNodeListRegValueToComp[intLoopCnt].Value == ((string)key.GetValue(xmlNodeListRegValue[intLoopCnt].Value)))
+											if (xmlNodeListRegValueToComp[intLoopCnt].Value == Convert.ToString(key.GetValue(xmlNodeListRegValue[intLoopCnt].Value)))
 											{
 												boolLoopCnt = false;
 											}
@@ -244,7 +246,7 @@ namespace Patch_Setup
 									else
 										ProgressBar.Increament_ProgressBar(0, fileInfoBatFile.Name, "Executing Batch file");
 
-									intRet = patchMisc.Shell_Execute(fileInfoBatFile.FullName.ToString(), xmlNodeListParameters[intLoopCnt].Value.ToString(), "");										
+									intRet = patchMisc.Shell_Execute(fileInfoBatFile.FullName.ToString(), xmlNodeListParameters[intLoopCnt].Value, "");										
 									Patch_LogFile.Write("\t\t Executed Batch file - " + fileInfoBatFile.Name);
 									Application.DoEvents();
 								}

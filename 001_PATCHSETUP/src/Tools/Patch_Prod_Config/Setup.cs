@@ -210,7 +210,8 @@ namespace Patch_Setup
                         nodeRegfiles = objXmlDoc.SelectNodes("/MMPatchInstallation/FileHandling/File[@Regasm=1]/@Name");
                         nodeRegRelPath = objXmlDoc.SelectNodes("/MMPatchInstallation/FileHandling/File[@Regasm=1]/@RelativePath");
                         nodeRegfileVer = objXmlDoc.SelectNodes("/MMPatchInstallation/FileHandling/File[@Regasm=1]/@DotNetVersion");
-                        nodeRegasmPara = objXmlDoc.SelectNodes("/MMPatchInstallation/FileHandling/File[@Regasm=1]/@RegasmParameters");
+                        // one node per File: its RegasmParameters, or the File itself (Value null) where they are left out
+                        nodeRegasmPara = objXmlDoc.SelectNodes("/MMPatchInstallation/FileHandling/File[@Regasm=1]/@RegasmParameters | /MMPatchInstallation/FileHandling/File[@Regasm=1][not(@RegasmParameters)]");
 
                         Patch_LogFile.Write("\t\tNo of REGASM entries  :" + nodeRegfiles.Count.ToString());
                         if (nodeRegfiles.Count > 0)
@@ -229,10 +230,10 @@ namespace Patch_Setup
                                 Patch_LogFile.Write("\t\tFile name :" + nodeRegfiles[nCounter].Value);
                                 Patch_LogFile.Write("\t\tDotNet Version :" + nodeRegfileVer[nCounter].Value);
                                 Patch_LogFile.Write("\t\tRelative Path :" + nodeRegRelPath[nCounter].Value);
+                                strRegasmPara = nodeRegasmPara[nCounter].Value;
                                 if (nodeRegasmPara[nCounter].Value != null)
                                 {
                                     Patch_LogFile.Write("\t\tRegasm Parameters :" + nodeRegasmPara[nCounter].Value);
-                                    strRegasmPara = nodeRegasmPara[nCounter].Value;
                                 }
 
                                 bIfFileMatches = false;
