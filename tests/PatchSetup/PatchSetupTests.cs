@@ -256,4 +256,15 @@ public class PatchSetupTests
         Assert.Equal(new[] { "regasm.exe /s " + job.Product + "\\bin\\product.dll", "regasm.exe /codebase /s " + job.Product + "\\bin\\patch.dll",
             "install.bat", "install.bat last" }, job.ToolCalls());
     }
+
+    [Fact]
+    public void Shell_Execute_runs_the_program_in_the_given_folder()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "patch_setup_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+
+        Assert.Equal(1, new Setup.Patch_Misc().Shell_Execute("/bin/sh", "-c \"pwd > pwd.txt\"", dir));
+
+        Assert.Equal(dir + "\n", File.ReadAllText(Path.Combine(dir, "pwd.txt")));
+    }
 }

@@ -21,7 +21,7 @@ namespace Patch_Setup
             return Constants.STATE_FAILURE;
         }
 
-        // Runs the program with the arguments and waits for its end: 1 if it ends with exit code 0, else 0
+        // Runs the program with the arguments in the folder strDir ("": the current one) and waits for its end: 1 if it ends with exit code 0, else 0
         public int Shell_Execute(string strFile, string strArgs, string strDir)
         {
             int result = Constants.STATE_SUCCESS;
@@ -31,6 +31,7 @@ namespace Patch_Setup
                 Patch_LogFile.Write("\t\tExecuting - " + strFile + " " + strArgs);
                 ProcessStartInfo objStartInfo = new ProcessStartInfo(strFile.Trim('"'), strArgs);
                 objStartInfo.UseShellExecute = false;
+                objStartInfo.WorkingDirectory = strDir;
 
                 Process objProcess = Process.Start(objStartInfo);
                 objProcess.WaitForExit();
