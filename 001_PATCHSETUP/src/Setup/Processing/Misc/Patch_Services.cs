@@ -72,8 +72,12 @@ namespace Patch_Setup
                                         {
                                             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                                             sc.Stop();
+                                            DateTime dtStopBy = DateTime.Now.AddMinutes(2);
                                             while (sc.Status != ServiceControllerStatus.Stopped)
                                             {
+                                                if (DateTime.Now > dtStopBy)
+                                                    throw new System.ServiceProcess.TimeoutException("The service did not stop within 2 minutes.");
+                                                Thread.Sleep(500);
                                                 sc.Refresh();
                                                 Application.DoEvents();
                                                 try { sc.Stop(); }
