@@ -40,6 +40,7 @@ namespace Patch_Setup
                     Patch_LogFile.Write("\t\t" + strFile + " exited with code " + objProcess.ExitCode);
                     result = Constants.STATE_FAILURE;
                 }
+                objProcess.Close();
             }
             catch (Exception ex)
             {

@@ -18,7 +18,7 @@ namespace Patch_Setup
 			{
 				if (directoryInfo.Exists)
 				{
-						CopyAll(directoryInfo, directoryInfoctories);
+						intRet = CopyAll(directoryInfo, directoryInfoctories);
 				}
 			}
 			catch (Exception Ex)
@@ -46,7 +46,7 @@ namespace Patch_Setup
 				foreach (DirectoryInfo subdir in source.GetDirectories())
 				{
 					DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(subdir.Name);
-					CopyAll(subdir, nextTargetSubDir);
+					if (CopyAll(subdir, nextTargetSubDir) == 0) intRet = 0;
 
 				}
 			}
@@ -124,6 +124,7 @@ namespace Patch_Setup
 											}
 
 										}
+										key.Close();
 									}
 								}
 							}
@@ -233,6 +234,7 @@ namespace Patch_Setup
 											}
 
 										}
+										key.Close();
 									}
 								}
 							}

@@ -514,6 +514,7 @@ namespace Patch_Setup
                                 Patch_File_Handling.strININewFileList = Patch_File_Handling.strININewFileList + " " + thisLine;
                                 System.Windows.Forms.Application.DoEvents();
                             }
+                            sr.Close();
                             Patch_LogFile.Write("\t\tCompleted reading the file - " + strINIPath);
                         }
                         else
@@ -535,6 +536,7 @@ namespace Patch_Setup
                                 Patch_File_Handling.strININewFileList = Patch_File_Handling.strININewFileList + " " + thisLine;
                                 System.Windows.Forms.Application.DoEvents();
                             }
+                            sr.Close();
                             Patch_LogFile.Write("\t\tCompleted reading the file - " + strINIPath);
                         }
                         else
