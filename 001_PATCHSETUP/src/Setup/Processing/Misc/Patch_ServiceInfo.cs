@@ -68,6 +68,7 @@ namespace Patch_Setup
                     }
                     else
                     {
+                        strStart_Services = "";
                         Patch_LogFile.Write("\t\t File Not Exists - " + Constants.ACTIONS_FILE_PATH);
                     }
                 }
@@ -126,6 +127,7 @@ namespace Patch_Setup
                     }
                     else
                     {
+                        strStop_Services = "";
                         Patch_LogFile.Write("\t\t File Not Exists - " + Constants.ACTIONS_FILE_PATH);
                     }
                 }
@@ -185,6 +187,7 @@ namespace Patch_Setup
                     }
                     else
                     {
+                        strStop_Processes = "";
                         Patch_LogFile.Write("\t\t File Not Exists - " + Constants.ACTIONS_FILE_PATH);
                     }
                 }

@@ -87,6 +87,7 @@ namespace Patch_Setup
                                             Thread.Sleep(2000);
                                             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                                         }
+                                        sc.Close();
                                     }
                                     if (nStateFlag == 1) Patch_LogFile.Write("\t\t" + strSrv + " - Service Stopped");
                                 }
@@ -178,6 +179,7 @@ namespace Patch_Setup
                                             Patch_LogFile.Write("\t\tService " + strSrv + " Started.");
                                         }
                                     }
+                                    scSrv.Close();
                                 }
 
                             }
@@ -221,6 +223,7 @@ namespace Patch_Setup
                 foreach (ServiceController scTemp in scServices)
                 {
                     service_list = service_list + "\"" + scTemp.ServiceName + "\" & ";
+                    scTemp.Close();
                     Application.DoEvents();
                 }
 
@@ -267,7 +270,8 @@ namespace Patch_Setup
                             {
                                 foreach (Process objProcess in Process.GetProcessesByName(strprcs))
                                 {
-                                    objProcess.Kill();
+                                    try { objProcess.Kill(); }
+                                    catch (InvalidOperationException) { } // it has exited since it was listed
                                     objProcess.WaitForExit();
                                 }
                                 Patch_LogFile.Write("\t\t" + strprcs + " - Process Stopped");
