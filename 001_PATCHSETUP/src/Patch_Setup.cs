@@ -13,6 +13,8 @@ namespace Patch_Setup
         public static string MSG_CAPTION = "Patch Setup";
         public static string strSetup_InstTypeArg = Constants.INSTALL_ARG;
         public static Patch_Template objTemplate;
+        // Set once Stop_Services runs: a job that fails after it starts the services again
+        static bool blnServicesStopped = false;
 
         [STAThread]
         static void Main(string[] args)
@@ -154,6 +156,8 @@ namespace Patch_Setup
             {
                 objTemplate.lblMessage.Text = Patch_INI_ProdInfo.strINIProductName + Constants.MSG_ABORT_INSTALL;
             }
+            if (result != 1 && blnServicesStopped)
+                Patch_Services.Start_Services();
             Patch_LogFile.Write("");
             Patch_LogFile.Write(objTemplate.lblMessage.Text);
             return result;
@@ -201,6 +205,8 @@ namespace Patch_Setup
                 objTemplate.lblMessage.Text = Patch_INI_ProdInfo.strINIProductName + Constants.MSG_FINISH_UNINSTALL;
             else
                 objTemplate.lblMessage.Text = Patch_INI_ProdInfo.strINIProductName + Constants.MSG_ABORT_UNINSTALL;
+            if (result != 1 && blnServicesStopped)
+                Patch_Services.Start_Services();
             Patch_LogFile.Write("");
             Patch_LogFile.Write(objTemplate.lblMessage.Text);
             return result;
@@ -220,7 +226,10 @@ namespace Patch_Setup
                 result = Patch_Services.Stop_Processes();
             }
             if (result == 1)
+            {
+                blnServicesStopped = true;
                 result = Patch_Services.Stop_Services();
+            }
             return result;
         }
 
@@ -262,35 +271,45 @@ namespace Patch_Setup
             int intFile = 0;
             string strDestination = null;
 
-            foreach (string strLine in File.ReadAllLines(Constants.PATCH_LOG_PATH + "\\" + strListFile))
+            try
             {
-                Patch_Misc.Replace_Dir_PlaceHolders(strLine, ref strDestination);
-
-                if (blnBackup)
+                foreach (string strLine in File.ReadAllLines(Constants.PATCH_LOG_PATH + "\\" + strListFile))
                 {
-                    FileInfo objBackup = new FileInfo(Constants.BACKUP_PATH + strLine);
-                    objBackup.Directory.Create();
-                    File.Copy(strDestination, objBackup.FullName, true);
-                    Patch_LogFile.Write("\t\tBacked up - " + strDestination);
-                }
+                    Patch_Misc.Replace_Dir_PlaceHolders(strLine, ref strDestination);
 
-                if (strLine.EndsWith("\\"))
-                {
-                    Directory.CreateDirectory(strDestination);
-                }
-                else
-                {
-                    new FileInfo(strDestination).Directory.Create();
-                    File.Copy(Constants.PATH_UPTO_EXE + Constants.DIR_PC + "\\" + strLine, strDestination, true);
-                }
-                Patch_LogFile.Write("\t\tCopied - " + strDestination);
-                ProgressBar.Increament_ProgressBar(0, "Copying Files", Path.GetFileName(strDestination));
+                    if (blnBackup)
+                    {
+                        FileInfo objBackup = new FileInfo(Constants.BACKUP_PATH + strLine);
+                        objBackup.Directory.Create();
+                        File.Copy(strDestination, objBackup.FullName, true);
+                        Patch_LogFile.Write("\t\tBacked up - " + strDestination);
+                    }
 
-                intFile++;
-                objWriter.WriteStartElement("File" + intFile);
-                objWriter.WriteAttributeString(Constants.XMLNODE_FILE, strLine);
-                objWriter.WriteAttributeString(Constants.XMLNODE_FILE_MODIFIED_ON, File.GetLastWriteTime(strDestination).ToString());
-                objWriter.WriteEndElement();
+                    if (strLine.EndsWith("\\"))
+                    {
+                        Directory.CreateDirectory(strDestination);
+                    }
+                    else
+                    {
+                        new FileInfo(strDestination).Directory.Create();
+                        File.Copy(Constants.PATH_UPTO_EXE + Constants.DIR_PC + "\\" + strLine, strDestination, true);
+                    }
+                    Patch_LogFile.Write("\t\tCopied - " + strDestination);
+                    ProgressBar.Increament_ProgressBar(0, "Copying Files", Path.GetFileName(strDestination));
+
+                    intFile++;
+                    objWriter.WriteStartElement("File" + intFile);
+                    objWriter.WriteAttributeString(Constants.XMLNODE_FILE, strLine);
+                    objWriter.WriteAttributeString(Constants.XMLNODE_FILE_MODIFIED_ON, File.GetLastWriteTime(strDestination).ToString());
+                    objWriter.WriteEndElement();
+                }
+            }
+            catch
+            {
+                // A list cut short by a failed copy ends with the files copied so far, so that the rollback reads it
+                objWriter.WriteElementString(blnBackup ? Constants.XMLNODE_OLD_FILECOUNT : Constants.XMLNODE_NEW_FILECOUNT, intFile.ToString());
+                objWriter.Close();
+                throw;
             }
             return Constants.STATE_SUCCESS;
         }

@@ -220,6 +220,44 @@ public class PatchSetupTests
     }
 
     [Fact]
+    public void Failed_copy_of_a_busy_file_is_rolled_back_and_the_services_started_again()
+    {
+        PatchSetupJob job = new PatchSetupJob();
+        string setup = job.Patch("setup", "Test_Patch", "4", "exit 0");
+        // a program of the product, running while the patch replaces it (after product.dll): its copy fails
+        Directory.CreateDirectory(Path.Combine(job.Product, "bin/sub"));
+        File.Copy("/bin/sleep", Path.Combine(job.Product, "bin/sub/tool"));
+        Directory.CreateDirectory(Path.Combine(setup, "Patch_Contents/[SERVER]/bin/sub"));
+        File.WriteAllText(Path.Combine(setup, "Patch_Contents/[SERVER]/bin/sub/tool"), "patched tool");
+
+        using (System.Diagnostics.Process tool = System.Diagnostics.Process.Start(Path.Combine(job.Product, "bin/sub/tool"), "60"))
+        {
+            job.Setup(setup, "/is");
+            tool.Kill();
+        }
+
+        Assert_Product_As_Before(job);
+        Assert.Contains("Patch_Services -> Start_Services()", job.Read("C/MaxproVMSLogs/NPDF/Logs/R9_4/R9_4_Install.log"));
+    }
+
+    [Fact]
+    public void Failed_uninstall_starts_the_services_again()
+    {
+        PatchSetupJob job = new PatchSetupJob();
+        string setup = job.Patch("setup", "Test_Patch", "4", "exit 0");
+        File.WriteAllText(Path.Combine(setup, "Patch_Contents/Actions.xml"), PatchSetupJob.Actions.Replace("</MMPatchInstallation>", "<BatchUnInstallScripts>" +
+            "<BatchFile Name=\"uninstall.bat\" RegistryKeyToCheck=\"\" RegistryValueToCheck=\"\" RegistryValueToCompare=\"\" Parameters=\"\" /></BatchUnInstallScripts></MMPatchInstallation>"));
+        Directory.CreateDirectory(Path.Combine(setup, "Execute_Bat/Bat_UnInstall"));
+        File.WriteAllText(Path.Combine(setup, "Execute_Bat/Bat_UnInstall/uninstall.bat"), "#!/bin/sh\nexit 1\n");
+        System.Diagnostics.Process.Start("/bin/chmod", "+x " + Path.Combine(setup, "Execute_Bat/Bat_UnInstall/uninstall.bat")).WaitForExit();
+        job.Setup(setup, "/is");
+
+        job.Setup(job.Backup("4"), "/us");
+
+        Assert.Contains("Patch_Services -> Start_Services()", job.Read("C/MaxproVMSLogs/NPDF/Logs/R9_4/R9_4_UnInstall.log"));
+    }
+
+    [Fact]
     public void CheckWhetherlatestPatchisUninstalling_refuses_an_older_patch()
     {
         string dir = Path.Combine(Path.GetTempPath(), "patch_setup_" + Guid.NewGuid().ToString("N"));
