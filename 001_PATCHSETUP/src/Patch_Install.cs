@@ -128,9 +128,12 @@ namespace Patch_Setup
             }
             finally
             {
-                objSW_Old.Close();
-                objSW_New.Close();
-                objSW_FNC.Close();
+                if (objSW_Old != null)
+                    objSW_Old.Close();
+                if (objSW_New != null)
+                    objSW_New.Close();
+                if (objSW_FNC != null)
+                    objSW_FNC.Close();
             }
             return result;
         }
@@ -238,7 +241,7 @@ namespace Patch_Setup
                             {
                                 strINIPath = objSingleFile.FullName;
                                 intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                                strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14);
+                                strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14 + 1);
                                 objFNCFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                             }
                         }
@@ -563,6 +566,11 @@ namespace Patch_Setup
             {
                 result = Patch_Misc.Error_Handling(exc, "Patch_Install", "CheckWhetherReqPatchesInstalled()");
             }
+            finally
+            {
+                if (objSubRegKey != null)
+                    objSubRegKey.Close();
+            }
             return result;
         }
         #endregion
@@ -713,6 +721,11 @@ namespace Patch_Setup
             catch (Exception exc)
             {
                 result = Patch_Misc.Error_Handling(exc, "Patch_Install", "UpdatePatchEntryinRegistry()");
+            }
+            finally
+            {
+                if (objSubRegKey != null)
+                    objSubRegKey.Close();
             }
             return result;
         }

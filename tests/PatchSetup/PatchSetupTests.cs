@@ -183,6 +183,8 @@ public class PatchSetupTests
         using (Close_Dialogs())
             Assert.Equal(0, Setup.Patch_Install.CheckWhetherReqPatchesInstalled());
 
+        // Mono's registry ends every writable handle of a key when the method closes its own
+        key = Registry.LocalMachine.CreateSubKey(Setup.Constants.REGKEY_MAXPRO);
         key.SetValue("PatchesInstalled", new[] { "Patch_A", "Patch_B" }, RegistryValueKind.MultiString);
         Assert.Equal(1, Setup.Patch_Install.CheckWhetherReqPatchesInstalled());
     }
@@ -255,6 +257,15 @@ public class PatchSetupTests
         job.Setup(job.Backup("4"), "/us");
 
         Assert.Contains("Patch_Services -> Start_Services()", job.Read("C/MaxproVMSLogs/NPDF/Logs/R9_4/R9_4_UnInstall.log"));
+    }
+
+    [Fact]
+    public void Create_Old_New_FNC_FileLists_fails_without_its_log_folder()
+    {
+        Setup.Constants.PATCH_LOG_PATH = Path.Combine(Path.GetTempPath(), "patch_setup_" + Guid.NewGuid().ToString("N"));
+        Setup.Patch_RegistryEntries.strDestinationPath = "/";
+
+        Assert.Equal(0, new Setup.Patch_Install().Create_Old_New_FNC_FileLists());
     }
 
     [Fact]
