@@ -269,6 +269,20 @@ public class PatchSetupTests
     }
 
     [Fact]
+    public void Read_puts_the_install_folders_under_the_system_drive_when_no_install_dir_value_is_named()
+    {
+        Setup.Constants.REGKEY_MAXPRO = "SOFTWARE\\Example\\SystemDrive";
+        Registry.LocalMachine.CreateSubKey(Setup.Constants.REGKEY_MAXPRO).Close();
+        Setup.Constants.REGKEY_INSTALLDIR = "NONE";
+        Setup.Constants.REGKEY_PRODUCTVERSION = "NONE";
+        Setup.Patch_INI_ProdInfo.strINIAbsoluteInstallPath = "NONE";
+        Setup.Patch_INI_ProdInfo.strINIProductType = "VMS";
+
+        Assert.Equal(1, Setup.Patch_RegistryEntries.Read());
+        Assert.Equal((Environment.GetEnvironmentVariable("SystemDrive") ?? "C:") + "\\NPDF", Setup.Patch_RegistryEntries.strReg_ServerInstDir);
+    }
+
+    [Fact]
     public void CheckWhetherlatestPatchisUninstalling_refuses_an_older_patch()
     {
         string dir = Path.Combine(Path.GetTempPath(), "patch_setup_" + Guid.NewGuid().ToString("N"));

@@ -74,7 +74,8 @@ namespace Patch_Setup
 										strReg_ServerInstDir = strReg_ServerInstDir.Substring(0, 
 											strReg_ServerInstDir.Length - 1);
 
-									strReg_InstDrive = Path.GetPathRoot(strReg_ServerInstDir);
+									if (strReg_ServerInstDir != "@@REGISTRYFail@@")
+										strReg_InstDrive = Path.GetPathRoot(strReg_ServerInstDir);
 								}
 
 								if (RegKey_Shell_MaxPro != null)
@@ -86,7 +87,8 @@ namespace Patch_Setup
 										strReg_ClientInstDir = strReg_ClientInstDir.Substring(0, 
 											strReg_ClientInstDir.Length - 1);
 
-									strReg_InstDrive = Path.GetPathRoot(strReg_ClientInstDir);
+									if (strReg_ClientInstDir != "@@REGISTRYFail@@")
+										strReg_InstDrive = Path.GetPathRoot(strReg_ClientInstDir);
 								}
 
 								if (RegKey_Client_MaxPro != null)
@@ -98,21 +100,24 @@ namespace Patch_Setup
 										strReg_FrameworkInstDir = strReg_FrameworkInstDir.Substring(0, 
 											strReg_FrameworkInstDir.Length - 1);
 
-									strReg_InstDrive = Path.GetPathRoot(strReg_FrameworkInstDir);
+									if (strReg_FrameworkInstDir != "@@REGISTRYFail@@")
+										strReg_InstDrive = Path.GetPathRoot(strReg_FrameworkInstDir);
 								}
 
-								if (strReg_ServerInstDir == "@@REGISTRYFail@@" && 
-									strReg_ClientInstDir == "@@REGISTRYFail@@" &&
-									strReg_FrameworkInstDir == "@@REGISTRYFail@@")
+								if ((strReg_ServerInstDir == null || strReg_ServerInstDir == "@@REGISTRYFail@@") && 
+									(strReg_ClientInstDir == null || strReg_ClientInstDir == "@@REGISTRYFail@@") &&
+									(strReg_FrameworkInstDir == null || strReg_FrameworkInstDir == "@@REGISTRYFail@@"))
 								{
 									iRetVal = Constants.STATE_FAILURE;
 									MessageBox.Show("Failed to get the base application's information." + 
 										"Please install the base application before installing the patch.",
 										Patch_Setup.MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								}
-
-								strReg_InstDrive = strReg_InstDrive.TrimEnd('\\');
-								strDestinationPath = strReg_InstDrive;
+								else
+								{
+									strReg_InstDrive = strReg_InstDrive.TrimEnd('\\');
+									strDestinationPath = strReg_InstDrive;
+								}
 							}
 							// Otherwise default to the System Drive
 							else
@@ -125,9 +130,9 @@ namespace Patch_Setup
 									strReg_InstDrive = "C:";
 								}
 
-								strReg_ServerInstDir = strReg_InstDrive + "NPDF";
-								strReg_ClientInstDir = strReg_InstDrive + "NPDF";
-								strReg_FrameworkInstDir = strReg_InstDrive + "NPDF";
+								strReg_ServerInstDir = strReg_InstDrive + "\\NPDF";
+								strReg_ClientInstDir = strReg_InstDrive + "\\NPDF";
+								strReg_FrameworkInstDir = strReg_InstDrive + "\\NPDF";
 
 								strDestinationPath = strReg_InstDrive;
 							}
@@ -146,12 +151,12 @@ namespace Patch_Setup
 								// read shell version
 								if (RegKey_Shell_MaxPro != null)
 									strReg_ProdVersion = (string)RegKey_Shell_MaxPro.GetValue(Constants.REGKEY_PRODUCTVERSION,
-											"@@REGISTRYFail@@");
+											strReg_ProdVersion ?? "@@REGISTRYFail@@");
 
 								// read client version
 								if (RegKey_Client_MaxPro != null)
 									strReg_ProdVersion = (string)RegKey_Client_MaxPro.GetValue(Constants.REGKEY_PRODUCTVERSION,
-											"@@REGISTRYFail@@");
+											strReg_ProdVersion ?? "@@REGISTRYFail@@");
 
 								// If Key is not found, show error message
 								if (strReg_ProdVersion == "@@REGISTRYFail@@")
@@ -220,7 +225,7 @@ namespace Patch_Setup
 					else
 					{
 						// For IDM Product
-						if (Patch_INI_ProdInfo.strINIProductType == "IDM")
+						if (Patch_INI_ProdInfo.strINIProductType == "IDM" && iRetVal == Constants.STATE_SUCCESS)
 						{
 							// Reading IDM Version
 							strReg_ClientBuild = (string)RegKey_MaxPro.GetValue("Client Build");
