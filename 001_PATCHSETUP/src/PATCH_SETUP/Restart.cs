@@ -44,13 +44,16 @@ namespace Patch_Setup
 
 				RegKey_CreateRestart.SetValue("NewFileCount", 0);
 				Patch_LogFile.Write("\t\tCreating Registry Entry - NewFileCount with value - 0");
-
-				// After writing the Reg  keys, close & dispose the reg key
-				RegKey_CreateRestart.Close();
 			} 
 			catch (Exception e) 
 			{
 				iRetVal = Patch_Misc.Error_Handling(e, "Restart ", "CreateRestartRegistry()");
+			}
+			finally
+			{
+				// After writing the Reg  keys, close & dispose the reg key
+				if (RegKey_CreateRestart != null)
+					RegKey_CreateRestart.Close();
 			}
 
 			return (iRetVal);
@@ -88,12 +91,15 @@ namespace Patch_Setup
 
 				RegKey_CreateRestart.SetValue("NewFileCount", 0);
 				Patch_LogFile.Write("\t\tCreated Registry Entry - NewFileCount with value - 0");
-
-				RegKey_CreateRestart.Close();
 			} 
 			catch (Exception e) 
 			{
 				iRetVal = Patch_Misc.Error_Handling(e, "Restart ", "CreateRestart_UnInstallRegistry()");
+			}
+			finally
+			{
+				if (RegKey_CreateRestart != null)
+					RegKey_CreateRestart.Close();
 			}
 
 			return (iRetVal);
@@ -119,11 +125,15 @@ namespace Patch_Setup
 				Value = (string) RegKey_Restart.GetValue(RegEntry, "");
 
 				Patch_LogFile.Write("\t\t\t" + RegEntry + " value is - " + Value);
-				RegKey_Restart.Close();
 			} 
 			catch (Exception e) 
 			{
 				iRetVal = Patch_Misc.Error_Handling(e, "Restart ", "GetRegistryValue()");
+			}
+			finally
+			{
+				if (RegKey_Restart != null)
+					RegKey_Restart.Close();
 			}
 
 			return(iRetVal);
@@ -141,14 +151,17 @@ namespace Patch_Setup
 				Patch_LogFile.Write("\t\t\tOpening Registry - " + RegKey);
  
 				RegKey_Restart = Registry.LocalMachine.OpenSubKey(RegKey);
-				Value = (int) RegKey_Restart.GetValue(RegEntry, "");
+				Value = (int) RegKey_Restart.GetValue(RegEntry, 0);
 				Patch_LogFile.Write("\t\t\tRetreaving Registry key - " + RegEntry + " value is - " + Value);
-
-				RegKey_Restart.Close();
 			} 
 			catch (Exception e) 
 			{
 				iRetVal = Patch_Misc.Error_Handling(e, "Restart ", "GetRegistryValue()");
+			}
+			finally
+			{
+				if (RegKey_Restart != null)
+					RegKey_Restart.Close();
 			}
 
 			return(iRetVal);
