@@ -172,7 +172,8 @@ namespace Patch_Setup
                 }
                 else
                 {
-                    RetVal = 0;
+                    objFI.CopyTo(localFilePath, true);
+                    Patch_LogFile.Write("\t\tRestored - " + localFilePath);
                 }
             }
             catch (Exception e)
@@ -903,6 +904,11 @@ namespace Patch_Setup
             catch (Exception e)
             {
                 RetVal = Patch_Misc.Error_Handling(e, "Patch_UnInstall", "RemovePatchEntryfromRegistry()");
+            }
+            finally
+            {
+                if (key != null)
+                    key.Close();
             }
 
             return RetVal;
