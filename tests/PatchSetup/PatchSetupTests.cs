@@ -183,6 +183,8 @@ public class PatchSetupTests
         using (Close_Dialogs())
             Assert.Equal(0, Setup.Patch_Install.CheckWhetherReqPatchesInstalled());
 
+        // Mono's registry ends every writable handle of a key when the method closes its own
+        key = Registry.LocalMachine.CreateSubKey(Setup.Constants.REGKEY_MAXPRO);
         key.SetValue("PatchesInstalled", new[] { "Patch_A", "Patch_B" }, RegistryValueKind.MultiString);
         Assert.Equal(1, Setup.Patch_Install.CheckWhetherReqPatchesInstalled());
     }
@@ -217,6 +219,67 @@ public class PatchSetupTests
 
         Assert_Product_As_Before(job);
         Assert.False(File.Exists(Path.Combine(job.Npdf, "PatchInfo.xml")));
+    }
+
+    [Fact]
+    public void Failed_copy_of_a_busy_file_is_rolled_back_and_the_services_started_again()
+    {
+        PatchSetupJob job = new PatchSetupJob();
+        string setup = job.Patch("setup", "Test_Patch", "4", "exit 0");
+        // a program of the product, running while the patch replaces it (after product.dll): its copy fails
+        Directory.CreateDirectory(Path.Combine(job.Product, "bin/sub"));
+        File.Copy("/bin/sleep", Path.Combine(job.Product, "bin/sub/tool"));
+        Directory.CreateDirectory(Path.Combine(setup, "Patch_Contents/[SERVER]/bin/sub"));
+        File.WriteAllText(Path.Combine(setup, "Patch_Contents/[SERVER]/bin/sub/tool"), "patched tool");
+
+        using (System.Diagnostics.Process tool = System.Diagnostics.Process.Start(Path.Combine(job.Product, "bin/sub/tool"), "60"))
+        {
+            job.Setup(setup, "/is");
+            tool.Kill();
+        }
+
+        Assert_Product_As_Before(job);
+        Assert.Contains("Patch_Services -> Start_Services()", job.Read("C/MaxproVMSLogs/NPDF/Logs/R9_4/R9_4_Install.log"));
+    }
+
+    [Fact]
+    public void Failed_uninstall_starts_the_services_again()
+    {
+        PatchSetupJob job = new PatchSetupJob();
+        string setup = job.Patch("setup", "Test_Patch", "4", "exit 0");
+        File.WriteAllText(Path.Combine(setup, "Patch_Contents/Actions.xml"), PatchSetupJob.Actions.Replace("</MMPatchInstallation>", "<BatchUnInstallScripts>" +
+            "<BatchFile Name=\"uninstall.bat\" RegistryKeyToCheck=\"\" RegistryValueToCheck=\"\" RegistryValueToCompare=\"\" Parameters=\"\" /></BatchUnInstallScripts></MMPatchInstallation>"));
+        Directory.CreateDirectory(Path.Combine(setup, "Execute_Bat/Bat_UnInstall"));
+        File.WriteAllText(Path.Combine(setup, "Execute_Bat/Bat_UnInstall/uninstall.bat"), "#!/bin/sh\nexit 1\n");
+        System.Diagnostics.Process.Start("/bin/chmod", "+x " + Path.Combine(setup, "Execute_Bat/Bat_UnInstall/uninstall.bat")).WaitForExit();
+        job.Setup(setup, "/is");
+
+        job.Setup(job.Backup("4"), "/us");
+
+        Assert.Contains("Patch_Services -> Start_Services()", job.Read("C/MaxproVMSLogs/NPDF/Logs/R9_4/R9_4_UnInstall.log"));
+    }
+
+    [Fact]
+    public void Create_Old_New_FNC_FileLists_fails_without_its_log_folder()
+    {
+        Setup.Constants.PATCH_LOG_PATH = Path.Combine(Path.GetTempPath(), "patch_setup_" + Guid.NewGuid().ToString("N"));
+        Setup.Patch_RegistryEntries.strDestinationPath = "/";
+
+        Assert.Equal(0, new Setup.Patch_Install().Create_Old_New_FNC_FileLists());
+    }
+
+    [Fact]
+    public void Read_puts_the_install_folders_under_the_system_drive_when_no_install_dir_value_is_named()
+    {
+        Setup.Constants.REGKEY_MAXPRO = "SOFTWARE\\Example\\SystemDrive";
+        Registry.LocalMachine.CreateSubKey(Setup.Constants.REGKEY_MAXPRO).Close();
+        Setup.Constants.REGKEY_INSTALLDIR = "NONE";
+        Setup.Constants.REGKEY_PRODUCTVERSION = "NONE";
+        Setup.Patch_INI_ProdInfo.strINIAbsoluteInstallPath = "NONE";
+        Setup.Patch_INI_ProdInfo.strINIProductType = "VMS";
+
+        Assert.Equal(1, Setup.Patch_RegistryEntries.Read());
+        Assert.Equal((Environment.GetEnvironmentVariable("SystemDrive") ?? "C:") + "\\NPDF", Setup.Patch_RegistryEntries.strReg_ServerInstDir);
     }
 
     [Fact]
