@@ -122,6 +122,26 @@ namespace Tests.RenderingManagerTests
             Assert.False(File.Exists(file));
         }
 
+        // Issue 13: progress that stalls for more than 50 polls before any stream event sends the writer's error event.
+        [Fact]
+        public void ProgressStalledBeforeAnyStreamEventReportsTheError()
+        {
+            string file = TempFile();
+            IRMClipWriter writer = null;
+            OpenDevice().GetClipWriter(ExportXml(file, "avi", 5), ref writer);
+            BlockingCollection<RenderingEventMsg> events = Events(writer);
+            DateTime position;
+            int percent;
+            for (int poll = 0; poll <= 50; poll++)
+                writer.GetProgress(out position, out percent);
+
+            RenderingEventMsg error = Next(events);
+            Assert.Equal(RenderingEventID.RenderingEventID_RENDER_ERROR, error.eventId);
+            Assert.Equal(RenderingEventTypes.RenderingEventTypes_ERROR, error.type);
+            Assert.Equal(writer.GetID(), error.sourceID);
+            File.Delete(file);
+        }
+
         [Fact]
         public void CustomFormatExportsThroughTheDevicesWriter()
         {

@@ -446,6 +446,13 @@ namespace Trinity.Services.RenderingManager
                           if (m_TimeOutCounter > 50) // Age it
                           {
                               m_bClipCompletionDone = true;
+                              if (null == m_eventMsg)
+                              {
+                                  // No stream event has arrived yet: the writer's own message, as HandleClipTimeOut sends
+                                  m_eventMsg = new RenderingEventMsg();
+                                  m_eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
+                                  m_eventMsg.sourceID = m_ClipWriterID;
+                              }
 
                               if (m_progressPercentage > 99.0 && m_progressPercentage <= 100.0)
                               {
