@@ -202,5 +202,20 @@ namespace Tests.RenderingManagerTests
             Assert.True(manager.Cleanup());
             Assert.DoesNotContain(VideoDevice.Devices, d => d.Connection.address.StartsWith("job6-trinity") || d.Connection.address == "job6-native");
         }
+
+        // Issue 13: the graph manager singleton (reached by reflection, it is internal) releases renderers after its Cleanup.
+        [Fact]
+        public void GraphManagerReleasesRenderersAfterItsCleanup()
+        {
+            Type type = typeof(RenderingManager).Assembly.GetType("Trinity.Services.RenderingManager.GraphManager");
+            object graph = type.GetProperty("Instance").GetValue(null);
+            object[] device = { null, 1u }, clip = { null, 1u };
+            Assert.Equal(TRESULT.TR_OK, type.GetMethod("GetDeviceRenderer").Invoke(graph, device));
+            Assert.Equal(TRESULT.TR_OK, type.GetMethod("GetClipRenderer").Invoke(graph, clip));
+            type.GetMethod("Cleanup").Invoke(graph, null);
+
+            Assert.Equal(TRESULT.TR_OK, type.GetMethod("ReleaseDeviceRenderer").Invoke(graph, new object[] { device[0] }));
+            Assert.Equal(TRESULT.TR_OK, type.GetMethod("ReleaseClipRenderer").Invoke(graph, new object[] { clip[0] }));
+        }
     }
 }

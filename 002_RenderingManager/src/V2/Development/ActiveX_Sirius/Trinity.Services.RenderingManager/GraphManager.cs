@@ -404,7 +404,8 @@ namespace Trinity.Services.RenderingManager
                         cRend.Cleanup();
 
                         //remove the object from the list
-                        this.m_ClipRendererList.Remove(clipRenderer);
+                        if (m_ClipRendererList != null)
+                            this.m_ClipRendererList.Remove(clipRenderer);
 
                         cRend = null;
                         clipRenderer = null;
@@ -487,7 +488,8 @@ namespace Trinity.Services.RenderingManager
                         Rend.Cleanup();
 
                         //remove the from ObjectList
-                        this.m_DeviceRendererList.Remove(Renderer);
+                        if (m_DeviceRendererList != null)
+                            this.m_DeviceRendererList.Remove(Renderer);
 
                         Rend = null;
                         Renderer = null;
