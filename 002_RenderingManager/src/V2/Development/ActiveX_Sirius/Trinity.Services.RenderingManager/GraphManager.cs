@@ -160,70 +160,73 @@ namespace Trinity.Services.RenderingManager
             Log("Cleanup", TRINITY_LOG_TYPE.LOGINFO,
                             "GraphManager Final Cleanup");
 
-            try
+            lock (lockThis)
             {
-                //cleanup all device renderers  
-                if (m_DeviceRendererList != null)
+                try
                 {
-                    //Get an Iterator i/f
-                    System.Collections.IEnumerator Enum = null;
-                    Enum = m_DeviceRendererList.GetEnumerator();
-                    if (Enum != null)
+                    //cleanup all device renderers  
+                    if (m_DeviceRendererList != null)
                     {
-                        int nRendererCount = this.m_DeviceRendererList.Count;
-                        for (; nRendererCount > 0; nRendererCount--)
+                        //Get an Iterator i/f
+                        System.Collections.IEnumerator Enum = null;
+                        Enum = m_DeviceRendererList.GetEnumerator();
+                        if (Enum != null)
                         {
-                            Enum.MoveNext();
-                            DeviceRenderer Renderer = (DeviceRenderer) Enum.Current;
-                            if (Renderer != null)
+                            int nRendererCount = this.m_DeviceRendererList.Count;
+                            for (; nRendererCount > 0; nRendererCount--)
                             {
-                                Renderer.Cleanup();
+                                Enum.MoveNext();
+                                DeviceRenderer Renderer = (DeviceRenderer) Enum.Current;
+                                if (Renderer != null)
+                                {
+                                    Renderer.Cleanup();
 
-                                Renderer = null;
-                            }
-                        }//for
-                    }//if Enum
+                                    Renderer = null;
+                                }
+                            }//for
+                        }//if Enum
 
-                    this.m_DeviceRendererList.Clear();
-                    this.m_DeviceRendererList = null;
-                }//if renderer
+                        this.m_DeviceRendererList.Clear();
+                        this.m_DeviceRendererList = null;
+                    }//if renderer
 
-                //cleanup all clip renderers      
-                if (m_ClipRendererList != null)
-                {
-                    //Get an Iterator interface
-                    System.Collections.IEnumerator Enum = null;
-                    Enum = m_ClipRendererList.GetEnumerator();
-                    if (Enum != null)
+                    //cleanup all clip renderers      
+                    if (m_ClipRendererList != null)
                     {
-                        int nClipRendererCount = this.m_ClipRendererList.Count;
-                        for (; nClipRendererCount > 0; nClipRendererCount--)
+                        //Get an Iterator interface
+                        System.Collections.IEnumerator Enum = null;
+                        Enum = m_ClipRendererList.GetEnumerator();
+                        if (Enum != null)
                         {
-                            Enum.MoveNext();
-                            ClipRenderer cRend = (ClipRenderer) Enum.Current;
-                            if (cRend != null)
+                            int nClipRendererCount = this.m_ClipRendererList.Count;
+                            for (; nClipRendererCount > 0; nClipRendererCount--)
                             {
-                                cRend.Cleanup();
+                                Enum.MoveNext();
+                                ClipRenderer cRend = (ClipRenderer) Enum.Current;
+                                if (cRend != null)
+                                {
+                                    cRend.Cleanup();
 
-                                cRend = null;
-                            }
-                        }//for
-                    }//if Enum
+                                    cRend = null;
+                                }
+                            }//for
+                        }//if Enum
 
-                    this.m_ClipRendererList.Clear();
-                    this.m_ClipRendererList = null;
-                }//if cliprgrar
+                        this.m_ClipRendererList.Clear();
+                        this.m_ClipRendererList = null;
+                    }//if cliprgrar
 
-                //cleanup Logger
-                if (m_Logger != null)
-                {
-                    m_Logger.Cleanup();
-                    m_Logger = null;
+                    //cleanup Logger
+                    if (m_Logger != null)
+                    {
+                        m_Logger.Cleanup();
+                        m_Logger = null;
+                    }
                 }
-            }
-            catch (Exception ex)
-            {
-                throw ex;
+                catch (Exception ex)
+                {
+                    throw ex;
+                }
             }
         }
 
