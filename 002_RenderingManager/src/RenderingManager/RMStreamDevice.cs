@@ -361,7 +361,7 @@ namespace Trinity.Services.RenderingManager
             bool result = true;
             try
             {
-                lock (new object())
+                lock (lockThis)
                 {
                     // If not ignoring references then check if there are still other references to this open
                     if ((bIgnoreReferences == false) && (ClientReferences > 0))
@@ -487,7 +487,7 @@ namespace Trinity.Services.RenderingManager
         public void AddClientReference()
         {
             Log("AddClientReference", TRINITY_LOG_TYPE.TRINITY_LOG_VERBOSE, "Stream Device Client Reference Added");
-            lock (new System.Object())
+            lock (lockThis)
             {
                 m_ClientReferences++;
             }
@@ -496,7 +496,7 @@ namespace Trinity.Services.RenderingManager
         public void RemoveClientReference()
         {
             Log("RemoveClientReference", TRINITY_LOG_TYPE.TRINITY_LOG_VERBOSE, "Stream Device Client Reference Removed ");
-            lock (new System.Object())
+            lock (lockThis)
             {
                 m_ClientReferences--;
             }
