@@ -1056,6 +1056,7 @@ namespace Trinity.Services.RenderingManager
                         if (result != TRESULT.TRINITY_RESULT_SUCCESS)
                         {
                             Log("GetRenderer", TRINITY_LOG_TYPE.TRINITY_LOG_ERROR, "Device Adapter OpenStream Method Failed");
+                            return result;
                         }
                         (videoStream as ILocalVideoStreamBase).SetOpenStreamParams(openParamsXML);
                         ClipWriter cliWriter = new ClipWriter(m_ClipWriterID, m_DeviceID);
@@ -1319,6 +1320,7 @@ namespace Trinity.Services.RenderingManager
                     if (result != TRESULT.TRINITY_RESULT_SUCCESS)
                     {
                         Log("GetCameraRenderer", TRINITY_LOG_TYPE.TRINITY_LOG_ERROR, "Failed to Initialize CameraRenderer");
+                        camRenderer.Cleanup(m_VideoDevice);
                         camRenderer = null;
                         result = TRESULT.TRINITY_RESULT_INITIALIZE_FAILED;
                     }
