@@ -27,8 +27,8 @@ namespace Trinity.Services.RenderingManager
         ITrinityLogger m_Logger;
         object lockThis = new object();
         RenderingLoadManager m_objRenderingLoadManager;
-        static uint m_DeviceID = 0;
-        static uint m_ClipMgrID = 0;
+        static int m_DeviceID = 0;
+        static int m_ClipMgrID = 0;
         bool m_bUseSigleDeviceConnection;
         public static SimulationModeSettings simulationModeSettings = new SimulationModeSettings();
         public event RenderingManagerEvent OnRenderingManagerEvent;
@@ -119,53 +119,56 @@ namespace Trinity.Services.RenderingManager
             bool rtrn = true;
             try
             {
-                if (m_ClipManagerList != null)
+                lock (lockThis)
                 {
-                    IEnumerator rLIter = null;
-                    rLIter = m_ClipManagerList.GetEnumerator();
-
-                    if (rLIter != null)
+                    if (m_ClipManagerList != null)
                     {
-                        for (int iLoop = m_ClipManagerList.Count; iLoop > 0; iLoop--)
-                        {
-                            rLIter.MoveNext();
-                            ClipManager clipManager = (ClipManager)(rLIter.Current);
-                            clipManager.Cleanup();
-                            clipManager = null;
-                        }
-                    }
-                    m_ClipManagerList.Clear();
-                    m_ClipManagerList = null;
-                }
-                if (m_DeviceList != null)
-                {
-                    IEnumerator rLIter = null;
-                    rLIter = m_DeviceList.GetEnumerator();
+                        IEnumerator rLIter = null;
+                        rLIter = m_ClipManagerList.GetEnumerator();
 
-                    if (rLIter != null)
-                    {
-                        for (int iLoop = m_DeviceList.Count; iLoop > 0; iLoop--)
+                        if (rLIter != null)
                         {
-                            rLIter.MoveNext();
-                            object streamDevice = rLIter.Current;
-                            if (streamDevice is RMStreamDevice) ((RMStreamDevice)streamDevice).Cleanup(true); else ((RMTrinityStreamDevice)streamDevice).Cleanup(true);
-                            streamDevice = null;
+                            for (int iLoop = m_ClipManagerList.Count; iLoop > 0; iLoop--)
+                            {
+                                rLIter.MoveNext();
+                                ClipManager clipManager = (ClipManager)(rLIter.Current);
+                                clipManager.Cleanup();
+                                clipManager = null;
+                            }
                         }
+                        m_ClipManagerList.Clear();
+                        m_ClipManagerList = null;
                     }
-                    m_DeviceList.Clear();
-                    m_DeviceList = null;
+                    if (m_DeviceList != null)
+                    {
+                        IEnumerator rLIter = null;
+                        rLIter = m_DeviceList.GetEnumerator();
+
+                        if (rLIter != null)
+                        {
+                            for (int iLoop = m_DeviceList.Count; iLoop > 0; iLoop--)
+                            {
+                                rLIter.MoveNext();
+                                object streamDevice = rLIter.Current;
+                                if (streamDevice is RMStreamDevice) ((RMStreamDevice)streamDevice).Cleanup(true); else ((RMTrinityStreamDevice)streamDevice).Cleanup(true);
+                                streamDevice = null;
+                            }
+                        }
+                        m_DeviceList.Clear();
+                        m_DeviceList = null;
+                    }
+                    if (m_objRenderingLoadManager != null)
+                    {
+                        m_objRenderingLoadManager.Cleanup();
+                        m_objRenderingLoadManager = null;
+                    }
+                    if (m_Logger != null)
+                    {
+                        m_Logger.Cleanup();
+                        m_Logger = null;
+                    }
+                    return rtrn;
                 }
-                if (m_objRenderingLoadManager != null)
-                {
-                    m_objRenderingLoadManager.Cleanup();
-                    m_objRenderingLoadManager = null;
-                }
-                if (m_Logger != null)
-                {
-                    m_Logger.Cleanup();
-                    m_Logger = null;
-                }
-                return rtrn;
             }
             catch (Exception ex)
             {
@@ -294,7 +297,7 @@ namespace Trinity.Services.RenderingManager
                     if (streamDevice == null)
                     {
                         Log("GetStreamDevice", TRINITY_LOG_TYPE.TRINITY_LOGTYPE_TRACE, "Opening a New Device Connection");
-                        m_DeviceID++;
+                        uint deviceID = (uint)System.Threading.Interlocked.Increment(ref m_DeviceID);
                         IVideoDevice vDevice = null;
 
                         Trinity.Runtime.Rendering.TDA_TYPE tdaType = GetStreamDeviceType(adapterAssemblyInfo, className, ref vDevice);
@@ -305,7 +308,7 @@ namespace Trinity.Services.RenderingManager
                         }
                         else if (tdaType == TDA_TYPE.TDA_Native)
                         {
-                            RMStreamDevice newStreamDevice = new RMStreamDevice(m_DeviceID);
+                            RMStreamDevice newStreamDevice = new RMStreamDevice(deviceID);
                             if (newStreamDevice == null)
                             {
                                 Log("GetStreamDevice", TRINITY_LOG_TYPE.TRINITY_LOGTYPE_ERROR, "Device session creation failed");
@@ -332,7 +335,7 @@ namespace Trinity.Services.RenderingManager
                         }
                         else
                         {
-                            RMTrinityStreamDevice newStreamDevice = new RMTrinityStreamDevice(m_DeviceID, vDevice, m_ConfigService);
+                            RMTrinityStreamDevice newStreamDevice = new RMTrinityStreamDevice(deviceID, vDevice, m_ConfigService);
                             if (newStreamDevice == null)
                             {
                                 Log("GetStreamDevice", TRINITY_LOG_TYPE.TRINITY_LOGTYPE_ERROR, "Device session creation failed");
@@ -570,8 +573,8 @@ namespace Trinity.Services.RenderingManager
                 lock (lockThis)
                 {
                     Log("GetClipManager", TRINITY_LOG_TYPE.TRINITY_LOGTYPE_TRACE, "Entered GetClipManager");
-                    m_ClipMgrID++;
-                    ClipManager newClipManager = new ClipManager(m_ClipMgrID);
+                    uint clipMgrID = (uint)System.Threading.Interlocked.Increment(ref m_ClipMgrID);
+                    ClipManager newClipManager = new ClipManager(clipMgrID);
                     if (newClipManager == null)
                     {
                         return TRESULT.TRESULT_FAIL;
@@ -588,6 +591,8 @@ namespace Trinity.Services.RenderingManager
 
                     if (m_ClipManagerList == null)
                     {
+                        newClipManager.Cleanup();
+                        newClipManager = null;
                         return TRESULT.TRESULT_FAIL;
                     }
                     m_ClipManagerList.Add(newClipManager);
