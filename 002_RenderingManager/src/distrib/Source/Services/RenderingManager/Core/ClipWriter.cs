@@ -169,7 +169,9 @@ namespace Trinity.Services.RenderingManager
                                 }
                             }
 
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ClipWriter);
+                            // A teardown still running after the wait keeps the writer; it is released when unreferenced
+                            if (m_bClipWriterCleanupDone)
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ClipWriter);
                             m_ClipWriter = null;
                         }
                     }
@@ -706,20 +708,23 @@ namespace Trinity.Services.RenderingManager
           {
               System.Threading.Thread.Sleep(120000);
 
-              //if Video Start packet has not come till 2 min send Error event till Video start Event has come
-              if (!m_bVideoStartPacketReceived && !m_bClipCompletionDone)
+              lock (m_lockForThisObj)
               {
-                  RenderingEventMsg eventMsg = new RenderingEventMsg();
-                  if ((null != m_VideoStream) && (null != m_ClipWriter))
+                  //if Video Start packet has not come till 2 min send Error event till Video start Event has come
+                  if (!m_bVideoStartPacketReceived && !m_bClipCompletionDone)
                   {
-                      CancelClipGeneration();
+                      RenderingEventMsg eventMsg = new RenderingEventMsg();
+                      if ((null != m_VideoStream) && (null != m_ClipWriter))
+                      {
+                          CancelClipGeneration();
 
-                      eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
-                      eventMsg.eventParam1 = RenderingEventID.RenderingEventID_RENDER_ERROR.ToString();
-                      eventMsg.message = "Clip writing timed out. Failed to Retrieve Recording.";
-                      eventMsg.sourceID = m_ClipWriterID;
-                      TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref m_strEventMsg);
-                      OnRMClipWriterEvent(m_strEventMsg);
+                          eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
+                          eventMsg.eventParam1 = RenderingEventID.RenderingEventID_RENDER_ERROR.ToString();
+                          eventMsg.message = "Clip writing timed out. Failed to Retrieve Recording.";
+                          eventMsg.sourceID = m_ClipWriterID;
+                          TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref m_strEventMsg);
+                          OnRMClipWriterEvent(m_strEventMsg);
+                      }
                   }
               }
           }
