@@ -69,7 +69,8 @@ namespace Trinity.Services.RenderingManager
             }
             catch (Exception Ex)
             {
-
+                //create an error info for LastError
+                ExceptionFormatter.Format(ref m_xmlObjLastErrorInfo, ToString(), "CustomClipRenderer", (int)TRESULT.TR_E_FAIL, Ex.Message, 1, adapterAssemblyInfo);
             }
         }
         protected CustomClipRenderer(uint RendererID, uint ClipMgrID, ICustomClipRenderer clipRendererAdapter)
