@@ -139,6 +139,8 @@ namespace Trinity.Services.RenderingManager
             catch (Exception ex)
             {
                 Log("Initialize", TRINITY_LOG_TYPE.DEBUG_ERROR, ex.Message);
+                customClipWriter.OnCustomClipWriterEvent -= new CustomClipWriterEvent(m_CustomClipWriter_OnCustomClipWriterEvent);
+                customClipWriter.OnStreamEventHandler -= new OnStreamEvents(CustomClipWriter_OnStreamEventHandler);
                 throw ex; ;
             }
         }
