@@ -44,7 +44,7 @@ namespace RenderingManagerExample
             writer.OnRMClipWriterEvent += message =>
             {
                 RenderingEventMsg msg = Event("OnRMClipWriterEvent", message);
-                if (msg.eventId != RenderingEventID.RenderingEventID_RENDERING_WRITING_START)
+                if (msg.eventId != RenderingEventID.RenderingEventID_RENDERING_WRITING_START && msg.eventId != RenderingEventID.RenderingEventID_FRAME_DROPPED)
                     ended.Set();
             };
             Program.Print("StartClipGeneration", writer.StartClipGeneration(), null);
@@ -67,7 +67,11 @@ namespace RenderingManagerExample
             IRMClipRenderer renderer = null;
             Program.Print("GetClipRenderer", clipManager.GetClipRenderer(ref renderer, false, null, null, null), null);
             ManualResetEvent ended = new ManualResetEvent(false);
-            renderer.OnClipRendererEvent += message => { Event("OnClipRendererEvent", message); ended.Set(); };
+            renderer.OnClipRendererEvent += message =>
+            {
+                if (Event("OnClipRendererEvent", message).eventId == RenderingEventID.EVENTID_CLIP_PLAYBACK_ENDED)
+                    ended.Set();
+            };
             Program.Print("Initialize", renderer.Initialize("<ClipRendererInitParameters><displayWindowHandle>1</displayWindowHandle><clipFileFullPath>"
                 + clip + "</clipFileFullPath></ClipRendererInitParameters>"), null);
             long duration;

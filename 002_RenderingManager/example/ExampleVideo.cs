@@ -41,15 +41,20 @@ namespace RenderingManagerExample
 
                 IRMRenderer camera = null;
                 Console.WriteLine("GetCameraRenderer: " + device.GetCameraRenderer(rendererParams, ref camera));
-                PrintingSink sink = new PrintingSink();
-                Console.WriteLine("SubscribeForVideo: " + ((IRMRenderer4)camera).SubscribeForVideo(sink));
-                Console.WriteLine("StartRendering: " + camera.StartRendering());
-                Thread.Sleep(1000);
-                Console.WriteLine("ReleaseCameraRenderer: " + device.ReleaseCameraRenderer(ref camera));
-                Console.WriteLine("packets received in 1 s: " + sink.Packets);
+                if (camera != null)
+                {
+                    PrintingSink sink = new PrintingSink();
+                    Console.WriteLine("SubscribeForVideo: " + ((IRMRenderer4)camera).SubscribeForVideo(sink));
+                    Console.WriteLine("StartRendering: " + camera.StartRendering());
+                    Thread.Sleep(1000);
+                    Console.WriteLine("ReleaseCameraRenderer: " + device.ReleaseCameraRenderer(ref camera));
+                    Console.WriteLine("packets received in 1 s: " + sink.Packets);
+                }
 
                 IRMRenderer renderer = null;
                 Console.WriteLine("GetRenderer: " + device.GetRenderer(rendererParams, ref renderer));
+                if (renderer == null)
+                    return;
                 Console.WriteLine("StartRendering: " + renderer.StartRendering());
                 Console.WriteLine("EnableFpsControl: " + renderer.EnableFpsControl(true) + ", frames a minute " + FramesPerMinute(renderer));
                 RenderingLoadManager.PerformanceMonitoringEvent += (cpu, fps) => Console.WriteLine("  CPU load {0:0.0} %, suggested fps {1}", cpu, fps);
