@@ -169,7 +169,9 @@ namespace Trinity.Services.RenderingManager
                                 }
                             }
 
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ClipWriter);
+                            // A teardown still running after the wait keeps the writer; it is released when unreferenced
+                            if (m_bClipWriterCleanupDone)
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ClipWriter);
                             m_ClipWriter = null;
                         }
                     }
@@ -446,6 +448,13 @@ namespace Trinity.Services.RenderingManager
                           if (m_TimeOutCounter > 50) // Age it
                           {
                               m_bClipCompletionDone = true;
+                              if (null == m_eventMsg)
+                              {
+                                  // No stream event has arrived yet: the writer's own message, as HandleClipTimeOut sends
+                                  m_eventMsg = new RenderingEventMsg();
+                                  m_eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
+                                  m_eventMsg.sourceID = m_ClipWriterID;
+                              }
 
                               if (m_progressPercentage > 99.0 && m_progressPercentage <= 100.0)
                               {
@@ -699,20 +708,23 @@ namespace Trinity.Services.RenderingManager
           {
               System.Threading.Thread.Sleep(120000);
 
-              //if Video Start packet has not come till 2 min send Error event till Video start Event has come
-              if (!m_bVideoStartPacketReceived && !m_bClipCompletionDone)
+              lock (m_lockForThisObj)
               {
-                  RenderingEventMsg eventMsg = new RenderingEventMsg();
-                  if ((null != m_VideoStream) && (null != m_ClipWriter))
+                  //if Video Start packet has not come till 2 min send Error event till Video start Event has come
+                  if (!m_bVideoStartPacketReceived && !m_bClipCompletionDone)
                   {
-                      CancelClipGeneration();
+                      RenderingEventMsg eventMsg = new RenderingEventMsg();
+                      if ((null != m_VideoStream) && (null != m_ClipWriter))
+                      {
+                          CancelClipGeneration();
 
-                      eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
-                      eventMsg.eventParam1 = RenderingEventID.RenderingEventID_RENDER_ERROR.ToString();
-                      eventMsg.message = "Clip writing timed out. Failed to Retrieve Recording.";
-                      eventMsg.sourceID = m_ClipWriterID;
-                      TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref m_strEventMsg);
-                      OnRMClipWriterEvent(m_strEventMsg);
+                          eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
+                          eventMsg.eventParam1 = RenderingEventID.RenderingEventID_RENDER_ERROR.ToString();
+                          eventMsg.message = "Clip writing timed out. Failed to Retrieve Recording.";
+                          eventMsg.sourceID = m_ClipWriterID;
+                          TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref m_strEventMsg);
+                          OnRMClipWriterEvent(m_strEventMsg);
+                      }
                   }
               }
           }
