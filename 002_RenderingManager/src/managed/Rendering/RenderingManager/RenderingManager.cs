@@ -117,58 +117,56 @@ namespace Trinity.Services.RenderingManager
         public bool Cleanup()
         {
             bool rtrn = true;
+            lock (lockThis)
             try
             {
-                lock (lockThis)
+                if (m_ClipManagerList != null)
                 {
-                    if (m_ClipManagerList != null)
-                    {
-                        IEnumerator rLIter = null;
-                        rLIter = m_ClipManagerList.GetEnumerator();
+                    IEnumerator rLIter = null;
+                    rLIter = m_ClipManagerList.GetEnumerator();
 
-                        if (rLIter != null)
+                    if (rLIter != null)
+                    {
+                        for (int iLoop = m_ClipManagerList.Count; iLoop > 0; iLoop--)
                         {
-                            for (int iLoop = m_ClipManagerList.Count; iLoop > 0; iLoop--)
-                            {
-                                rLIter.MoveNext();
-                                ClipManager clipManager = (ClipManager)(rLIter.Current);
-                                clipManager.Cleanup();
-                                clipManager = null;
-                            }
+                            rLIter.MoveNext();
+                            ClipManager clipManager = (ClipManager)(rLIter.Current);
+                            clipManager.Cleanup();
+                            clipManager = null;
                         }
-                        m_ClipManagerList.Clear();
-                        m_ClipManagerList = null;
                     }
-                    if (m_DeviceList != null)
-                    {
-                        IEnumerator rLIter = null;
-                        rLIter = m_DeviceList.GetEnumerator();
-
-                        if (rLIter != null)
-                        {
-                            for (int iLoop = m_DeviceList.Count; iLoop > 0; iLoop--)
-                            {
-                                rLIter.MoveNext();
-                                object streamDevice = rLIter.Current;
-                                if (streamDevice is RMStreamDevice) ((RMStreamDevice)streamDevice).Cleanup(true); else ((RMTrinityStreamDevice)streamDevice).Cleanup(true);
-                                streamDevice = null;
-                            }
-                        }
-                        m_DeviceList.Clear();
-                        m_DeviceList = null;
-                    }
-                    if (m_objRenderingLoadManager != null)
-                    {
-                        m_objRenderingLoadManager.Cleanup();
-                        m_objRenderingLoadManager = null;
-                    }
-                    if (m_Logger != null)
-                    {
-                        m_Logger.Cleanup();
-                        m_Logger = null;
-                    }
-                    return rtrn;
+                    m_ClipManagerList.Clear();
+                    m_ClipManagerList = null;
                 }
+                if (m_DeviceList != null)
+                {
+                    IEnumerator rLIter = null;
+                    rLIter = m_DeviceList.GetEnumerator();
+
+                    if (rLIter != null)
+                    {
+                        for (int iLoop = m_DeviceList.Count; iLoop > 0; iLoop--)
+                        {
+                            rLIter.MoveNext();
+                            object streamDevice = rLIter.Current;
+                            if (streamDevice is RMStreamDevice) ((RMStreamDevice)streamDevice).Cleanup(true); else ((RMTrinityStreamDevice)streamDevice).Cleanup(true);
+                            streamDevice = null;
+                        }
+                    }
+                    m_DeviceList.Clear();
+                    m_DeviceList = null;
+                }
+                if (m_objRenderingLoadManager != null)
+                {
+                    m_objRenderingLoadManager.Cleanup();
+                    m_objRenderingLoadManager = null;
+                }
+                if (m_Logger != null)
+                {
+                    m_Logger.Cleanup();
+                    m_Logger = null;
+                }
+                return rtrn;
             }
             catch (Exception ex)
             {

@@ -161,72 +161,70 @@ namespace Trinity.Services.RenderingManager
                             "GraphManager Final Cleanup");
 
             lock (lockThis)
+            try
             {
-                try
+                //cleanup all device renderers  
+                if (m_DeviceRendererList != null)
                 {
-                    //cleanup all device renderers  
-                    if (m_DeviceRendererList != null)
+                    //Get an Iterator i/f
+                    System.Collections.IEnumerator Enum = null;
+                    Enum = m_DeviceRendererList.GetEnumerator();
+                    if (Enum != null)
                     {
-                        //Get an Iterator i/f
-                        System.Collections.IEnumerator Enum = null;
-                        Enum = m_DeviceRendererList.GetEnumerator();
-                        if (Enum != null)
+                        int nRendererCount = this.m_DeviceRendererList.Count;
+                        for (; nRendererCount > 0; nRendererCount--)
                         {
-                            int nRendererCount = this.m_DeviceRendererList.Count;
-                            for (; nRendererCount > 0; nRendererCount--)
+                            Enum.MoveNext();
+                            DeviceRenderer Renderer = (DeviceRenderer) Enum.Current;
+                            if (Renderer != null)
                             {
-                                Enum.MoveNext();
-                                DeviceRenderer Renderer = (DeviceRenderer) Enum.Current;
-                                if (Renderer != null)
-                                {
-                                    Renderer.Cleanup();
+                                Renderer.Cleanup();
 
-                                    Renderer = null;
-                                }
-                            }//for
-                        }//if Enum
+                                Renderer = null;
+                            }
+                        }//for
+                    }//if Enum
 
-                        this.m_DeviceRendererList.Clear();
-                        this.m_DeviceRendererList = null;
-                    }//if renderer
+                    this.m_DeviceRendererList.Clear();
+                    this.m_DeviceRendererList = null;
+                }//if renderer
 
-                    //cleanup all clip renderers      
-                    if (m_ClipRendererList != null)
-                    {
-                        //Get an Iterator interface
-                        System.Collections.IEnumerator Enum = null;
-                        Enum = m_ClipRendererList.GetEnumerator();
-                        if (Enum != null)
-                        {
-                            int nClipRendererCount = this.m_ClipRendererList.Count;
-                            for (; nClipRendererCount > 0; nClipRendererCount--)
-                            {
-                                Enum.MoveNext();
-                                ClipRenderer cRend = (ClipRenderer) Enum.Current;
-                                if (cRend != null)
-                                {
-                                    cRend.Cleanup();
-
-                                    cRend = null;
-                                }
-                            }//for
-                        }//if Enum
-
-                        this.m_ClipRendererList.Clear();
-                        this.m_ClipRendererList = null;
-                    }//if cliprgrar
-
-                    //cleanup Logger
-                    if (m_Logger != null)
-                    {
-                        m_Logger.Cleanup();
-                        m_Logger = null;
-                    }
-                }
-                catch (Exception ex)
+                //cleanup all clip renderers      
+                if (m_ClipRendererList != null)
                 {
-                    throw ex;
+                    //Get an Iterator interface
+                    System.Collections.IEnumerator Enum = null;
+                    Enum = m_ClipRendererList.GetEnumerator();
+                    if (Enum != null)
+                    {
+                        int nClipRendererCount = this.m_ClipRendererList.Count;
+                        for (; nClipRendererCount > 0; nClipRendererCount--)
+                        {
+                            Enum.MoveNext();
+                            ClipRenderer cRend = (ClipRenderer) Enum.Current;
+                            if (cRend != null)
+                            {
+                                cRend.Cleanup();
+
+                                cRend = null;
+                            }
+                        }//for
+                    }//if Enum
+
+                    this.m_ClipRendererList.Clear();
+                    this.m_ClipRendererList = null;
+                }//if cliprgrar
+
+                //cleanup Logger
+                if (m_Logger != null)
+                {
+                    m_Logger.Cleanup();
+                    m_Logger = null;
                 }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
             }
         }
 

@@ -708,23 +708,21 @@ namespace Trinity.Services.RenderingManager
           {
               System.Threading.Thread.Sleep(120000);
 
+              //if Video Start packet has not come till 2 min send Error event till Video start Event has come
               lock (m_lockForThisObj)
+              if (!m_bVideoStartPacketReceived && !m_bClipCompletionDone)
               {
-                  //if Video Start packet has not come till 2 min send Error event till Video start Event has come
-                  if (!m_bVideoStartPacketReceived && !m_bClipCompletionDone)
+                  RenderingEventMsg eventMsg = new RenderingEventMsg();
+                  if ((null != m_VideoStream) && (null != m_ClipWriter))
                   {
-                      RenderingEventMsg eventMsg = new RenderingEventMsg();
-                      if ((null != m_VideoStream) && (null != m_ClipWriter))
-                      {
-                          CancelClipGeneration();
+                      CancelClipGeneration();
 
-                          eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
-                          eventMsg.eventParam1 = RenderingEventID.RenderingEventID_RENDER_ERROR.ToString();
-                          eventMsg.message = "Clip writing timed out. Failed to Retrieve Recording.";
-                          eventMsg.sourceID = m_ClipWriterID;
-                          TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref m_strEventMsg);
-                          OnRMClipWriterEvent(m_strEventMsg);
-                      }
+                      eventMsg.eventId = RenderingEventID.RenderingEventID_RENDER_ERROR;
+                      eventMsg.eventParam1 = RenderingEventID.RenderingEventID_RENDER_ERROR.ToString();
+                      eventMsg.message = "Clip writing timed out. Failed to Retrieve Recording.";
+                      eventMsg.sourceID = m_ClipWriterID;
+                      TrinityXmlSerializeHelper.SerializeToXmlString(eventMsg, ref m_strEventMsg);
+                      OnRMClipWriterEvent(m_strEventMsg);
                   }
               }
           }
