@@ -239,5 +239,17 @@ namespace Tests.RenderingManagerTests
             VideoDevice.MarkUp("127.0.8.6");
             Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
         }
+
+        // The password encryption the analytics renderer decrypts with (Trinity.Cameo.CameoProvider).
+        [Fact]
+        public void PasswordsWithAccentedLettersSurviveEncryption()
+        {
+            Type cameoType = typeof(RenderingManager).Assembly.GetType("Trinity.Cameo.CameoProvider");
+            object cameo = Activator.CreateInstance(cameoType, true);
+            Func<string, string, string> call = (method, value) => (string)cameoType.GetMethod(method).Invoke(cameo, new object[] { value });
+
+            Assert.Equal("pässwörd", call("DeAnaglyph", call("Anaglyph", "pässwörd")));
+            Assert.Equal("pässwörd", call("DESDeAnaglyph", call("DESAnaglyph", "pässwörd")));
+        }
     }
 }

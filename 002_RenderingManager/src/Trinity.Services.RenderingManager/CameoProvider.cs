@@ -161,7 +161,7 @@ namespace Trinity.Cameo
             string AnaglyphValue = string.Empty;
             try
             {
-                byte[] inputbytes = Encoding.ASCII.GetBytes(value);
+                byte[] inputbytes = Encoding.UTF8.GetBytes(value);
                 byte[] encryptBytes = Anaglyph(inputbytes);
                 AnaglyphValue = Convert.ToBase64String(encryptBytes);
             }
@@ -183,7 +183,7 @@ namespace Trinity.Cameo
             try
             {
                 byte[] decryptBytes = DeAnaglyph(Convert.FromBase64String(inputValue));
-                decryptedValue = Encoding.ASCII.GetString(decryptBytes);
+                decryptedValue = Encoding.UTF8.GetString(decryptBytes);
             }
             catch (Exception e)
             {
@@ -205,7 +205,7 @@ namespace Trinity.Cameo
             string AnaglyphValue = string.Empty;
             try
             {
-                byte[] inputbytes = Encoding.ASCII.GetBytes(value);
+                byte[] inputbytes = Encoding.UTF8.GetBytes(value);
                 byte[] encryptBytes = DESAnaglyph(inputbytes);
                 for (int i = 0; i < encryptBytes.GetLength(0); i++)
                 {
@@ -270,7 +270,7 @@ namespace Trinity.Cameo
                     temp[i] = (byte)(16 * (inputCharArr[2 * i] - 97) + (inputCharArr[2 * i + 1] - 97));
                 }
                 byte[] decryptBytes = DESDeAnaglyph(temp);
-                decryptedValue = Encoding.ASCII.GetString(decryptBytes);
+                decryptedValue = Encoding.UTF8.GetString(decryptBytes);
             }
             catch (Exception e)
             {
