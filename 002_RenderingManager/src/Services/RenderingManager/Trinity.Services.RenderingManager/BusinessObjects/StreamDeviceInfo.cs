@@ -370,6 +370,11 @@ namespace Trinity.Services.RenderingManager
                 {
                     _DeviceCapabilites = null;
                     _StreamDevice = null;
+                    if (_ReConnectTimer != null)
+                    {
+                        _ReConnectTimer.CleanUp();
+                        _ReConnectTimer = null;
+                    }
                     return true;
                 }
                 return false;

@@ -65,8 +65,8 @@ namespace Trinity.Services.RenderingManager
                     if(sdi.Cleanup(true))
                     {
                         StreamDeviceMap.Remove(key);
+                        return true;
                     }
-                    return true;
                 }
                 return false;
             }

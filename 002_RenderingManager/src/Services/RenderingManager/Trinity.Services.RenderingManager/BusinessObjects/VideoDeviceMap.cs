@@ -200,6 +200,7 @@ namespace Trinity.Services.RenderingManager
                 if (VideoDeviceInfoList.ContainsKey(primaryKey))
                 {
                     videoDeviceInfo = VideoDeviceInfoList[primaryKey];
+                    VideoDeviceInfoList.Remove(primaryKey);
                     return videoDeviceInfo.Cleanup();
                 }
                 return false;
