@@ -237,8 +237,7 @@ namespace Trinity.Services.RenderingManager
 
             try
             {
-                Object thisLock = new Object();
-                lock (thisLock)
+                lock (lockThis)
                 {
                     if ((bIgnoreReferences) || (ClientReferences == 0))
                     {
@@ -280,8 +279,7 @@ namespace Trinity.Services.RenderingManager
         public void AddClientReference()
         {
             Log("AddClientReference", TRINITY_LOG_TYPE.INFO, "Stream Device Client Reference Added");
-            Object thisLock = new Object();
-            lock (thisLock)
+            lock (lockThis)
             {
                 m_ClientReferences++;
             }
@@ -291,8 +289,7 @@ namespace Trinity.Services.RenderingManager
         {
             Log("RemoveClientReference", TRINITY_LOG_TYPE.INFO, "Stream Device Client Reference Removed ");
 
-            Object thisLock = new Object();
-            lock (thisLock)
+            lock (lockThis)
             {
                 m_ClientReferences--;
             }
