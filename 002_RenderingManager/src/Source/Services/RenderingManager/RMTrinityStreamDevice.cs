@@ -737,6 +737,7 @@ namespace Trinity.Services.RenderingManager
                 bool bstat = m_GeneralOperationEvent.WaitOne(ONE_MIN);
                 if (bstat == false)
                 {
+                    m_Result = TRESULT.TRESULT_INVALID_PARAM;
                     Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, "Long Delay::Thread aborted for " + m_VideoDevice.ToString());
                 }
                 if (m_SyncProcessThread != null)
@@ -805,6 +806,7 @@ namespace Trinity.Services.RenderingManager
                 bool bstat = m_GeneralOperationEvent.WaitOne(ONE_MIN);
                 if (bstat == false)
                 {
+                    m_Result = TRESULT.TRESULT_INVALID_PARAM;
                     Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, "Long Delay::Thread aborted for " + m_VideoDevice.ToString());
                 }
                 if (m_SyncProcessThread != null)
@@ -1618,6 +1620,7 @@ namespace Trinity.Services.RenderingManager
                 bool bstat = m_GeneralOperationEvent.WaitOne(ONE_MIN);
                 if (bstat == false)
                 {
+                    m_Result = TRESULT.TRESULT_INVALID_PARAM;
                     Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, "Long Delay::Thread aborted for " + m_VideoDevice.ToString());
                 }
                 if (m_SyncProcessThread != null)
@@ -2312,6 +2315,7 @@ namespace Trinity.Services.RenderingManager
                 bool bstat = m_GeneralOperationEvent.WaitOne(ONE_MIN);
                 if (bstat == false)
                 {
+                    m_Result = TRESULT.TRESULT_INVALID_PARAM;
                     Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, "Long Delay::Thread aborted for " + m_VideoDevice.ToString());
                 }
                 if (m_SyncProcessThread != null)
