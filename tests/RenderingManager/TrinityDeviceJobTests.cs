@@ -240,6 +240,22 @@ namespace Tests.RenderingManagerTests
             Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
         }
 
+        [Fact]
+        public void RemoteSystemWhoseAdapterFailedToStartIsStartedAgainAndTheOwnSystemStillServes()
+        {
+            RenderingManager manager = new RenderingManager();
+            IRMStreamDevice device = OpenTrinityDevice(manager, "127.0.8.9", 20, "127.0.8.20", 5);
+            IRMRenderer renderer = null, remoteRenderer = null;
+            VideoDevice.MarkDown("127.0.8.90");
+            Assert.Equal(TRESULT.TRINITY_RESULT_INITIALIZE_FAILED, device.GetRenderer(RendererParams(20, NVR, 5, "127.0.8.90"), ref remoteRenderer));
+            VideoDevice.MarkUp("127.0.8.90");
+
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(20, NVR, 5), ref renderer));
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(20, NVR, 5, "127.0.8.90"), ref remoteRenderer));
+            Assert.NotNull(remoteRenderer);
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
+        }
+
         // The password encryption the analytics renderer decrypts with (Trinity.Cameo.CameoProvider).
         [Fact]
         public void PasswordsWithAccentedLettersSurviveEncryption()

@@ -554,7 +554,8 @@ namespace Trinity.Services.RenderingManager
                         if (m_Result != TRESULT.TRESULT_SUCCESSFUL)
                         {
                             m_VideoDevice.Cleanup();
-                            m_VideoDevice = null;
+                            vidDevInfo.VideoDevice = null;
+                            SetVideoDevice(keyIPAddress);
                             Log("InitDevice", TRINITY_LOG_TYPE.ERROR, "Device Adapter Initialize Failed");
                             return m_Result;
                         }
@@ -1432,7 +1433,8 @@ namespace Trinity.Services.RenderingManager
                     if (m_Result != TRESULT.TRESULT_SUCCESSFUL)
                     {
                         m_VideoDevice.Cleanup();
-                        m_VideoDevice = null;
+                        vidDevInfo.VideoDevice = null;
+                        SetVideoDevice(keyIPAddress);
                         Log("CreateStreamDeviceInfo", TRINITY_LOG_TYPE.ERROR, "Device Adapter Initialize Failed");
                         return m_Result;
                     }
@@ -1877,7 +1879,8 @@ namespace Trinity.Services.RenderingManager
                         if (m_Result != TRESULT.TRESULT_SUCCESSFUL)
                         {
                             m_VideoDevice.Cleanup();
-                            m_VideoDevice = null;
+                            vidDevInfo.VideoDevice = null;
+                            SetVideoDevice(keyIPAddress);
                             Log("InitDevice", TRINITY_LOG_TYPE.ERROR, "Device Adapter Initialize Failed");
                             return m_Result;
                         }
