@@ -256,6 +256,26 @@ namespace Tests.RenderingManagerTests
             Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
         }
 
+        [Fact]
+        public void SyncPlaybackCameraGoesOnlyToItsOwnMaster()
+        {
+            RenderingManager manager = new RenderingManager();
+            IRMStreamDevice device = OpenTrinityDevice(manager, "127.0.8.10", 21, "127.0.8.21", 5);
+            IRMStreamDevice registrar = OpenTrinityDevice(manager, "127.0.8.10", 22, "127.0.8.22", 5); // puts master 22 in the adapters' table
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref registrar));
+            IRMRenderer renderer = null, otherRenderer = null, syncRenderer = null;
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(21, NVR, 5), ref renderer));
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(22, NVR, 5), ref otherRenderer));
+            int syncID;
+
+            Assert.Equal(TRESULT.TRESULT_OK, device.InitializeSyncPlayback(new SyncPlaybackInitParams(), out syncID));
+            Assert.Equal(TRESULT.TRESULT_OK, device.AddCameraToSyncplayback(syncID, RendererParams(22, NVR, 5), ref syncRenderer));
+
+            Assert.Single(Master("127.0.8.22").SyncGroup(syncID));
+            Assert.Empty(Master("127.0.8.21").SyncGroup(syncID));
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
+        }
+
         // The password encryption the analytics renderer decrypts with (Trinity.Cameo.CameoProvider).
         [Fact]
         public void PasswordsWithAccentedLettersSurviveEncryption()

@@ -2179,6 +2179,8 @@ namespace Trinity.Services.RenderingManager
                         string primaryKey = conInfo.IPAddress;
                         if (string.IsNullOrEmpty(primaryKey))
                             primaryKey = keyIPAddress;
+                        if (m_VideoDeviceMap[primaryKey, remoteMasterID] != strmDevInfo)
+                            continue;
 
                         TRESULT tResult = strmDevInfo.AddCameraToSyncplayback(syncOperationID, rendererInitializeParameters, ref renderer);
 
