@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -273,6 +274,36 @@ namespace Tests.RenderingManagerTests
 
             Assert.Single(Master("127.0.8.22").SyncGroup(syncID));
             Assert.Empty(Master("127.0.8.21").SyncGroup(syncID));
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
+        }
+
+        [Fact]
+        public void CameraRendererRequestIsLoggedWithoutItsPassword()
+        {
+            RenderingManager manager = new RenderingManager();
+            IRMStreamDevice device = OpenTrinityDevice(manager, "127.0.8.8", 19, "127.0.8.19", 5);
+            DeviceRendererInitParameters camera = (DeviceRendererInitParameters)TrinityXmlSerializeHelper.DeserializeXmlString(RendererParams(19, NVR, 5), typeof(DeviceRendererInitParameters));
+            camera.openRetrievalStreamParameters.Features = new[]
+            {
+                new KeyValue() { Key = "RemoteVMSIPAddress", Value = "127.0.8.8" },
+                new KeyValue() { Key = "RemoteVMSUserName", Value = "operator" },
+                new KeyValue() { Key = "RemoteVMSPassword", Value = "pw-of-127.0.8.8" }
+            };
+            StringWriter log = new StringWriter();
+            TextWriterTraceListener listener = new TextWriterTraceListener(log);
+            IRMRenderer renderer = null;
+
+            Trace.Listeners.Add(listener);
+            try
+            {
+                Assert.Equal(TRESULT.TRESULT_OK, device.GetCameraRenderer(Xml(camera), ref renderer));
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+            }
+            Assert.Contains("operator", log.ToString());
+            Assert.DoesNotContain("pw-of-127.0.8.8", log.ToString());
             Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
         }
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Globalization;
 using System.Threading;
+using System.Text.RegularExpressions;
 using System.Reflection;
 using Trinity.Runtime.Types;
 using Trinity.Runtime.Rendering.Types;
@@ -305,6 +306,8 @@ namespace Trinity.Services.RenderingManager
 
         internal void Log(string strFunName, TRINITY_LOG_TYPE sLogType, string strLogMsg)
         {
+            // The value of a request's RemoteVMSPassword feature is not logged
+            strLogMsg = Regex.Replace(strLogMsg, @"(RemoteVMSPassword\s*</Key>\s*<Value>)[^<]*", "$1*****", RegexOptions.IgnoreCase);
             if (m_Logger != null)
             {
                 m_Logger.Log(strFunName, sLogType, strLogMsg);
