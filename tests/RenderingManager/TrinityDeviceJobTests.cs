@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -238,6 +239,84 @@ namespace Tests.RenderingManagerTests
             Assert.Null(renderer);
             VideoDevice.MarkUp("127.0.8.6");
             Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
+        }
+
+        [Fact]
+        public void RemoteSystemWhoseAdapterFailedToStartIsStartedAgainAndTheOwnSystemStillServes()
+        {
+            RenderingManager manager = new RenderingManager();
+            IRMStreamDevice device = OpenTrinityDevice(manager, "127.0.8.9", 20, "127.0.8.20", 5);
+            IRMRenderer renderer = null, remoteRenderer = null;
+            VideoDevice.MarkDown("127.0.8.90");
+            Assert.Equal(TRESULT.TRINITY_RESULT_INITIALIZE_FAILED, device.GetRenderer(RendererParams(20, NVR, 5, "127.0.8.90"), ref remoteRenderer));
+            VideoDevice.MarkUp("127.0.8.90");
+
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(20, NVR, 5), ref renderer));
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(20, NVR, 5, "127.0.8.90"), ref remoteRenderer));
+            Assert.NotNull(remoteRenderer);
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
+        }
+
+        [Fact]
+        public void SyncPlaybackCameraGoesOnlyToItsOwnMaster()
+        {
+            RenderingManager manager = new RenderingManager();
+            IRMStreamDevice device = OpenTrinityDevice(manager, "127.0.8.10", 21, "127.0.8.21", 5);
+            IRMStreamDevice registrar = OpenTrinityDevice(manager, "127.0.8.10", 22, "127.0.8.22", 5); // puts master 22 in the adapters' table
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref registrar));
+            IRMRenderer renderer = null, otherRenderer = null, syncRenderer = null;
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(21, NVR, 5), ref renderer));
+            Assert.Equal(TRESULT.TRESULT_OK, device.GetRenderer(RendererParams(22, NVR, 5), ref otherRenderer));
+            int syncID;
+
+            Assert.Equal(TRESULT.TRESULT_OK, device.InitializeSyncPlayback(new SyncPlaybackInitParams(), out syncID));
+            Assert.Equal(TRESULT.TRESULT_OK, device.AddCameraToSyncplayback(syncID, RendererParams(22, NVR, 5), ref syncRenderer));
+
+            Assert.Single(Master("127.0.8.22").SyncGroup(syncID));
+            Assert.Empty(Master("127.0.8.21").SyncGroup(syncID));
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
+        }
+
+        [Fact]
+        public void CameraRendererRequestIsLoggedWithoutItsPassword()
+        {
+            RenderingManager manager = new RenderingManager();
+            IRMStreamDevice device = OpenTrinityDevice(manager, "127.0.8.8", 19, "127.0.8.19", 5);
+            DeviceRendererInitParameters camera = (DeviceRendererInitParameters)TrinityXmlSerializeHelper.DeserializeXmlString(RendererParams(19, NVR, 5), typeof(DeviceRendererInitParameters));
+            camera.openRetrievalStreamParameters.Features = new[]
+            {
+                new KeyValue() { Key = "RemoteVMSIPAddress", Value = "127.0.8.8" },
+                new KeyValue() { Key = "RemoteVMSUserName", Value = "operator" },
+                new KeyValue() { Key = "RemoteVMSPassword", Value = "pw-of-127.0.8.8" }
+            };
+            StringWriter log = new StringWriter();
+            TextWriterTraceListener listener = new TextWriterTraceListener(log);
+            IRMRenderer renderer = null;
+
+            Trace.Listeners.Add(listener);
+            try
+            {
+                Assert.Equal(TRESULT.TRESULT_OK, device.GetCameraRenderer(Xml(camera), ref renderer));
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+            }
+            Assert.Contains("operator", log.ToString());
+            Assert.DoesNotContain("pw-of-127.0.8.8", log.ToString());
+            Assert.Equal(TRESULT.TRESULT_OK, manager.ReleaseStreamDevice(ref device));
+        }
+
+        // The password encryption the analytics renderer decrypts with (Trinity.Cameo.CameoProvider).
+        [Fact]
+        public void PasswordsWithAccentedLettersSurviveEncryption()
+        {
+            Type cameoType = typeof(RenderingManager).Assembly.GetType("Trinity.Cameo.CameoProvider");
+            object cameo = Activator.CreateInstance(cameoType, true);
+            Func<string, string, string> call = (method, value) => (string)cameoType.GetMethod(method).Invoke(cameo, new object[] { value });
+
+            Assert.Equal("pässwörd", call("DeAnaglyph", call("Anaglyph", "pässwörd")));
+            Assert.Equal("pässwörd", call("DESDeAnaglyph", call("DESAnaglyph", "pässwörd")));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Globalization;
 using System.Threading;
+using System.Text.RegularExpressions;
 using System.Reflection;
 using Trinity.Runtime.Types;
 using Trinity.Runtime.Rendering.Types;
@@ -237,8 +238,7 @@ namespace Trinity.Services.RenderingManager
 
             try
             {
-                Object thisLock = new Object();
-                lock (thisLock)
+                lock (lockThis)
                 {
                     if ((bIgnoreReferences) || (ClientReferences == 0))
                     {
@@ -280,8 +280,7 @@ namespace Trinity.Services.RenderingManager
         public void AddClientReference()
         {
             Log("AddClientReference", TRINITY_LOG_TYPE.INFO, "Stream Device Client Reference Added");
-            Object thisLock = new Object();
-            lock (thisLock)
+            lock (lockThis)
             {
                 m_ClientReferences++;
             }
@@ -291,8 +290,7 @@ namespace Trinity.Services.RenderingManager
         {
             Log("RemoveClientReference", TRINITY_LOG_TYPE.INFO, "Stream Device Client Reference Removed ");
 
-            Object thisLock = new Object();
-            lock (thisLock)
+            lock (lockThis)
             {
                 m_ClientReferences--;
             }
@@ -308,6 +306,8 @@ namespace Trinity.Services.RenderingManager
 
         internal void Log(string strFunName, TRINITY_LOG_TYPE sLogType, string strLogMsg)
         {
+            // The value of a request's RemoteVMSPassword feature is not logged
+            strLogMsg = Regex.Replace(strLogMsg, @"(RemoteVMSPassword\s*</Key>\s*<Value>)[^<]*", "$1*****", RegexOptions.IgnoreCase);
             if (m_Logger != null)
             {
                 m_Logger.Log(strFunName, sLogType, strLogMsg);
@@ -557,7 +557,8 @@ namespace Trinity.Services.RenderingManager
                         if (m_Result != TRESULT.TRESULT_SUCCESSFUL)
                         {
                             m_VideoDevice.Cleanup();
-                            m_VideoDevice = null;
+                            vidDevInfo.VideoDevice = null;
+                            SetVideoDevice(keyIPAddress);
                             Log("InitDevice", TRINITY_LOG_TYPE.ERROR, "Device Adapter Initialize Failed");
                             return m_Result;
                         }
@@ -740,6 +741,7 @@ namespace Trinity.Services.RenderingManager
                 bool bstat = m_GeneralOperationEvent.WaitOne(ONE_MIN);
                 if (bstat == false)
                 {
+                    m_Result = TRESULT.TRESULT_INVALID_PARAM;
                     Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, "Long Delay::Thread aborted for " + m_VideoDevice.ToString());
                 }
                 if (m_SyncProcessThread != null)
@@ -808,6 +810,7 @@ namespace Trinity.Services.RenderingManager
                 bool bstat = m_GeneralOperationEvent.WaitOne(ONE_MIN);
                 if (bstat == false)
                 {
+                    m_Result = TRESULT.TRESULT_INVALID_PARAM;
                     Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, "Long Delay::Thread aborted for " + m_VideoDevice.ToString());
                 }
                 if (m_SyncProcessThread != null)
@@ -1433,7 +1436,8 @@ namespace Trinity.Services.RenderingManager
                     if (m_Result != TRESULT.TRESULT_SUCCESSFUL)
                     {
                         m_VideoDevice.Cleanup();
-                        m_VideoDevice = null;
+                        vidDevInfo.VideoDevice = null;
+                        SetVideoDevice(keyIPAddress);
                         Log("CreateStreamDeviceInfo", TRINITY_LOG_TYPE.ERROR, "Device Adapter Initialize Failed");
                         return m_Result;
                     }
@@ -1621,6 +1625,7 @@ namespace Trinity.Services.RenderingManager
                 bool bstat = m_GeneralOperationEvent.WaitOne(ONE_MIN);
                 if (bstat == false)
                 {
+                    m_Result = TRESULT.TRESULT_INVALID_PARAM;
                     Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, "Long Delay::Thread aborted for " + m_VideoDevice.ToString());
                 }
                 if (m_SyncProcessThread != null)
@@ -1877,7 +1882,8 @@ namespace Trinity.Services.RenderingManager
                         if (m_Result != TRESULT.TRESULT_SUCCESSFUL)
                         {
                             m_VideoDevice.Cleanup();
-                            m_VideoDevice = null;
+                            vidDevInfo.VideoDevice = null;
+                            SetVideoDevice(keyIPAddress);
                             Log("InitDevice", TRINITY_LOG_TYPE.ERROR, "Device Adapter Initialize Failed");
                             return m_Result;
                         }
@@ -2176,6 +2182,8 @@ namespace Trinity.Services.RenderingManager
                         string primaryKey = conInfo.IPAddress;
                         if (string.IsNullOrEmpty(primaryKey))
                             primaryKey = keyIPAddress;
+                        if (m_VideoDeviceMap[primaryKey, remoteMasterID] != strmDevInfo)
+                            continue;
 
                         TRESULT tResult = strmDevInfo.AddCameraToSyncplayback(syncOperationID, rendererInitializeParameters, ref renderer);
 
@@ -2315,6 +2323,7 @@ namespace Trinity.Services.RenderingManager
                 bool bstat = m_GeneralOperationEvent.WaitOne(ONE_MIN);
                 if (bstat == false)
                 {
+                    m_Result = TRESULT.TRESULT_INVALID_PARAM;
                     Log(strFunName, TRINITY_LOG_TYPE.EXCEPTION, "Long Delay::Thread aborted for " + m_VideoDevice.ToString());
                 }
                 if (m_SyncProcessThread != null)
