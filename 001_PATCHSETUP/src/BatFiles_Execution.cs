@@ -11,14 +11,14 @@ namespace Patch_Setup
 		{
 			int intRet = 1;
 			DirectoryInfo directoryInfo = new DirectoryInfo(Constants.PATH_UPTO_EXE + "Execute_Bat\\Bat_UnInstall");
-			DirectoryInfo directoryInfoctories = new DirectoryInfo(Constants.BACKUP_PATH + "Execute_Bat\\Bat_UnInstall");
+			DirectoryInfo directoryInfoBackup = new DirectoryInfo(Constants.BACKUP_PATH + "Execute_Bat\\Bat_UnInstall");
 			Patch_LogFile.Write("");
 			Patch_LogFile.Write("\tBatFiles_Execution -> Backup_Bat_Files()");
 			try
 			{
 				if (directoryInfo.Exists)
 				{
-						intRet = CopyAll(directoryInfo, directoryInfoctories);
+						intRet = CopyAll(directoryInfo, directoryInfoBackup);
 				}
 			}
 			catch (Exception Ex)
@@ -64,7 +64,7 @@ namespace Patch_Setup
 			int intProgressCnt = 0;
 			int intLoopCnt = 0;
 			int intRegLoopCnt = 0;
-			bool boolLoopCnt = true;
+			bool boolExecute = true;
 			FileInfo fileInfoXmlFile = null;
 			XmlDocument xmlDoc = new XmlDocument();
 			XmlNodeList xmlNodeList = null;
@@ -96,14 +96,12 @@ namespace Patch_Setup
 						ProgressBar.Initialize_ProgressBar(xmlNodeList.Count);
 						for (intLoopCnt = 0; intLoopCnt < xmlNodeList.Count; intLoopCnt++)
 						{
-							boolLoopCnt = true;
+							boolExecute = true;
 							if (intRet == 0) break;
 
 							if (!string.IsNullOrEmpty(xmlNodeListRegKey[intLoopCnt].Value))
 							{
-								string strTemp = xmlNodeListRegKey[intLoopCnt].Value.ToString();
-
-								strSplit = strTemp.Split(';');
+								strSplit = xmlNodeListRegKey[intLoopCnt].Value.Split(';');
 								for (intRegLoopCnt = 0; intRegLoopCnt < strSplit.Length; intRegLoopCnt++)
 								{
 									Microsoft.Win32.RegistryKey key;
@@ -111,7 +109,7 @@ namespace Patch_Setup
 									key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strSplit[intRegLoopCnt]);
 									if (key == null)
 									{
-										boolLoopCnt = false;
+										boolExecute = false;
 									}
 									else
 									{
@@ -120,7 +118,7 @@ namespace Patch_Setup
 										{
 											if (xmlNodeListRegValueToComp[intLoopCnt].Value == Convert.ToString(key.GetValue(xmlNodeListRegValue[intLoopCnt].Value)))
 											{
-												boolLoopCnt = false;
+												boolExecute = false;
 											}
 
 										}
@@ -129,7 +127,7 @@ namespace Patch_Setup
 								}
 							}
 							FileInfo fileInfoBatFile = new FileInfo(Constants.PATH_UPTO_EXE + "Execute_Bat\\Bat_Install\\" + xmlNodeList[intLoopCnt].Value);
-							if (boolLoopCnt)
+							if (boolExecute)
 							{
 								if (fileInfoBatFile.Exists)
 								{
@@ -138,7 +136,7 @@ namespace Patch_Setup
 									else
 										ProgressBar.Increament_ProgressBar(0, fileInfoBatFile.Name, "Executing Batch file");
 
-									intRet = patchMisc.Shell_Execute(fileInfoBatFile.FullName.ToString(), xmlNodeListParameters[intLoopCnt].Value, "");
+									intRet = patchMisc.Shell_Execute(fileInfoBatFile.FullName, xmlNodeListParameters[intLoopCnt].Value, "");
 									Patch_LogFile.Write("\t\t Executed Batch file - " + fileInfoBatFile.Name);
 									Application.DoEvents();
 								}
@@ -175,7 +173,7 @@ namespace Patch_Setup
 			int intProgressCnt = 0;
 			int intLoopCnt = 0;
 			int intRegLoopCnt = 0;
-			bool boolLoopCnt = true;
+			bool boolExecute = true;
 			FileInfo fileInfoXmlFile = null;
 			XmlDocument xmlDoc = new XmlDocument();
 			XmlNodeList xmlNodeList = null;
@@ -207,13 +205,11 @@ namespace Patch_Setup
 						ProgressBar.Initialize_ProgressBar(xmlNodeList.Count);
 						for (intLoopCnt = 0; intLoopCnt < xmlNodeList.Count; intLoopCnt++)
 						{
-							boolLoopCnt = true;
+							boolExecute = true;
 							if (intRet == 0) break;
 							if (!string.IsNullOrEmpty(xmlNodeListRegKey[intLoopCnt].Value))
 							{
-								string strTemp = xmlNodeListRegKey[intLoopCnt].Value.ToString();
-
-								strSplit = strTemp.Split(';');
+								strSplit = xmlNodeListRegKey[intLoopCnt].Value.Split(';');
 								for (intRegLoopCnt = 0; intRegLoopCnt < strSplit.Length; intRegLoopCnt++)
 								{
 									Microsoft.Win32.RegistryKey key;
@@ -221,7 +217,7 @@ namespace Patch_Setup
 									key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strSplit[intRegLoopCnt]);
 									if (key == null)
 									{
-										boolLoopCnt = false;
+										boolExecute = false;
 									}
 									else
 									{
@@ -230,7 +226,7 @@ namespace Patch_Setup
 										{
 											if (xmlNodeListRegValueToComp[intLoopCnt].Value == Convert.ToString(key.GetValue(xmlNodeListRegValue[intLoopCnt].Value)))
 											{
-												boolLoopCnt = false;
+												boolExecute = false;
 											}
 
 										}
@@ -239,7 +235,7 @@ namespace Patch_Setup
 								}
 							}
 							FileInfo fileInfoBatFile = new FileInfo(Constants.PATH_UPTO_EXE + "Execute_Bat\\Bat_UnInstall\\" + xmlNodeList[intLoopCnt].Value);
-							if (boolLoopCnt)
+							if (boolExecute)
 							{
                                 if(fileInfoBatFile.Exists)
                                 {
@@ -248,7 +244,7 @@ namespace Patch_Setup
 									else
 										ProgressBar.Increament_ProgressBar(0, fileInfoBatFile.Name, "Executing Batch file");
 
-									intRet = patchMisc.Shell_Execute(fileInfoBatFile.FullName.ToString(), xmlNodeListParameters[intLoopCnt].Value, "");										
+									intRet = patchMisc.Shell_Execute(fileInfoBatFile.FullName, xmlNodeListParameters[intLoopCnt].Value, "");										
 									Patch_LogFile.Write("\t\t Executed Batch file - " + fileInfoBatFile.Name);
 									Application.DoEvents();
 								}
