@@ -49,13 +49,13 @@ namespace Patch_Setup
                         Patch_LogFile.Write("\t\tNo of GAC entries :" + nodeGacfiles.Count.ToString());
                         if (nodeGacfiles.Count > 0)
                         {
-                            ProgressBar.ProgressBar_Tab(ref nFileCount, nodeGacfiles.Count);
+                            ProgressBar.ProgressBar_Tab(ref nBarValue, nodeGacfiles.Count);
                             ProgressBar.Initialize_ProgressBar(nodeGacfiles.Count);
 
                             for (nCounter = 0; nCounter < nodeGacfiles.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
-                                if ((nCounter % nFileCount) == 0)
-                                    ProgressBar.Increament_ProgressBar(nFileCount, nodeGacfiles[nCounter].Value, "Registering to GAC");
+                                if ((nCounter % nBarValue) == 0)
+                                    ProgressBar.Increament_ProgressBar(nBarValue, nodeGacfiles[nCounter].Value, "Registering to GAC");
                                 else
                                     ProgressBar.Increament_ProgressBar(0, nodeGacfiles[nCounter].Value, "Registering to GAC");
 
@@ -64,13 +64,13 @@ namespace Patch_Setup
                                 Patch_LogFile.Write("\t\tRelative Path :" + nodeGacRelPath[nCounter].Value);
 
                                 bIfFileMatches = false;
-                                for (nBarValue = 0, currFileName = nodeGacRelPath[nCounter].Value + "\\" + nodeGacfiles[nCounter].Value;
-                                OldFilesList[nBarValue] != null; nBarValue++)
+                                for (nFileCount = 0, currFileName = nodeGacRelPath[nCounter].Value + "\\" + nodeGacfiles[nCounter].Value;
+                                OldFilesList[nFileCount] != null; nFileCount++)
                                 {
-                                    if (OldFilesList[nBarValue] == currFileName)
+                                    if (OldFilesList[nFileCount] == currFileName)
                                     {
                                         if (nodeGacRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nBarValue], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nFileCount], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFull Path :" + strFullPath);
@@ -80,12 +80,12 @@ namespace Patch_Setup
                                     }
                                     continue;
                                 }
-                                for (nBarValue = 0; bIfFileMatches != true && NewFilesList[nBarValue] != null; nBarValue++)
+                                for (nFileCount = 0; bIfFileMatches != true && NewFilesList[nFileCount] != null; nFileCount++)
                                 {
-                                    if (NewFilesList[nBarValue] == currFileName)
+                                    if (NewFilesList[nFileCount] == currFileName)
                                     {
                                         if (nodeGacRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nBarValue], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nFileCount], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFull Path :" + strFullPath);
@@ -109,7 +109,7 @@ namespace Patch_Setup
                                             }
                                             else
                                             {
-                                                retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value.ToString());
+                                                retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value);
                                                 retVal = GAC_Install.AddAssemblyToGAC(strFullPath);   //AddAssemblyToGAC
                                             }
                                             if (retVal == Constants.STATE_SUCCESS)
@@ -121,7 +121,7 @@ namespace Patch_Setup
                                         {
                                             if (!bIfNewFile)
                                             {
-                                                retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value.ToString());
+                                                retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value);
                                                 retVal = GAC_Install.AddAssemblyToGAC(strFullPath);   //AddAssemblyToGAC
                                                 if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tGAC - Registration finished for restored file" + strFullPath);
@@ -130,7 +130,7 @@ namespace Patch_Setup
                                             }
                                             else
                                             {
-                                                retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value.ToString());
+                                                retVal = GAC_Install.RemoveAssemblyFromGAC(strFullPath, nodeGacfileVer[nCounter].Value);
                                                 if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tGAC - UnRegistration finished for " + strFullPath);
                                                 else
@@ -179,7 +179,7 @@ namespace Patch_Setup
             int nCounter = 0;
             int nFileCount = 0;
             int nBarValue = 0;
-            string strFullRegPath = null;
+            string strWinDir = null;
             string strRegasmPara = null;
             string strFullPath = null;
             string currFileName = null;
@@ -216,14 +216,14 @@ namespace Patch_Setup
                         Patch_LogFile.Write("\t\tNo of REGASM entries  :" + nodeRegfiles.Count.ToString());
                         if (nodeRegfiles.Count > 0)
                         {
-                            ProgressBar.ProgressBar_Tab(ref nFileCount, nodeRegfiles.Count);
+                            ProgressBar.ProgressBar_Tab(ref nBarValue, nodeRegfiles.Count);
                             ProgressBar.Initialize_ProgressBar(nodeRegfiles.Count);
 
                             for (nCounter = 0; nCounter < nodeRegfiles.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
 
-                                if ((nCounter % nFileCount) == 0)
-                                    ProgressBar.Increament_ProgressBar(nFileCount, nodeRegfiles[nCounter].Value, "REGASM Registration");
+                                if ((nCounter % nBarValue) == 0)
+                                    ProgressBar.Increament_ProgressBar(nBarValue, nodeRegfiles[nCounter].Value, "REGASM Registration");
                                 else
                                     ProgressBar.Increament_ProgressBar(0, nodeRegfiles[nCounter].Value, "REGASM Registration");
 
@@ -237,13 +237,13 @@ namespace Patch_Setup
                                 }
 
                                 bIfFileMatches = false;
-                                for (nBarValue = 0, currFileName = nodeRegRelPath[nCounter].Value + "\\" + nodeRegfiles[nCounter].Value;
-                                OldFilesList[nBarValue] != null; nBarValue++)
+                                for (nFileCount = 0, currFileName = nodeRegRelPath[nCounter].Value + "\\" + nodeRegfiles[nCounter].Value;
+                                OldFilesList[nFileCount] != null; nFileCount++)
                                 {
-                                    if (OldFilesList[nBarValue] == currFileName)
+                                    if (OldFilesList[nFileCount] == currFileName)
                                     {
                                         if (nodeRegRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nBarValue], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nFileCount], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFull Path : " + strFullPath);
@@ -253,12 +253,12 @@ namespace Patch_Setup
                                     }
                                     continue;
                                 }
-                                for (nBarValue = 0; bIfFileMatches != true && NewFilesList[nBarValue] != null; nBarValue++)
+                                for (nFileCount = 0; bIfFileMatches != true && NewFilesList[nFileCount] != null; nFileCount++)
                                 {
-                                    if (NewFilesList[nBarValue] == currFileName)
+                                    if (NewFilesList[nFileCount] == currFileName)
                                     {
                                         if (nodeRegRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nBarValue], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nFileCount], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFullPath : " + strFullPath);
@@ -273,11 +273,11 @@ namespace Patch_Setup
                                     // Check file exists
                                     if (System.IO.File.Exists(strFullPath))
                                     {
-                                        strFullRegPath = Environment.GetEnvironmentVariable("windir");
+                                        strWinDir = Environment.GetEnvironmentVariable("windir");
 
                                         if (InstallType == "install")
                                         {
-                                            retVal = objPatchMisc.Shell_Execute(strFullRegPath + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value.ToString() + "\\regasm.exe", strRegasmPara + " /s " + "\"" + strFullPath + "\"", "");
+                                            retVal = objPatchMisc.Shell_Execute(strWinDir + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value + "\\regasm.exe", strRegasmPara + " /s " + "\"" + strFullPath + "\"", "");
                                             if (retVal == Constants.STATE_SUCCESS)
                                                 Patch_LogFile.Write("\t\tREGASM - Registration finished for " + strFullPath);
                                             else
@@ -287,7 +287,7 @@ namespace Patch_Setup
                                         {
                                             if (!bIfNewFile)
                                             {
-                                                retVal = objPatchMisc.Shell_Execute(strFullRegPath + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value.ToString() + "\\regasm.exe", strRegasmPara + " /s " + "\"" + strFullPath + "\"", "");
+                                                retVal = objPatchMisc.Shell_Execute(strWinDir + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value + "\\regasm.exe", strRegasmPara + " /s " + "\"" + strFullPath + "\"", "");
                                                 if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tREGASM - Registration finished for restored file" + strFullPath);
                                                 else
@@ -295,7 +295,7 @@ namespace Patch_Setup
                                             }
                                             else
                                             {
-                                                retVal = objPatchMisc.Shell_Execute(strFullRegPath + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value.ToString() + "\\regasm.exe", "/u /s " + "\"" + strFullPath + "\"", "");
+                                                retVal = objPatchMisc.Shell_Execute(strWinDir + "\\Microsoft.NET\\Framework\\" + nodeRegfileVer[nCounter].Value + "\\regasm.exe", "/u /s " + "\"" + strFullPath + "\"", "");
                                                 if (retVal == Constants.STATE_SUCCESS)
                                                     Patch_LogFile.Write("\t\tREGASM - UnRegistration finished for " + strFullPath);
                                                 else
@@ -371,13 +371,13 @@ namespace Patch_Setup
                         Patch_LogFile.Write("\t\tNo of REGSVR32 entries  :" + nodeRegsvr.Count.ToString());
                         if (nodeRegsvr.Count > 0)
                         {
-                            ProgressBar.ProgressBar_Tab(ref nFileCount, nodeRegsvr.Count);
+                            ProgressBar.ProgressBar_Tab(ref nBarValue, nodeRegsvr.Count);
                             ProgressBar.Initialize_ProgressBar(nodeRegsvr.Count);
 
                             for (nCounter = 0; nCounter < nodeRegsvr.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
-                                if ((nCounter % nFileCount) == 0)
-                                    ProgressBar.Increament_ProgressBar(nFileCount, nodeRegsvr[nCounter].Value, "REGSVR32 registration");
+                                if ((nCounter % nBarValue) == 0)
+                                    ProgressBar.Increament_ProgressBar(nBarValue, nodeRegsvr[nCounter].Value, "REGSVR32 registration");
                                 else
                                     ProgressBar.Increament_ProgressBar(0, nodeRegsvr[nCounter].Value, "REGSVR32 registration");
 
@@ -385,13 +385,13 @@ namespace Patch_Setup
                                 Patch_LogFile.Write("\t\tRelative Path :" + nodeRegsvrRelPath[nCounter].Value);
 
                                 bIfFileMatches = false;
-                                for (nBarValue = 0, currFileName = nodeRegsvrRelPath[nCounter].Value + "\\" + nodeRegsvr[nCounter].Value;
-                                OldFilesList[nBarValue] != null; nBarValue++)
+                                for (nFileCount = 0, currFileName = nodeRegsvrRelPath[nCounter].Value + "\\" + nodeRegsvr[nCounter].Value;
+                                OldFilesList[nFileCount] != null; nFileCount++)
                                 {
-                                    if (OldFilesList[nBarValue] == currFileName)
+                                    if (OldFilesList[nFileCount] == currFileName)
                                     {
                                         if (nodeRegsvrRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nBarValue], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nFileCount], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFullPath : " + strFullPath);
@@ -401,12 +401,12 @@ namespace Patch_Setup
                                     }
                                     continue;
                                 }
-                                for (nBarValue = 0; bIfFileMatches != true && NewFilesList[nBarValue] != null; nBarValue++)
+                                for (nFileCount = 0; bIfFileMatches != true && NewFilesList[nFileCount] != null; nFileCount++)
                                 {
-                                    if (NewFilesList[nBarValue] == currFileName)
+                                    if (NewFilesList[nFileCount] == currFileName)
                                     {
                                         if (nodeRegsvrRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nBarValue], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nFileCount], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFull Path : " + strFullPath);
