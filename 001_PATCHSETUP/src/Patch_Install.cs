@@ -602,7 +602,7 @@ namespace Patch_Setup
                     objXMLDOc = new XmlDocument();
                     objXMLDOc.Load(strpFilePath);
                     objRootNode = objXMLDOc.DocumentElement;
-                    if (Constants.MODULA_VERSION == 1)
+                    if (Constants.MODULA_VERSION == Constants.VERSION_PATCH)
                     {
                         if (objXMLDOc.SelectSingleNode("//Patches") == null)
                         {
@@ -636,7 +636,7 @@ namespace Patch_Setup
                         objAttribute.Value = "/us 0";
                         objNode.Attributes.Append(objAttribute);
                     }
-                    else if (Constants.MODULA_VERSION == 2)
+                    else if (Constants.MODULA_VERSION == Constants.VERSION_HOTFIX)
                     {
                         objNode = objXMLDOc.CreateElement("Hotfix");
                         objRootNode.AppendChild(objNode);

@@ -582,7 +582,7 @@ namespace Patch_Setup
 
                     if (RetVal == 1)
                     {
-                        if (Constants.MODULA_VERSION == 1)
+                        if (Constants.MODULA_VERSION == Constants.VERSION_PATCH)
                         {
                             objNode = objXmlDoc.SelectSingleNode("//Patch[@PatchName=\"" + Patch_INI_ProdInfo.strINIProductName + "\"]");
                             if (objNode != null)
@@ -593,7 +593,7 @@ namespace Patch_Setup
                         
                         
                         //Hotfix handling
-                        if (Constants.MODULA_VERSION == 2)
+                        if (Constants.MODULA_VERSION == Constants.VERSION_HOTFIX)
                         {
                             objNode = objXmlDoc.SelectSingleNode("//Hotfix[@HotfixName=\"" + Patch_INI_ProdInfo.strINIProductName +
                                     "\"]");
@@ -639,12 +639,12 @@ namespace Patch_Setup
                 if (RetVal == 1)
                 {
 
-                    if (Constants.MODULA_VERSION == 1)
+                    if (Constants.MODULA_VERSION == Constants.VERSION_PATCH)
                     {
                         objNode = objXmlDoc.SelectSingleNode("/Patch_Info/Patches");
                         objPatchs = objNode.LastChild;
                     }
-                    if (Constants.MODULA_VERSION == 2)
+                    if (Constants.MODULA_VERSION == Constants.VERSION_HOTFIX)
                     {
                         objHotfixNodeList = objXmlDoc.SelectNodes("/Patch_Info/Patches/Patch");
                     }
@@ -653,7 +653,7 @@ namespace Patch_Setup
                 if (RetVal == 1)
                 {
 
-                    if (Constants.MODULA_VERSION == 1)
+                    if (Constants.MODULA_VERSION == Constants.VERSION_PATCH)
                     {
                         if (objPatchs.Attributes["PatchName"].Value == Patch_INI_ProdInfo.strINIProductName)//If the patch is the latest
                         {
@@ -695,8 +695,8 @@ namespace Patch_Setup
                                 RetVal = 0;
                             }
                         }
-                    }//if (Constants.MODULA_VERSION == 1)
-                    if (Constants.MODULA_VERSION == 2)
+                    }//if (Constants.MODULA_VERSION == Constants.VERSION_PATCH)
+                    if (Constants.MODULA_VERSION == Constants.VERSION_HOTFIX)
                     {
                         for (int intPatch = objHotfixNodeList.Count - 1; intPatch >= 0; intPatch--)
                         {
@@ -711,7 +711,7 @@ namespace Patch_Setup
                                     "\n before uninstalling this hotfix", Patch_Setup.MSG_CAPTION, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             RetVal = 0;
                         }
-                    }//if (Constants.MODULA_VERSION == 2)
+                    }//if (Constants.MODULA_VERSION == Constants.VERSION_HOTFIX)
 
                 }
             }
@@ -744,7 +744,7 @@ namespace Patch_Setup
 
                 if (RetVal == 1)
                 {
-                    if (Constants.MODULA_VERSION == 2)
+                    if (Constants.MODULA_VERSION == Constants.VERSION_HOTFIX)
                     {
                         ProgressBar.Increament_ProgressBar(25, "Uninstalling Previous Patches", "");
 
@@ -827,7 +827,7 @@ namespace Patch_Setup
                         {
                             Patch_LogFile.Write("\t\t" + PatchesInfoXmlPath + " doesn't exists");
                         }
-                    }//if (Constants.MODULA_VERSION == 2)
+                    }//if (Constants.MODULA_VERSION == Constants.VERSION_HOTFIX)
                     
                     else
                     {
