@@ -33,7 +33,7 @@ namespace Patch_Setup
             StreamReader objReaderNewFile = null;
             string[] strOldFiles = new string[5000];
             string[] strNewFiles = new string[5000];
-            Patch_File_Handling objGDN_FileHnd = new Patch_File_Handling();
+            Patch_File_Handling objFileHandling = new Patch_File_Handling();
 
             if (InstallType == "install")
                 ProgressBar.Increament_ProgressBar(35, "Registering Files", "");
@@ -76,13 +76,13 @@ namespace Patch_Setup
                 if ((strOldFiles.Length >= 1) || (strNewFiles.Length >= 1))
                 {
                     if (result == 1)
-                        result = objGDN_FileHnd.Get_GacInfo(strOldFiles, strNewFiles, InstallType);
+                        result = objFileHandling.Get_GacInfo(strOldFiles, strNewFiles, InstallType);
 
                     if (result == 1)
-                        result = objGDN_FileHnd.Get_RegasmInfo(strOldFiles, strNewFiles, InstallType);
+                        result = objFileHandling.Get_RegasmInfo(strOldFiles, strNewFiles, InstallType);
 
                     if (result == 1)
-                        result = objGDN_FileHnd.Get_Regsvr32Info(strOldFiles, strNewFiles, InstallType);
+                        result = objFileHandling.Get_Regsvr32Info(strOldFiles, strNewFiles, InstallType);
 
                 }
             }
@@ -207,7 +207,7 @@ namespace Patch_Setup
                         intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
                         strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14 + 1);
 
-                        intTerminator = CheckWhetherFileHastobeReplaced(strFileSource, objSingleFile.FullName.ToString(), ref bGACInstalled);
+                        intTerminator = CheckWhetherFileHastobeReplaced(strFileSource, objSingleFile.FullName, ref bGACInstalled);
 
                         // Writes the path of the file in the data file
                         if (bGACInstalled == true)
