@@ -111,11 +111,11 @@ namespace Patch_Setup
         {
             string localFilePath = atribs[0].InnerText;
             string strDate = atribs[1].InnerText;
-            string relFilePath = null;
+            string bakFilePath = null;
             int RetVal = 1;
             
             // Adding back-up relative path to Backup source Path
-            relFilePath = Constants.BACKUP_PATH + localFilePath;
+            bakFilePath = Constants.BACKUP_PATH + localFilePath;
             
             try
             {
@@ -124,7 +124,7 @@ namespace Patch_Setup
                 
                 FileInfo fi = new FileInfo(localFilePath);
 
-                FileInfo objFI = new FileInfo(relFilePath);
+                FileInfo objFI = new FileInfo(bakFilePath);
 
                 if (fi.Exists)
                 {
@@ -520,13 +520,13 @@ namespace Patch_Setup
                     {
                         if (System.IO.Directory.Exists(Constants.BACKUP_PATH + "Patch_Contents") == true)
                         {
-                            DirectoryInfo objDir1 = new DirectoryInfo(Constants.BACKUP_PATH + "Patch_Contents");
-                            FileInfo[] filesInfo1 = objDir1.GetFiles("*.*");
+                            DirectoryInfo objContentsDir = new DirectoryInfo(Constants.BACKUP_PATH + "Patch_Contents");
+                            FileInfo[] contentsFilesInfo = objContentsDir.GetFiles("*.*");
 
                             Patch_LogFile.Write("");
                             Patch_LogFile.Write("\tRemoving Patch_Contents Folder");
 
-                            foreach (FileInfo fileInfo in filesInfo1)
+                            foreach (FileInfo fileInfo in contentsFilesInfo)
                             {
                                 FileAttributes attributes = System.IO.File.GetAttributes(fileInfo.FullName);
                                 if ((attributes & FileAttributes.ReadOnly) != 0)
@@ -543,11 +543,11 @@ namespace Patch_Setup
                             }//Delete all files in the folder except Patch_Install.ini
 
 
-                            FileAttributes attributes1 = System.IO.File.GetAttributes(objDir1.FullName);
-                            if ((attributes1 & FileAttributes.ReadOnly) != 0)
+                            FileAttributes contentsDirAttributes = System.IO.File.GetAttributes(objContentsDir.FullName);
+                            if ((contentsDirAttributes & FileAttributes.ReadOnly) != 0)
                             {
-                                attributes1 = FileAttributes.Normal;
-                                System.IO.File.SetAttributes(objDir1.FullName, attributes1);
+                                contentsDirAttributes = FileAttributes.Normal;
+                                System.IO.File.SetAttributes(objContentsDir.FullName, contentsDirAttributes);
                             }
 
                         }//Delete all files in the folder except Patch_Install.ini
@@ -682,7 +682,7 @@ namespace Patch_Setup
 
                                 if (datecmp == 1)
                                 {
-                                    strTopMostInstalledPatches = strTopMostInstalledPatches + "\n" + objNodeList[intPatch].Value.ToString();
+                                    strTopMostInstalledPatches = strTopMostInstalledPatches + "\n" + objNodeList[intPatch].Value;
                                     isDateGreater = true;
                                 }
 
@@ -732,7 +732,7 @@ namespace Patch_Setup
             string sActualPath = null, sActualParams = null;
             string strPatchName, strHotfixName;
             XmlDocument objXmlDoc = new XmlDocument();
-            XmlNode objNode = null, objNode1 = null;
+            XmlNode objNode = null, objHotfixNode = null;
             XmlNodeList objNodeList;
             
             Patch_Misc objPatchMisc = new Patch_Misc();
@@ -789,16 +789,16 @@ namespace Patch_Setup
                             if (RetVal == 1)
                             {
                                 //--- to uninstall Hotfix ---
-                                objNode1 = objXmlDoc.SelectSingleNode("/Patch_Info/Hotfix");
+                                objHotfixNode = objXmlDoc.SelectSingleNode("/Patch_Info/Hotfix");
 
-                                if (objNode1 != null)
+                                if (objHotfixNode != null)
                                 {
-                                    strHotfixName = objNode1.Attributes["HotfixName"].Value;
+                                    strHotfixName = objHotfixNode.Attributes["HotfixName"].Value;
 
                                     ProgressBar.Increament_ProgressBar(25, "Uninstalling Hotfix " + strHotfixName, "");
 
-                                    sActualPath = objNode1.Attributes["UninstallPath"].Value;
-                                    sActualParams = objNode1.Attributes["UninstallParams"].Value;
+                                    sActualPath = objHotfixNode.Attributes["UninstallPath"].Value;
+                                    sActualParams = objHotfixNode.Attributes["UninstallParams"].Value;
 
                                     sActualPath = "\"" + sActualPath + "\"";
 
