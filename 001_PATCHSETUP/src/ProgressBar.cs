@@ -18,12 +18,12 @@ namespace Patch_Setup
             Patch_Setup.objTemplate.progressBar.Value = 0;
         }
 
-        public static void Increament_ProgressBar(int intStep, string strText1, string strText2)
+        public static void Increament_ProgressBar(int intStep, string strProgText, string strProgFolder)
         {
             global::System.Windows.Forms.ProgressBar progressBar = Patch_Setup.objTemplate.progressBar;
             progressBar.Value = Math.Min(progressBar.Maximum, progressBar.Value + intStep);
-            Patch_Setup.objTemplate.lblProgText.Text = strText1;
-            Patch_Setup.objTemplate.lblProgFolder.Text = strText2;
+            Patch_Setup.objTemplate.lblProgText.Text = strProgText;
+            Patch_Setup.objTemplate.lblProgFolder.Text = strProgFolder;
             Application.DoEvents();
         }
     }
