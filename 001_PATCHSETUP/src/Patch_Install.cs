@@ -146,7 +146,7 @@ namespace Patch_Setup
             FileInfo[] strFileList;
             DirectoryInfo[] objSourceDirList;
             string strINIPath;
-            int intLenOfFileName;
+            int intIndexOfContents;
             FileAttributes attribute;
             DirectoryInfo objSrcSubDir;
             string strDestination;
@@ -176,16 +176,16 @@ namespace Patch_Setup
                     if ((Patch_File_Handling.strININewFileList.ToUpper().IndexOf(System.IO.Path.Combine(objSrcDir.Parent.Name, objSrcDir.Name).ToUpper()) != -1) || (Patch_INI_ProdInfo.strINIProductsApplicable.ToUpper().IndexOf("ALL") != -1))
                     {
                         strINIPath = objSrcDir.FullName;
-                        intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                        strINIPath = objSrcDir.FullName.Remove(0, intLenOfFileName + 14) + "\\";
+                        intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                        strINIPath = objSrcDir.FullName.Remove(0, intIndexOfContents + 14) + "\\";
                         objNewFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                         intNewFileCount++;
                     }
                     else
                     {
                         strINIPath = objSrcDir.FullName;
-                        intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                        strINIPath = objSrcDir.FullName.Remove(0, intLenOfFileName + 14) + "\\";
+                        intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                        strINIPath = objSrcDir.FullName.Remove(0, intIndexOfContents + 14) + "\\";
                         objFNCFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                     }
                 }
@@ -204,8 +204,8 @@ namespace Patch_Setup
                         }
 
                         strINIPath = objSingleFile.FullName;
-                        intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                        strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14 + 1);
+                        intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                        strINIPath = objSingleFile.FullName.Remove(0, intIndexOfContents + 14 + 1);
 
                         intTerminator = CheckWhetherFileHastobeReplaced(strFileSource, objSingleFile.FullName, ref bGACInstalled);
 
@@ -230,8 +230,8 @@ namespace Patch_Setup
                             if (Patch_File_Handling.strININewFileList.ToLower().IndexOf(strINIPath.ToLower()) != -1 || intSeeProdKeyINIFile == 0 || Patch_INI_ProdInfo.strINIProductsApplicable.ToUpper() == "ALL")
                             {
                                 strINIPath = objSingleFile.FullName;
-                                intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                                strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14 + 1);
+                                intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                                strINIPath = objSingleFile.FullName.Remove(0, intIndexOfContents + 14 + 1);
 
                                 objNewFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                                 intNewFileCount++;
@@ -240,8 +240,8 @@ namespace Patch_Setup
                             else
                             {
                                 strINIPath = objSingleFile.FullName;
-                                intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                                strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14 + 1);
+                                intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                                strINIPath = objSingleFile.FullName.Remove(0, intIndexOfContents + 14 + 1);
                                 objFNCFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                             }
                         }
