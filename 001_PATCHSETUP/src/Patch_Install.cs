@@ -33,7 +33,7 @@ namespace Patch_Setup
             StreamReader objReaderNewFile = null;
             string[] strOldFiles = new string[5000];
             string[] strNewFiles = new string[5000];
-            Patch_File_Handling objGDN_FileHnd = new Patch_File_Handling();
+            Patch_File_Handling objFileHandling = new Patch_File_Handling();
 
             if (InstallType == "install")
                 ProgressBar.Increament_ProgressBar(35, "Registering Files", "");
@@ -76,13 +76,13 @@ namespace Patch_Setup
                 if ((strOldFiles.Length >= 1) || (strNewFiles.Length >= 1))
                 {
                     if (result == 1)
-                        result = objGDN_FileHnd.Get_GacInfo(strOldFiles, strNewFiles, InstallType);
+                        result = objFileHandling.Get_GacInfo(strOldFiles, strNewFiles, InstallType);
 
                     if (result == 1)
-                        result = objGDN_FileHnd.Get_RegasmInfo(strOldFiles, strNewFiles, InstallType);
+                        result = objFileHandling.Get_RegasmInfo(strOldFiles, strNewFiles, InstallType);
 
                     if (result == 1)
-                        result = objGDN_FileHnd.Get_Regsvr32Info(strOldFiles, strNewFiles, InstallType);
+                        result = objFileHandling.Get_Regsvr32Info(strOldFiles, strNewFiles, InstallType);
 
                 }
             }
@@ -146,7 +146,7 @@ namespace Patch_Setup
             FileInfo[] strFileList;
             DirectoryInfo[] objSourceDirList;
             string strINIPath;
-            int intLenOfFileName;
+            int intIndexOfContents;
             FileAttributes attribute;
             DirectoryInfo objSrcSubDir;
             string strDestination;
@@ -176,16 +176,16 @@ namespace Patch_Setup
                     if ((Patch_File_Handling.strININewFileList.ToUpper().IndexOf(System.IO.Path.Combine(objSrcDir.Parent.Name, objSrcDir.Name).ToUpper()) != -1) || (Patch_INI_ProdInfo.strINIProductsApplicable.ToUpper().IndexOf("ALL") != -1))
                     {
                         strINIPath = objSrcDir.FullName;
-                        intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                        strINIPath = objSrcDir.FullName.Remove(0, intLenOfFileName + 14) + "\\";
+                        intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                        strINIPath = objSrcDir.FullName.Remove(0, intIndexOfContents + 14) + "\\";
                         objNewFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                         intNewFileCount++;
                     }
                     else
                     {
                         strINIPath = objSrcDir.FullName;
-                        intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                        strINIPath = objSrcDir.FullName.Remove(0, intLenOfFileName + 14) + "\\";
+                        intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                        strINIPath = objSrcDir.FullName.Remove(0, intIndexOfContents + 14) + "\\";
                         objFNCFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                     }
                 }
@@ -204,10 +204,10 @@ namespace Patch_Setup
                         }
 
                         strINIPath = objSingleFile.FullName;
-                        intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                        strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14 + 1);
+                        intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                        strINIPath = objSingleFile.FullName.Remove(0, intIndexOfContents + 14 + 1);
 
-                        intTerminator = CheckWhetherFileHastobeReplaced(strFileSource, objSingleFile.FullName.ToString(), ref bGACInstalled);
+                        intTerminator = CheckWhetherFileHastobeReplaced(strFileSource, objSingleFile.FullName, ref bGACInstalled);
 
                         // Writes the path of the file in the data file
                         if (bGACInstalled == true)
@@ -230,8 +230,8 @@ namespace Patch_Setup
                             if (Patch_File_Handling.strININewFileList.ToLower().IndexOf(strINIPath.ToLower()) != -1 || intSeeProdKeyINIFile == 0 || Patch_INI_ProdInfo.strINIProductsApplicable.ToUpper() == "ALL")
                             {
                                 strINIPath = objSingleFile.FullName;
-                                intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                                strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14 + 1);
+                                intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                                strINIPath = objSingleFile.FullName.Remove(0, intIndexOfContents + 14 + 1);
 
                                 objNewFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                                 intNewFileCount++;
@@ -240,8 +240,8 @@ namespace Patch_Setup
                             else
                             {
                                 strINIPath = objSingleFile.FullName;
-                                intLenOfFileName = strINIPath.IndexOf(@"Patch_Contents");
-                                strINIPath = objSingleFile.FullName.Remove(0, intLenOfFileName + 14 + 1);
+                                intIndexOfContents = strINIPath.IndexOf(@"Patch_Contents");
+                                strINIPath = objSingleFile.FullName.Remove(0, intIndexOfContents + 14 + 1);
                                 objFNCFileWriter.WriteLine(strINIPath);	// Writes the path of the file in the data file
                             }
                         }
@@ -602,7 +602,7 @@ namespace Patch_Setup
                     objXMLDOc = new XmlDocument();
                     objXMLDOc.Load(strpFilePath);
                     objRootNode = objXMLDOc.DocumentElement;
-                    if (Constants.MODULA_VERSION == 1)
+                    if (Constants.MODULA_VERSION == Constants.VERSION_PATCH)
                     {
                         if (objXMLDOc.SelectSingleNode("//Patches") == null)
                         {
@@ -636,7 +636,7 @@ namespace Patch_Setup
                         objAttribute.Value = "/us 0";
                         objNode.Attributes.Append(objAttribute);
                     }
-                    else if (Constants.MODULA_VERSION == 2)
+                    else if (Constants.MODULA_VERSION == Constants.VERSION_HOTFIX)
                     {
                         objNode = objXMLDOc.CreateElement("Hotfix");
                         objRootNode.AppendChild(objNode);
