@@ -1294,7 +1294,7 @@ namespace Trinity.Services.RenderingManager
             }
         }
 
-        public TRESULT SaveQuadPTZValues(ref string strPrivacyParams)
+        public TRESULT SaveQuadPTZValues(ref string strQuadPTZvalues)
         {
             Log("SaveQuadPTZValues", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_DEBUG, "Inside SaveQuadPTZValues");
             TRESULT tResult = TRESULT.TR_OK;
@@ -1325,7 +1325,7 @@ namespace Trinity.Services.RenderingManager
                     internalValues.Tilt4 = quadParams.tilt4;
                     internalValues.Zoom4 = quadParams.zoom4;
                     Log("SaveQuadPTZValues", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_DEBUG, "serializing the quadparams");
-                    TrinityXmlSerializeHelper.SerializeToXmlString(internalValues, ref strPrivacyParams);
+                    TrinityXmlSerializeHelper.SerializeToXmlString(internalValues, ref strQuadPTZvalues);
                     Log("SaveQuadPTZValues", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_DEBUG, "SaveQuadPTZValues exiting");
                     return tResult;
                 }
