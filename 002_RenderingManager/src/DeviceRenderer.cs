@@ -1869,8 +1869,8 @@ namespace Trinity.Services.RenderingManager
                         try
                         {
                             UInt32 maxFPS = 1800;
-                            if ((m_bitRateMaxFps.frameRate > Convert.ToUInt32(maxFPS)) || (m_bitRateMaxFps.frameRate == 0))
-                                m_bitRateMaxFps.frameRate = Convert.ToUInt32(maxFPS);
+                            if ((m_bitRateMaxFps.frameRate > maxFPS) || (m_bitRateMaxFps.frameRate == 0))
+                                m_bitRateMaxFps.frameRate = maxFPS;
                         }
                         catch (Exception ex)
                         {
