@@ -404,8 +404,7 @@ namespace Trinity.Services.RenderingManager
          */
         public TRESULT GetRenderingStatus(string selector, ref string renderingStatus)
         {
-            TRESULT readCode = TRESULT.TR_ACTION_FAILED;            
-            return readCode;
+            return TRESULT.TR_ACTION_FAILED;
         }
 
         /*
@@ -423,8 +422,7 @@ namespace Trinity.Services.RenderingManager
          */
         public TRESULT GetVideoSourceInfo(ref string videoSourceInfo)
         {
-            TRESULT readCode = TRESULT.TR_ACTION_FAILED;            
-            return readCode;
+            return TRESULT.TR_ACTION_FAILED;
         }
 
         /*
@@ -444,8 +442,7 @@ namespace Trinity.Services.RenderingManager
          */
         public TRESULT GetConfiguration(string selector, ref string configurationResult)
         {
-            TRESULT readCode = TRESULT.TR_ACTION_FAILED;            
-            return readCode;
+            return TRESULT.TR_ACTION_FAILED;
         }
 
         /*

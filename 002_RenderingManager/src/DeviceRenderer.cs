@@ -585,21 +585,18 @@ namespace Trinity.Services.RenderingManager
 
         public TRESULT GetRenderingStatus(string selector, ref string renderingStatus)
         {
-            TRESULT tResult = TRESULT.TR_NODATA;
-            return tResult;
+            return TRESULT.TR_NODATA;
 
         }
 
         public TRESULT GetVideoSourceInfo(ref string videoSourceInfo)
         {
-            TRESULT tResult = TRESULT.TR_NODATA;
-            return tResult;
+            return TRESULT.TR_NODATA;
         }
 
         public TRESULT GetConfiguration(string selector, ref string configurationResult)
         {
-            TRESULT tResult = TRESULT.TR_NODATA;
-            return tResult;
+            return TRESULT.TR_NODATA;
         }
 
         public RetrievalMode GetCurrentRetrievalMode()
