@@ -585,21 +585,18 @@ namespace Trinity.Services.RenderingManager
 
         public TRESULT GetRenderingStatus(string selector, ref string renderingStatus)
         {
-            TRESULT tResult = TRESULT.TR_NODATA;
-            return tResult;
+            return TRESULT.TR_NODATA;
 
         }
 
         public TRESULT GetVideoSourceInfo(ref string videoSourceInfo)
         {
-            TRESULT tResult = TRESULT.TR_NODATA;
-            return tResult;
+            return TRESULT.TR_NODATA;
         }
 
         public TRESULT GetConfiguration(string selector, ref string configurationResult)
         {
-            TRESULT tResult = TRESULT.TR_NODATA;
-            return tResult;
+            return TRESULT.TR_NODATA;
         }
 
         public RetrievalMode GetCurrentRetrievalMode()
@@ -1294,7 +1291,7 @@ namespace Trinity.Services.RenderingManager
             }
         }
 
-        public TRESULT SaveQuadPTZValues(ref string strPrivacyParams)
+        public TRESULT SaveQuadPTZValues(ref string strQuadPTZvalues)
         {
             Log("SaveQuadPTZValues", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_DEBUG, "Inside SaveQuadPTZValues");
             TRESULT tResult = TRESULT.TR_OK;
@@ -1325,7 +1322,7 @@ namespace Trinity.Services.RenderingManager
                     internalValues.Tilt4 = quadParams.tilt4;
                     internalValues.Zoom4 = quadParams.zoom4;
                     Log("SaveQuadPTZValues", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_DEBUG, "serializing the quadparams");
-                    TrinityXmlSerializeHelper.SerializeToXmlString(internalValues, ref strPrivacyParams);
+                    TrinityXmlSerializeHelper.SerializeToXmlString(internalValues, ref strQuadPTZvalues);
                     Log("SaveQuadPTZValues", TRINITY_LOG_TYPE.TRINITY_LOG_LEVEL_DEBUG, "SaveQuadPTZValues exiting");
                     return tResult;
                 }
@@ -1869,8 +1866,8 @@ namespace Trinity.Services.RenderingManager
                         try
                         {
                             UInt32 maxFPS = 1800;
-                            if ((m_bitRateMaxFps.frameRate > Convert.ToUInt32(maxFPS)) || (m_bitRateMaxFps.frameRate == 0))
-                                m_bitRateMaxFps.frameRate = Convert.ToUInt32(maxFPS);
+                            if ((m_bitRateMaxFps.frameRate > maxFPS) || (m_bitRateMaxFps.frameRate == 0))
+                                m_bitRateMaxFps.frameRate = maxFPS;
                         }
                         catch (Exception ex)
                         {
