@@ -910,8 +910,8 @@ namespace Trinity.Services.RenderingManager
                     Log(strFunName, TRINITY_LOG_TYPE.ERROR, "trinityDeviceRendererParams features empty");
                     return TRESULT.TRESULT_INVALID_XML;
                 }
-                streamDeviceConnectionParameters rendInitParamObj = new streamDeviceConnectionParameters();
-                rendInitParamObj.IOHTTPPortSpecified = false;
+                streamDeviceConnectionParameters conParam = new streamDeviceConnectionParameters();
+                conParam.IOHTTPPortSpecified = false;
 
                 objKVList = new List<KeyValue>();
                 for (int inx = 0; inx < tDRParam.Features.Length; inx++)
@@ -927,24 +927,24 @@ namespace Trinity.Services.RenderingManager
                     {
                         case "MasterDevicePrimaryIPAddress":
                         case "Address":
-                            rendInitParamObj.address = value;
+                            conParam.address = value;
                             break;
 
                         case "MasterDeviceRedundantIPAddress":
-                            rendInitParamObj.secondaryAddress = value;
+                            conParam.secondaryAddress = value;
                             break;
 
                         case "IOHTTPPort":
-                            rendInitParamObj.IOHTTPPort = Convert.ToInt32(value, CultureInfo.CurrentCulture);
-                            rendInitParamObj.IOHTTPPortSpecified = true;
+                            conParam.IOHTTPPort = Convert.ToInt32(value, CultureInfo.CurrentCulture);
+                            conParam.IOHTTPPortSpecified = true;
                             break;
 
                         case "Username":
-                            rendInitParamObj.username = value;
+                            conParam.username = value;
                             break;
 
                         case "Password":
-                            rendInitParamObj.password = value;
+                            conParam.password = value;
                             break;
                         case "SearchUsingTSS":
                             if (strmDevInfo.DeviceCapabilites == null)
@@ -960,15 +960,15 @@ namespace Trinity.Services.RenderingManager
                     }
                 }
                 
-                rendInitParamObj.Features = objKVList.ToArray();
+                conParam.Features = objKVList.ToArray();
 
-                bool bstat = TrinityXmlSerializeHelper.SerializeToXmlString(rendInitParamObj, ref strOpenDeviceParams);
+                bool bstat = TrinityXmlSerializeHelper.SerializeToXmlString(conParam, ref strOpenDeviceParams);
                 if (!bstat)
                 {
                     Log(strFunName, TRINITY_LOG_TYPE.INFO, "XML serialization of connectioninfo failed.");
                     return TRESULT.TRESULT_INVALID_PARAM;
                 }
-                Log(strFunName, TRINITY_LOG_TYPE.INFO, "Connection info serialized for address=" + rendInitParamObj.address);
+                Log(strFunName, TRINITY_LOG_TYPE.INFO, "Connection info serialized for address=" + conParam.address);
             }
             catch (Exception ex)
             {
@@ -1109,11 +1109,11 @@ namespace Trinity.Services.RenderingManager
             return TRESULT.TRESULT_SUCCESSFUL;
         }
 
-        bool IsValidInteger(string p)
+        bool IsValidInteger(string strValue)
         {
             try
             {
-                int nVal = Convert.ToInt32(p); 
+                int nVal = Convert.ToInt32(strValue); 
                 if(nVal > 0 )
                     return true;
             }
