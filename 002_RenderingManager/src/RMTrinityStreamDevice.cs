@@ -1231,7 +1231,7 @@ namespace Trinity.Services.RenderingManager
                     if (string.IsNullOrEmpty(remoteMasterIP))
                         remoteMasterIP = keyIPAddress;
                     // Get Streamdevice info and the video device
-                    if (!m_VideoDeviceMap.ContainsKey(remoteMasterIP, Convert.ToInt32(remoteMasterID)))
+                    if (!m_VideoDeviceMap.ContainsKey(remoteMasterIP, remoteMasterID))
                     {
                         TRESULT createResult = CreateStreamDeviceInfo(clpInitParam.remoteStreamInitParams);
                         if (createResult != TRESULT.TRESULT_SUCCESSFUL)
@@ -1242,7 +1242,7 @@ namespace Trinity.Services.RenderingManager
                         {
                             Trace.WriteLine("Kiran: GetClipWriter: Succeeded to create StreamDeviceInfo. ADDed to map.");
                         }
-                        if (!m_VideoDeviceMap.ContainsKey(remoteMasterIP, Convert.ToInt32(remoteMasterID)))
+                        if (!m_VideoDeviceMap.ContainsKey(remoteMasterIP, remoteMasterID))
                         {
                             Trace.WriteLine("Kiran: GetClipWriter: Failed to create StreamDeviceInfo. Failed to get from map.");
                             Log(strFunName, TRINITY_LOG_TYPE.ERROR, "VideoDeviceMap doesn't contain remoteMasterIP=" + remoteMasterIP + " and remoteMasterID=" + remoteMasterID);
@@ -1258,7 +1258,7 @@ namespace Trinity.Services.RenderingManager
                     }
                     clipExportInitParams = String.Empty;
                     TrinityXmlSerializeHelper.SerializeToXmlString(clpInitParam, ref clipExportInitParams);
-                    StreamDeviceInfo strmDevInfo = m_VideoDeviceMap[remoteMasterIP, Convert.ToInt32(remoteMasterID)];
+                    StreamDeviceInfo strmDevInfo = m_VideoDeviceMap[remoteMasterIP, remoteMasterID];
 
                     RMStreamDevice streamDevice = strmDevInfo.StreamDevice;
                     tResult = streamDevice.GetClipWriter(clipExportInitParams, ref clipWriter);
@@ -1267,7 +1267,7 @@ namespace Trinity.Services.RenderingManager
 
                     if (clipWriter != null)
                     {
-                        ((IRMClipWriter)clipWriter).RefID = new StreamDeviceKey() { PrimaryKey = remoteMasterIP, SecondaryKey = remoteMasterID};
+                        clipWriter.RefID = new StreamDeviceKey() { PrimaryKey = remoteMasterIP, SecondaryKey = remoteMasterID};
                         strmDevInfo.ClipWriterCount++;
                         Trace.WriteLine("12345:RMTrinitySD::GetClipWriter::ClipWriterCount=" + strmDevInfo.ClipWriterCount);
                         strmDevInfo.StopTimer();
@@ -2817,13 +2817,13 @@ namespace Trinity.Services.RenderingManager
                 if (string.IsNullOrEmpty(primaryKey))
                     primaryKey = keyIPAddress;
 
-                if (!m_VideoDeviceMap.ContainsKey(primaryKey, Convert.ToInt32(remoteMasterID)))
+                if (!m_VideoDeviceMap.ContainsKey(primaryKey, remoteMasterID))
                 {
                     Log(strFunName, TRINITY_LOG_TYPE.ERROR, "VideoDeviceMap doesn't contain remoteMasterIP=" + primaryKey + " and remoteMasterID=" + remoteMasterID);
                     return streamDevice;
                 }
 
-                StreamDeviceInfo strmDevInfo = m_VideoDeviceMap[primaryKey, Convert.ToInt32(remoteMasterID)];
+                StreamDeviceInfo strmDevInfo = m_VideoDeviceMap[primaryKey, remoteMasterID];
                 streamDevice = strmDevInfo.StreamDevice;
 
                 return streamDevice;
@@ -2858,14 +2858,13 @@ namespace Trinity.Services.RenderingManager
                 if (string.IsNullOrEmpty(primaryKey))
                     primaryKey = keyIPAddress;
 
-                if (!m_VideoDeviceMap.ContainsKey(primaryKey, Convert.ToInt32(remoteMasterID)))
+                if (!m_VideoDeviceMap.ContainsKey(primaryKey, remoteMasterID))
                 {
                     Log(strFunName, TRINITY_LOG_TYPE.ERROR, "VideoDeviceMap doesn't contain remoteMasterIP=" + primaryKey + " and remoteMasterID=" + remoteMasterID);
                     return streamInfo;
                 }
 
-                StreamDeviceInfo strmDevInfo = m_VideoDeviceMap[primaryKey, Convert.ToInt32(remoteMasterID)];
-                streamInfo = strmDevInfo;
+                streamInfo = m_VideoDeviceMap[primaryKey, remoteMasterID];
 
                 return streamInfo;
             }
