@@ -329,8 +329,8 @@ namespace Trinity.Services.RenderingManager
                         result = TRESULT.TRINITY_RESULT_NOT_LOADED;
                     }
                     // Create an instance of the type name
-                    Type dynamicClipType = asm.GetType(RenderingManager.simulationModeSettings.strSimulatorClassName, false);
-                    device = (IVideoDevice)Activator.CreateInstance(dynamicClipType);
+                    Type deviceAdapterType = asm.GetType(RenderingManager.simulationModeSettings.strSimulatorClassName, false);
+                    device = (IVideoDevice)Activator.CreateInstance(deviceAdapterType);
                     if (device == null)
                         result = TRESULT.TRINITY_RESULT_NOT_LOADED;
                 }
@@ -343,8 +343,8 @@ namespace Trinity.Services.RenderingManager
                         result = TRESULT.TRINITY_RESULT_NOT_LOADED;
                     }
                     // Create an instance of the type name
-                    Type dynamicClipType = asm.GetType(className, false);
-                    device = (IVideoDevice)Activator.CreateInstance(dynamicClipType);
+                    Type deviceAdapterType = asm.GetType(className, false);
+                    device = (IVideoDevice)Activator.CreateInstance(deviceAdapterType);
                     if (device == null)
                         result = TRESULT.TRINITY_RESULT_NOT_LOADED;
                 }
@@ -609,8 +609,8 @@ namespace Trinity.Services.RenderingManager
                             if (m_bTrinityClipWriterPreference == true)
                             {
                                 string strTrinityClipFormatsList = System.Configuration.ConfigurationManager.AppSettings["ClipExportFormats"];
-                                string[] customClipFormats = strTrinityClipFormatsList.Split(':');
-                                m_streamDeviceCapabilities.trinityClipExportExtensions = customClipFormats;
+                                string[] trinityClipFormats = strTrinityClipFormatsList.Split(':');
+                                m_streamDeviceCapabilities.trinityClipExportExtensions = trinityClipFormats;
                             }
                             if (m_bCustomClipWriterPreference == false)
                             {
