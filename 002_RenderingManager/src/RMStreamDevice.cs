@@ -965,7 +965,6 @@ namespace Trinity.Services.RenderingManager
                         else
                         {
                             Cus_Renderer = (DeviceCustomRenderer)renderer;
-                            UInt32 rendererID = Cus_Renderer.RendererID;
                             Cus_Renderer.Cleanup();
                             m_DeviceCustomRendererList.Remove(Cus_Renderer.RendererID);
                             Cus_Renderer = null;
