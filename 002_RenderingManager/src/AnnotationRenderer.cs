@@ -46,7 +46,7 @@ namespace Trinity.Services.RenderingManager {
             mCameraNumber = connParams.CameraUniqueKey;
             mStreamSink = streamSinkInstance;
             mAnnotationInitData = new TrinityAnalyticInitData();
-            mAnnotationInitData.Password = Decryptor.DeAnaglyph(connParams.AnnotationInitParams.Password); 
+            mAnnotationInitData.Password = Decryptor.Decrypt(connParams.AnnotationInitParams.Password); 
             mAnnotationInitData.ServerHostName = connParams.AnnotationInitParams.ServerIpAddress;
             mAnnotationInitData.ServerPort = 18081;
             mAnnotationInitData.UserID = connParams.AnnotationInitParams.Username;

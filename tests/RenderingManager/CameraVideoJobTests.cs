@@ -178,11 +178,11 @@ namespace Tests.RenderingManagerTests
             return xml;
         }
 
-        // The library's own encryption, counterpart of the DeAnaglyph the analytics password goes through.
+        // The library's own encryption, counterpart of the Decrypt the analytics password goes through.
         private static string Encrypt(string password)
         {
             Type cameo = typeof(RenderingManager).Assembly.GetType("Trinity.Cameo.CameoProvider");
-            return (string)cameo.GetMethod("Anaglyph").Invoke(Activator.CreateInstance(cameo, true), new object[] { password });
+            return (string)cameo.GetMethod("Encrypt").Invoke(Activator.CreateInstance(cameo, true), new object[] { password });
         }
 
         private static uint FramesPerMinute(IRMRenderer renderer)

@@ -315,8 +315,8 @@ namespace Tests.RenderingManagerTests
             object cameo = Activator.CreateInstance(cameoType, true);
             Func<string, string, string> call = (method, value) => (string)cameoType.GetMethod(method).Invoke(cameo, new object[] { value });
 
-            Assert.Equal("pässwörd", call("DeAnaglyph", call("Anaglyph", "pässwörd")));
-            Assert.Equal("pässwörd", call("DESDeAnaglyph", call("DESAnaglyph", "pässwörd")));
+            Assert.Equal("pässwörd", call("Decrypt", call("Encrypt", "pässwörd")));
+            Assert.Equal("pässwörd", call("DESDecrypt", call("DESEncrypt", "pässwörd")));
         }
     }
 }

@@ -20,8 +20,8 @@ namespace Trinity.Cameo
         #region Members
 
         // Cameo Service provider for encryption and decryption
-        private byte[] CameoProd1 = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F, 0x10 };
-        private byte[] CameoProd2 = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F, 0x10, 0x11, 0x12, 0x13, 0x14, 0x15, 0x16, 0x17, 0x18, 0x19, 0x1A, 0x1B, 0x1C, 0x1D, 0x1E, 0x1F, 0x20 };
+        private byte[] aesIV = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F, 0x10 };
+        private byte[] aesKey = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F, 0x10, 0x11, 0x12, 0x13, 0x14, 0x15, 0x16, 0x17, 0x18, 0x19, 0x1A, 0x1B, 0x1C, 0x1D, 0x1E, 0x1F, 0x20 };
 
         // Cameo Service Provider for desEncryption and desDescryption
         private byte[] desKey = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
@@ -36,14 +36,14 @@ namespace Trinity.Cameo
         /// </summary>
         public CameoProvider()
         {
-            // for Native Cameo Anaglyph
-            for (int i = 0; i < CameoProd1.Length; i++)
+            // for Native Cameo encryption
+            for (int i = 0; i < aesIV.Length; i++)
             {
-                CameoProd1[i] = Convert.ToByte(CameoProd1[i] + Convert.ToByte(1));
+                aesIV[i] = Convert.ToByte(aesIV[i] + Convert.ToByte(1));
             }
-            for (int i = 0; i < CameoProd2.Length; i++)
+            for (int i = 0; i < aesKey.Length; i++)
             {
-                CameoProd2[i] = Convert.ToByte(CameoProd2[i] - Convert.ToByte(1));
+                aesKey[i] = Convert.ToByte(aesKey[i] - Convert.ToByte(1));
             }
         }
 
@@ -52,30 +52,30 @@ namespace Trinity.Cameo
         #region Private methods
 
         /// <summary>
-        /// Create Cameo Service Provider For Anaglyph
+        /// Create Cameo Service Provider For Encryption
         /// </summary>
         /// <returns>ICryptoTransform instance</returns>
-        private ICryptoTransform GetCameoServiceProviderForAnaglyph()
+        private ICryptoTransform GetCameoServiceProviderForEncryption()
         {
             Rijndael rijndaelCipher = new RijndaelManaged();
-            rijndaelCipher.Key = CameoProd2;
-            rijndaelCipher.IV = CameoProd1;
+            rijndaelCipher.Key = aesKey;
+            rijndaelCipher.IV = aesIV;
             rijndaelCipher.Mode = CipherMode.CBC;
             return rijndaelCipher.CreateEncryptor();
         }
 
         /// <summary>
-        /// Anaglyph the data.
+        /// Encrypt the data.
         /// </summary>
         /// <param name="bytesData">The bytes data.</param>
         /// <returns>encrypted bytes data</returns>
-        private byte[] Anaglyph(byte[] bytesData)
+        private byte[] Encrypt(byte[] bytesData)
         {
             //Create an in memory stream for encrypting the data
             MemoryStream mStream = new MemoryStream();
 
             //Get the Cregtographic Service Provider
-            ICryptoTransform des = GetCameoServiceProviderForAnaglyph();
+            ICryptoTransform des = GetCameoServiceProviderForEncryption();
 
             //Create Crytogrpahic Stream
             CryptoStream cryptoStream = new CryptoStream(mStream, des, CryptoStreamMode.Write);
@@ -100,10 +100,10 @@ namespace Trinity.Cameo
         #region Private methods
 
         /// <summary>
-        /// Create Cameo Service Provider For DeAnaglyph
+        /// Create Cameo Service Provider For Decryption
         /// </summary>
         /// <returns>ICruptoTransform instance</returns>
-        private ICryptoTransform GetCameoServiceProviderForDeAnaglyph()
+        private ICryptoTransform GetCameoServiceProviderForDecryption()
         {
             // Get the Cameo Service provider object
             Rijndael rijndaelCipher = new RijndaelManaged();
@@ -112,21 +112,21 @@ namespace Trinity.Cameo
             rijndaelCipher.Mode = CipherMode.CBC;
 
             // Create the decryptor with key and IV
-            return rijndaelCipher.CreateDecryptor(this.CameoProd2, this.CameoProd1);
+            return rijndaelCipher.CreateDecryptor(this.aesKey, this.aesIV);
         }
 
         /// <summary>
-        /// DeAnaglyph the bytes data.
+        /// Decrypt the bytes data.
         /// </summary>
         /// <param name="bytesData">The bytes data.</param>
         /// <returns>decrypted bytes data</returns>
-        private byte[] DeAnaglyph(byte[] bytesData)
+        private byte[] Decrypt(byte[] bytesData)
         {
             //Create an in memory stream for decrypting the data
             MemoryStream mStream = new MemoryStream();
 
             //Get the Cregtographic Service Provider
-            ICryptoTransform des = GetCameoServiceProviderForDeAnaglyph();
+            ICryptoTransform des = GetCameoServiceProviderForDecryption();
 
             //Create Crytogrpahic Stream
             CryptoStream cryptoStream = new CryptoStream(mStream, des, CryptoStreamMode.Write);
@@ -156,33 +156,33 @@ namespace Trinity.Cameo
         /// </summary>
         /// <param name="value">The value.</param>
         /// <returns>secured password</returns>
-        public String Anaglyph(String value)
+        public String Encrypt(String value)
         {
-            string AnaglyphValue = string.Empty;
+            string encryptedValue = string.Empty;
             try
             {
                 byte[] inputbytes = Encoding.UTF8.GetBytes(value);
-                byte[] encryptBytes = Anaglyph(inputbytes);
-                AnaglyphValue = Convert.ToBase64String(encryptBytes);
+                byte[] encryptBytes = Encrypt(inputbytes);
+                encryptedValue = Convert.ToBase64String(encryptBytes);
             }
             catch (Exception e)
             {
                 throw new ApplicationException("Exception encrypting: " + e.Message);
             }
-            return AnaglyphValue;
+            return encryptedValue;
         }
 
         /// <summary>
-        /// DeAnaglyph the input value.
+        /// Decrypt the input value.
         /// </summary>
         /// <param name="inputValue">The input value.</param>
         /// <returns>decrypted password</returns>
-        public string DeAnaglyph(string inputValue)
+        public string Decrypt(string inputValue)
         {
             string decryptedValue = string.Empty;
             try
             {
-                byte[] decryptBytes = DeAnaglyph(Convert.FromBase64String(inputValue));
+                byte[] decryptBytes = Decrypt(Convert.FromBase64String(inputValue));
                 decryptedValue = Encoding.UTF8.GetString(decryptBytes);
             }
             catch (Exception e)
@@ -200,32 +200,32 @@ namespace Trinity.Cameo
         /// </summary>
         /// <param name="value">The value.</param>
         /// <returns>secured password</returns>
-        public String DESAnaglyph(String value)
+        public String DESEncrypt(String value)
         {
-            string AnaglyphValue = string.Empty;
+            string encryptedValue = string.Empty;
             try
             {
                 byte[] inputbytes = Encoding.UTF8.GetBytes(value);
-                byte[] encryptBytes = DESAnaglyph(inputbytes);
+                byte[] encryptBytes = DESEncrypt(inputbytes);
                 for (int i = 0; i < encryptBytes.GetLength(0); i++)
                 {
-                    AnaglyphValue += (char)(97 + encryptBytes[i] / 16);
-                    AnaglyphValue += (char)(97 + encryptBytes[i] % 16);
+                    encryptedValue += (char)(97 + encryptBytes[i] / 16);
+                    encryptedValue += (char)(97 + encryptBytes[i] % 16);
                 }
             }
             catch (Exception e)
             {
                 throw new ApplicationException("Exception encrypting: " + e.Message);
             }
-            return AnaglyphValue;
+            return encryptedValue;
         }
 
         /// <summary>
-        /// Anaglyph the data.
+        /// Encrypt the data.
         /// </summary>
         /// <param name="bytesData">The bytes data.</param>
         /// <returns>encrypted bytes data</returns>
-        private byte[] DESAnaglyph(byte[] bytesData)
+        private byte[] DESEncrypt(byte[] bytesData)
         {
             //Create an in memory stream for encrypting the data
             MemoryStream mStream = new MemoryStream();
@@ -254,11 +254,11 @@ namespace Trinity.Cameo
         }
 
         /// <summary>
-        /// DeAnaglyph the input value.
+        /// Decrypt the input value.
         /// </summary>
         /// <param name="inputValue">The input value.</param>
         /// <returns>decrypted password</returns>
-        public string DESDeAnaglyph(string inputValue)
+        public string DESDecrypt(string inputValue)
         {
             string decryptedValue = string.Empty;
             try
@@ -269,7 +269,7 @@ namespace Trinity.Cameo
                 {
                     temp[i] = (byte)(16 * (inputCharArr[2 * i] - 97) + (inputCharArr[2 * i + 1] - 97));
                 }
-                byte[] decryptBytes = DESDeAnaglyph(temp);
+                byte[] decryptBytes = DESDecrypt(temp);
                 decryptedValue = Encoding.UTF8.GetString(decryptBytes);
             }
             catch (Exception e)
@@ -281,11 +281,11 @@ namespace Trinity.Cameo
         }
 
         /// <summary>
-        /// DeAnaglyph the bytes data.
+        /// Decrypt the bytes data.
         /// </summary>
         /// <param name="bytesData">The bytes data.</param>
         /// <returns>decrypted bytes data</returns>
-        private byte[] DESDeAnaglyph(byte[] bytesData)
+        private byte[] DESDecrypt(byte[] bytesData)
         {
             //Create an in memory stream for decrypting the data
             MemoryStream mStream = new MemoryStream();
