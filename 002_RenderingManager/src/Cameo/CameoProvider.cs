@@ -264,12 +264,12 @@ namespace Trinity.Cameo
             try
             {
                 char[] inputCharArr = inputValue.ToCharArray();
-                byte[] temp = new byte[inputCharArr.GetLength(0) / 2];
-                for (int i = 0; i < temp.GetLength(0); i++)
+                byte[] encryptedBytes = new byte[inputCharArr.GetLength(0) / 2];
+                for (int i = 0; i < encryptedBytes.GetLength(0); i++)
                 {
-                    temp[i] = (byte)(16 * (inputCharArr[2 * i] - 97) + (inputCharArr[2 * i + 1] - 97));
+                    encryptedBytes[i] = (byte)(16 * (inputCharArr[2 * i] - 97) + (inputCharArr[2 * i + 1] - 97));
                 }
-                byte[] decryptBytes = DESDecrypt(temp);
+                byte[] decryptBytes = DESDecrypt(encryptedBytes);
                 decryptedValue = Encoding.UTF8.GetString(decryptBytes);
             }
             catch (Exception e)
