@@ -409,8 +409,7 @@ namespace Trinity.Services.RenderingManager
         /// <returns> Rendering Manager error information </returns>
         public TrinityErrorInfo GetLastErrorInfo()
         {
-            TrinityErrorInfo objErrorInfo = new TrinityErrorInfo();
-            return objErrorInfo;
+            return new TrinityErrorInfo();
         }
 
         /// <summary>

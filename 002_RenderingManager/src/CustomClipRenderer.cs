@@ -649,7 +649,7 @@ namespace Trinity.Services.RenderingManager
                 if (m_CustomClipRendererAdapter == null)
                     return TRESULT.TR_E_OBJECT;
 
-                trResult = m_CustomClipRendererAdapter.SetPlayPosition((float)nPosition);
+                trResult = m_CustomClipRendererAdapter.SetPlayPosition(nPosition);
                 return trResult;
 
             }
