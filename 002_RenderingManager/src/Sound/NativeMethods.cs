@@ -9,12 +9,12 @@ namespace Trinity.Services.RenderingManager.Sound
         public const int MAX_VOLUME = 65535;
 
         public const int MMSYSERR_NOERROR = 0;
-        public const int MMSYSERR_BADDEVICEID = ((int)2);
-        public const int MMSYSERR_INVALHANDLE = ((int)5);
-        public const int MMSYSERR_NODRIVER = ((int)6);
-        public const int MMSYSERR_NOMEM = ((int)7);
-        public const int MMSYSERR_NOTSUPPORTED = ((int)8);
-        public const int MMSYSERR_INVALPARAM = ((int)11);
+        public const int MMSYSERR_BADDEVICEID = 2;
+        public const int MMSYSERR_INVALHANDLE = 5;
+        public const int MMSYSERR_NODRIVER = 6;
+        public const int MMSYSERR_NOMEM = 7;
+        public const int MMSYSERR_NOTSUPPORTED = 8;
+        public const int MMSYSERR_INVALPARAM = 11;
 
         [DllImport("winmm.dll")]
         public static extern int waveOutGetVolume(IntPtr hwo, out uint dwVolume);
