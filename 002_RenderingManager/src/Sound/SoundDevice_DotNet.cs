@@ -40,8 +40,8 @@ namespace Trinity.Services.RenderingManager.Sound
 
             int ret = GetVolume(ref _leftVol, ref _rightVol);
 
-            if (ret == 0) ret = SetVolume(0, 0);
-            _muted = (ret == 0);
+            if (ret == NativeMethods.MMSYSERR_NOERROR) ret = SetVolume(0, 0);
+            _muted = (ret == NativeMethods.MMSYSERR_NOERROR);
 
 
         }
@@ -73,11 +73,11 @@ namespace Trinity.Services.RenderingManager.Sound
                     break;
 
             }
-            if (result != 0) return result;
+            if (result != NativeMethods.MMSYSERR_NOERROR) return result;
 
             volLeft = (ushort)(stereoVol & 0xFFFF);
             volRight = (ushort)(stereoVol >> 16);
-            return 0;
+            return NativeMethods.MMSYSERR_NOERROR;
         }
 
         int SetVolume(ushort volLeft, ushort volRight)
@@ -92,7 +92,7 @@ namespace Trinity.Services.RenderingManager.Sound
                 case DeviceTypes.Midi:
                     return NativeMethods.midiOutSetVolume(_hwo, stereoVol);
             }
-            return 0;
+            return NativeMethods.MMSYSERR_NOERROR;
         }
     }
 }
