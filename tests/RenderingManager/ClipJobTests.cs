@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.RenderingManagerTests
 {
-    // Issue 7: export a clip through a stream device's clip writers, play clips through a clip manager.
+    // Export a clip through a stream device's clip writers, play clips through a clip manager.
     public class ClipJobTests
     {
         private const int FrameBytes = 32 * 24 * 3;
@@ -122,7 +122,7 @@ namespace Tests.RenderingManagerTests
             Assert.False(File.Exists(file));
         }
 
-        // Issue 13: progress that stalls for more than 50 polls before any stream event sends the writer's error event.
+        // Progress that stalls for more than 50 polls before any stream event sends the writer's error event.
         [Fact]
         public void ProgressStalledBeforeAnyStreamEventReportsTheError()
         {

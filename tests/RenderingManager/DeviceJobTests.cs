@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.RenderingManagerTests
 {
-    // Issue 6: open a device, query it and render its video through the native adapter path.
+    // Open a device, query it and render its video through the native adapter path.
     public class DeviceJobTests
     {
         private const TRESULT OK = TRESULT.TRESULT_OK;
@@ -203,7 +203,7 @@ namespace Tests.RenderingManagerTests
             Assert.DoesNotContain(VideoDevice.Devices, d => d.Connection.address.StartsWith("job6-trinity") || d.Connection.address == "job6-native");
         }
 
-        // Issue 13: the graph manager singleton (reached by reflection, it is internal) releases renderers after its Cleanup.
+        // The graph manager singleton (reached by reflection, it is internal) releases renderers after its Cleanup.
         [Fact]
         public void GraphManagerReleasesRenderersAfterItsCleanup()
         {
