@@ -56,12 +56,12 @@ namespace Tests.RenderingManagerTests
         public void SingleConnectionReusesADeviceOnlyForTheSameAddressAndType()
         {
             RenderingManager manager = new RenderingManager(true), plain = new RenderingManager();
-            IRMStreamDevice device = Open(manager, "job6-reuse");
+            IRMStreamDevice device = Open(manager, "device-reuse");
 
-            Assert.Same(device, Open(manager, "job6-reuse"));
-            Assert.NotSame(device, Open(manager, "job6-reuse", "DVR"));
-            Assert.NotSame(device, Open(manager, "job6-reuse-other"));
-            Assert.NotSame(Open(plain, "job6-reuse"), Open(plain, "job6-reuse"));
+            Assert.Same(device, Open(manager, "device-reuse"));
+            Assert.NotSame(device, Open(manager, "device-reuse", "DVR"));
+            Assert.NotSame(device, Open(manager, "device-reuse-other"));
+            Assert.NotSame(Open(plain, "device-reuse"), Open(plain, "device-reuse"));
             Assert.True(manager.Cleanup());
             Assert.True(plain.Cleanup());
         }
@@ -70,7 +70,7 @@ namespace Tests.RenderingManagerTests
         public void ReleaseKeepsTheDeviceWhileReferencesRemain()
         {
             RenderingManager manager = new RenderingManager(true);
-            IRMStreamDevice device = Open(manager, "job6-release"), reference = Open(manager, "job6-release");
+            IRMStreamDevice device = Open(manager, "device-release"), reference = Open(manager, "device-release");
             string timeline = null;
 
             Assert.Equal(OK, manager.ReleaseStreamDevice(ref reference));
@@ -78,7 +78,7 @@ namespace Tests.RenderingManagerTests
             reference = device;
             Assert.Equal(OK, manager.ReleaseStreamDevice(ref reference));
             Assert.Equal(TRESULT.TRINITY_RESULT_FAILED, device.GetTimelineData(Range(Start, Start.AddHours(1)), ref timeline));
-            Assert.NotSame(device, Open(manager, "job6-release"));
+            Assert.NotSame(device, Open(manager, "device-release"));
             Assert.True(manager.Cleanup());
         }
 
@@ -86,7 +86,7 @@ namespace Tests.RenderingManagerTests
         public void QueriesAnswerForTheAskedRangeAndReportTheDevicesFailure()
         {
             RenderingManager manager = new RenderingManager();
-            IRMStreamDevice device = Open(manager, "job6-query");
+            IRMStreamDevice device = Open(manager, "device-query");
             string timeline = null;
             ITrinityImage[] images = null;
             string capabilities = null;
@@ -100,7 +100,7 @@ namespace Tests.RenderingManagerTests
             Assert.Equal(OK, device.GetPeriodicSnapshots(Range(Start, Start.AddSeconds(30)).Replace("</criteria>", "<interval>10</interval></criteria>"), ref images));
             Assert.Equal(4, images.Length);
             Assert.Equal(OK, device.SetDSTPlaybackMode(true, "<DST />"));
-            Assert.True(VideoDevice.Devices.Single(d => d.Connection.address == "job6-query").DSTPlaybackMode);
+            Assert.True(VideoDevice.Devices.Single(d => d.Connection.address == "device-query").DSTPlaybackMode);
             Assert.True(manager.Cleanup());
         }
 
@@ -117,7 +117,7 @@ namespace Tests.RenderingManagerTests
         public void RendererPlaysPausesSeeksGivesTheFrameAndDrawsText(bool customRendering, string rendererKind)
         {
             RenderingManager manager = new RenderingManager();
-            IRMStreamDevice device = Open(manager, "job6-render-" + rendererKind, "NVR",
+            IRMStreamDevice device = Open(manager, "device-render-" + rendererKind, "NVR",
                 "<KeyValue><Key>CustomRendering</Key><Value>" + customRendering.ToString().ToLower() + "</Value></KeyValue>");
             IRMRenderer renderer = null;
             Assert.Equal(OK, device.GetRenderer(RendererXml(), ref renderer));
@@ -158,7 +158,7 @@ namespace Tests.RenderingManagerTests
         public void SyncPlaybackAddsCamerasOnlyToAnInitializedPlayback()
         {
             RenderingManager manager = new RenderingManager();
-            IRMStreamDevice device = Open(manager, "job6-sync");
+            IRMStreamDevice device = Open(manager, "device-sync");
             int syncID;
             IRMRenderer renderer = null, other = null;
 
@@ -166,7 +166,7 @@ namespace Tests.RenderingManagerTests
             Assert.Equal(OK, device.SetSyncPlaybackParameter(new SyncPlaybackInitParams()));
             Assert.Equal(OK, device.AddCameraToSyncplayback(syncID, RendererXml(), ref renderer));
             Assert.Equal(OK, renderer.StartRendering());
-            Assert.Single(VideoDevice.Devices.Single(d => d.Connection.address == "job6-sync").SyncGroup(syncID));
+            Assert.Single(VideoDevice.Devices.Single(d => d.Connection.address == "device-sync").SyncGroup(syncID));
             Assert.Equal(TRESULT.TRINITY_RESULT_NOT_LOADED, device.AddCameraToSyncplayback(syncID + 1, RendererXml(), ref other));
             Assert.Null(other);
             Assert.Equal(OK, device.DisableSyncPlayback(syncID));
@@ -177,7 +177,7 @@ namespace Tests.RenderingManagerTests
         public void LastErrorInfoDescribesTheFailedCall()
         {
             RenderingManager manager = new RenderingManager();
-            IRMStreamDevice device = Open(manager, "job6-error");
+            IRMStreamDevice device = Open(manager, "device-error");
             IRMRenderer renderer = null;
             string errorXml = null;
 
@@ -193,14 +193,14 @@ namespace Tests.RenderingManagerTests
         public void CleanupAndFinalReleaseCloseTrinityDevicesToo()
         {
             RenderingManager manager = new RenderingManager();
-            IRMStreamDevice trinity = Open(manager, "job6-trinity-1", "VMS", "", "DeviceStandIn.TrinityAdapter");
-            Open(manager, "job6-trinity-2", "VMS", "", "DeviceStandIn.TrinityAdapter");
-            Open(manager, "job6-native", "NVR");
+            IRMStreamDevice trinity = Open(manager, "device-trinity-1", "VMS", "", "DeviceStandIn.TrinityAdapter");
+            Open(manager, "device-trinity-2", "VMS", "", "DeviceStandIn.TrinityAdapter");
+            Open(manager, "device-native", "NVR");
 
             Assert.Equal(OK, manager.ReleaseStreamDeviceFinal(ref trinity));
-            Assert.DoesNotContain(VideoDevice.Devices, d => d.Connection.address == "job6-trinity-1");
+            Assert.DoesNotContain(VideoDevice.Devices, d => d.Connection.address == "device-trinity-1");
             Assert.True(manager.Cleanup());
-            Assert.DoesNotContain(VideoDevice.Devices, d => d.Connection.address.StartsWith("job6-trinity") || d.Connection.address == "job6-native");
+            Assert.DoesNotContain(VideoDevice.Devices, d => d.Connection.address.StartsWith("device-trinity") || d.Connection.address == "device-native");
         }
 
         // The graph manager singleton (reached by reflection, it is internal) releases renderers after its Cleanup.
