@@ -49,13 +49,13 @@ namespace Patch_Setup
                         Patch_LogFile.Write("\t\tNo of GAC entries :" + nodeGacfiles.Count.ToString());
                         if (nodeGacfiles.Count > 0)
                         {
-                            ProgressBar.ProgressBar_Tab(ref nBarValue, nodeGacfiles.Count);
+                            ProgressBar.ProgressBar_Tab(ref nFileCount, nodeGacfiles.Count);
                             ProgressBar.Initialize_ProgressBar(nodeGacfiles.Count);
 
                             for (nCounter = 0; nCounter < nodeGacfiles.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
-                                if ((nCounter % nBarValue) == 0)
-                                    ProgressBar.Increament_ProgressBar(nBarValue, nodeGacfiles[nCounter].Value, "Registering to GAC");
+                                if ((nCounter % nFileCount) == 0)
+                                    ProgressBar.Increament_ProgressBar(nFileCount, nodeGacfiles[nCounter].Value, "Registering to GAC");
                                 else
                                     ProgressBar.Increament_ProgressBar(0, nodeGacfiles[nCounter].Value, "Registering to GAC");
 
@@ -64,13 +64,13 @@ namespace Patch_Setup
                                 Patch_LogFile.Write("\t\tRelative Path :" + nodeGacRelPath[nCounter].Value);
 
                                 bIfFileMatches = false;
-                                for (nFileCount = 0, currFileName = nodeGacRelPath[nCounter].Value + "\\" + nodeGacfiles[nCounter].Value;
-                                OldFilesList[nFileCount] != null; nFileCount++)
+                                for (nBarValue = 0, currFileName = nodeGacRelPath[nCounter].Value + "\\" + nodeGacfiles[nCounter].Value;
+                                OldFilesList[nBarValue] != null; nBarValue++)
                                 {
-                                    if (OldFilesList[nFileCount] == currFileName)
+                                    if (OldFilesList[nBarValue] == currFileName)
                                     {
                                         if (nodeGacRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nFileCount], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nBarValue], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFull Path :" + strFullPath);
@@ -80,12 +80,12 @@ namespace Patch_Setup
                                     }
                                     continue;
                                 }
-                                for (nFileCount = 0; bIfFileMatches != true && NewFilesList[nFileCount] != null; nFileCount++)
+                                for (nBarValue = 0; bIfFileMatches != true && NewFilesList[nBarValue] != null; nBarValue++)
                                 {
-                                    if (NewFilesList[nFileCount] == currFileName)
+                                    if (NewFilesList[nBarValue] == currFileName)
                                     {
                                         if (nodeGacRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nFileCount], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nBarValue], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFull Path :" + strFullPath);
@@ -216,14 +216,14 @@ namespace Patch_Setup
                         Patch_LogFile.Write("\t\tNo of REGASM entries  :" + nodeRegfiles.Count.ToString());
                         if (nodeRegfiles.Count > 0)
                         {
-                            ProgressBar.ProgressBar_Tab(ref nBarValue, nodeRegfiles.Count);
+                            ProgressBar.ProgressBar_Tab(ref nFileCount, nodeRegfiles.Count);
                             ProgressBar.Initialize_ProgressBar(nodeRegfiles.Count);
 
                             for (nCounter = 0; nCounter < nodeRegfiles.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
 
-                                if ((nCounter % nBarValue) == 0)
-                                    ProgressBar.Increament_ProgressBar(nBarValue, nodeRegfiles[nCounter].Value, "REGASM Registration");
+                                if ((nCounter % nFileCount) == 0)
+                                    ProgressBar.Increament_ProgressBar(nFileCount, nodeRegfiles[nCounter].Value, "REGASM Registration");
                                 else
                                     ProgressBar.Increament_ProgressBar(0, nodeRegfiles[nCounter].Value, "REGASM Registration");
 
@@ -237,13 +237,13 @@ namespace Patch_Setup
                                 }
 
                                 bIfFileMatches = false;
-                                for (nFileCount = 0, currFileName = nodeRegRelPath[nCounter].Value + "\\" + nodeRegfiles[nCounter].Value;
-                                OldFilesList[nFileCount] != null; nFileCount++)
+                                for (nBarValue = 0, currFileName = nodeRegRelPath[nCounter].Value + "\\" + nodeRegfiles[nCounter].Value;
+                                OldFilesList[nBarValue] != null; nBarValue++)
                                 {
-                                    if (OldFilesList[nFileCount] == currFileName)
+                                    if (OldFilesList[nBarValue] == currFileName)
                                     {
                                         if (nodeRegRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nFileCount], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nBarValue], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFull Path : " + strFullPath);
@@ -253,12 +253,12 @@ namespace Patch_Setup
                                     }
                                     continue;
                                 }
-                                for (nFileCount = 0; bIfFileMatches != true && NewFilesList[nFileCount] != null; nFileCount++)
+                                for (nBarValue = 0; bIfFileMatches != true && NewFilesList[nBarValue] != null; nBarValue++)
                                 {
-                                    if (NewFilesList[nFileCount] == currFileName)
+                                    if (NewFilesList[nBarValue] == currFileName)
                                     {
                                         if (nodeRegRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nFileCount], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nBarValue], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFullPath : " + strFullPath);
@@ -371,13 +371,13 @@ namespace Patch_Setup
                         Patch_LogFile.Write("\t\tNo of REGSVR32 entries  :" + nodeRegsvr.Count.ToString());
                         if (nodeRegsvr.Count > 0)
                         {
-                            ProgressBar.ProgressBar_Tab(ref nBarValue, nodeRegsvr.Count);
+                            ProgressBar.ProgressBar_Tab(ref nFileCount, nodeRegsvr.Count);
                             ProgressBar.Initialize_ProgressBar(nodeRegsvr.Count);
 
                             for (nCounter = 0; nCounter < nodeRegsvr.Count && retVal == Constants.STATE_SUCCESS; nCounter++)
                             {
-                                if ((nCounter % nBarValue) == 0)
-                                    ProgressBar.Increament_ProgressBar(nBarValue, nodeRegsvr[nCounter].Value, "REGSVR32 registration");
+                                if ((nCounter % nFileCount) == 0)
+                                    ProgressBar.Increament_ProgressBar(nFileCount, nodeRegsvr[nCounter].Value, "REGSVR32 registration");
                                 else
                                     ProgressBar.Increament_ProgressBar(0, nodeRegsvr[nCounter].Value, "REGSVR32 registration");
 
@@ -385,13 +385,13 @@ namespace Patch_Setup
                                 Patch_LogFile.Write("\t\tRelative Path :" + nodeRegsvrRelPath[nCounter].Value);
 
                                 bIfFileMatches = false;
-                                for (nFileCount = 0, currFileName = nodeRegsvrRelPath[nCounter].Value + "\\" + nodeRegsvr[nCounter].Value;
-                                OldFilesList[nFileCount] != null; nFileCount++)
+                                for (nBarValue = 0, currFileName = nodeRegsvrRelPath[nCounter].Value + "\\" + nodeRegsvr[nCounter].Value;
+                                OldFilesList[nBarValue] != null; nBarValue++)
                                 {
-                                    if (OldFilesList[nFileCount] == currFileName)
+                                    if (OldFilesList[nBarValue] == currFileName)
                                     {
                                         if (nodeRegsvrRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nFileCount], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(OldFilesList[nBarValue], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFullPath : " + strFullPath);
@@ -401,12 +401,12 @@ namespace Patch_Setup
                                     }
                                     continue;
                                 }
-                                for (nFileCount = 0; bIfFileMatches != true && NewFilesList[nFileCount] != null; nFileCount++)
+                                for (nBarValue = 0; bIfFileMatches != true && NewFilesList[nBarValue] != null; nBarValue++)
                                 {
-                                    if (NewFilesList[nFileCount] == currFileName)
+                                    if (NewFilesList[nBarValue] == currFileName)
                                     {
                                         if (nodeRegsvrRelPath[nCounter].Value == null)
-                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nFileCount], ref strFullPath);
+                                            Patch_Misc.Replace_Dir_PlaceHolders(NewFilesList[nBarValue], ref strFullPath);
                                         else
                                             Patch_Misc.Replace_Dir_PlaceHolders(currFileName, ref strFullPath);
                                         Patch_LogFile.Write("\t\tFull Path : " + strFullPath);
